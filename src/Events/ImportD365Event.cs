@@ -1,0 +1,15 @@
+using valdaRia.Core.Domain.ViewModels;
+using EventBus.Events;
+
+namespace valdaRia.Core.Generator.Events
+{
+    /// <summary>
+    /// Import request carrying a DataImportEventModel.
+    /// </summary>
+    public class ImportD365Event : IntegrationEvent
+    {
+        public ImportD365Event(DataImportEventModel data) => Data = data;
+
+        public DataImportEventModel Data { get; set; }
+    }
+}

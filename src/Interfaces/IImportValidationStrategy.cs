@@ -1,0 +1,8 @@
+using valdaRia.Core.Generator.ViewModels;
+
+namespace valdaRia.Core.Generator.Interfaces;
+
+public interface IImportValidationStrategy
+{
+    Task<ValidationResult> ValidateAsync(ImportValidationContext context);
+}

@@ -1,0 +1,16 @@
+using FluentValidation;
+
+using valdaRia.Core.Generator.Commands;
+
+namespace valdaRia.Core.Generator.Validations;
+
+/// <summary>
+/// Rejects the command when Data is null.
+/// </summary>
+public class ProcessTaskImportExcelValidation : AbstractValidator<ProcessTaskImportExcelCommand>
+{
+    public ProcessTaskImportExcelValidation()
+    {
+        RuleFor(x => x.Data).NotNull();
+    }
+}
