@@ -112,7 +112,7 @@ public class D365ConsumerEventHandler : IntegrationEventHandler, IIntegrationEve
 
             // Conversion runs on the whole set before duplicates are removed, so every fetched
             // invoice goes through the convertor.
-            var importModel = await _convertorService.ConvertStandardModel(scenario, invoices);
+            var importModel = await _convertorService.ConvertStandardModel(scenario, invoices, CancellationToken.None);
 
             // Documents already held for the company are removed before charging, so credits are
             // paid only for new documents. If nothing is left, no charge is made and nothing is

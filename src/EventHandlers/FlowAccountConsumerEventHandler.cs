@@ -108,7 +108,7 @@ namespace valdaRia.Core.Generator.EventHandlers
                     continue;
                 }
 
-                var convertedModel = await _convertorService.ConvertStandardModel(setting, flowAccountInvoices);
+                var convertedModel = await _convertorService.ConvertStandardModel(setting, flowAccountInvoices, CancellationToken.None);
                 if (convertedModel is null)
                     continue;
 

@@ -9,7 +9,7 @@ using valdaRia.Core.Generator.Interfaces;
 using valdaRia.Core.Storage.Interfaces;
 using valdaRia.Domain.Core.Models;
 using Solrabex.ThaiNLP;
-using SolraBex.Hsm.Core.Interfaces;
+using Solrabex.Hsm.Core.Interfaces;
 using Microsoft.AspNetCore.WebUtilities;
 using Newtonsoft.Json;
 using System;

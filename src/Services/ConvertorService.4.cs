@@ -101,7 +101,7 @@ public partial class ConvertorService : IConvertorService
                 sellerModel = await CreateHSellerTradeParty(sellerValue);
             }
 
-            Header header = await CreateHeaderInfo(CreateDetails(rowDetails), row, sellerModel, worksheetDocumentType, worksheetDiscountType, info.Name);
+            Header header = await CreateHeaderInfo(CreateDetails(rowDetails, row, worksheetDiscountType, optionsExcelMappingModel), row, sellerModel, worksheetDocumentType, worksheetDiscountType, info.Name);
             standardModels.Add(header);
         }
 

@@ -98,9 +98,7 @@ namespace valdaRia.Core.Generator.Services
 
         public async Task<byte[]> ConvertCsv(DataImportModel rawData)
         {
-              IGeneratorCSVService generator = null;
-
-            var binary = await generator.ConvertCsv(rawData);
+            var binary = await ConvertToCsvAsync(rawData);
             return binary;
         }
 

@@ -10,7 +10,7 @@ using valdaRia.Core.Domain.Interfaces;
 using valdaRia.Core.Generator.Helpers;
 using valdaRia.Domain.Core.Models;
 using Exceptionless;
-using Gofive.Cryptography.PGP;
+using Solrabex.Cryptography.PGP;
 using Org.BouncyCastle.Bcpg.OpenPgp;
 using Polly;
 using Polly.Retry;

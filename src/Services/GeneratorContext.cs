@@ -28,6 +28,7 @@ using Microsoft.Extensions.Logging;
 using Org.BouncyCastle.Bcpg.OpenPgp;
 using Polly;
 using Polly.Retry;
+using SecureBlackbox.PDF;
 
 namespace valdaRia.Core.Generator.Services;
 

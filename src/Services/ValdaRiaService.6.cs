@@ -25,7 +25,7 @@ namespace valdaRia.Core.Generator.Services
                         .SetMessage("Starting to Generate receipt abbreviated and tax invoice.")
                         .AddObject(data, "Data")
                         .SetSource(nameof(GenerateReceiptAbbreviatedTaxInvoiceAsync))
-                        .AddTags(nameof(GenerateReceiptAbbreviatedTaxInvoice))
+                        .AddTags(nameof(GenerateReceiptAbbreviatedTaxInvoiceAsync))
                         .Submit();
             try
             {
@@ -215,7 +215,7 @@ namespace valdaRia.Core.Generator.Services
                         .SetMessage("Starting to Generate receipt and tax invoice.")
                         .AddObject(data, "Data")
                         .SetSource(nameof(GenerateReceiptAndTaxInvoiceAsync))
-                        .AddTags(nameof(GenerateReceiptAndTaxInvoice))
+                        .AddTags(nameof(GenerateReceiptAndTaxInvoiceAsync))
                         .Submit();
             try
             {
@@ -295,180 +295,6 @@ namespace valdaRia.Core.Generator.Services
                         Id = data.DocumentNo,
                         Name = "document_type_T03",
                         TypeCode = "T03",
-                        IssueDateTime = data.IssueDateTime,
-                        CreationDateTime = data.CreatedDate,
-                    },
-                    SellerTradeParty = new HSellerTradeParty
-                    {
-                        Id = taxId,
-                        Name = profile.CompanyName,
-                        TaxId = keyTaxSeller,
-                        Postcode = profile.PostCode,
-                        AddressLine1 = profile.Address1,
-                        AddressLine2 = profile.Address2,
-                        CountryId = profile.CountryCode,
-                        CityName = profile.DistrictCode,
-                        CitySubDivisionName = profile.SubDistrictCode,
-                        CountrySubDivisionName = profile.ProvinceCode,
-                        BuildingNumber = profile.BuildingNumber,
-                    },
-                    BuyerTradeParty = new HBuyerTradeParty
-                    {
-                        Id = data.DocumentNo,
-                        Name = data.BuyerDetail.CustomerName,
-                        TaxId = data.BuyerDetail.TaxID,
-                        Postcode = data.BuyerDetail.PostCode,
-                        AddressLine1 = data.BuyerDetail.Address?.Split(' ')[0], // take only first word
-                        AddressLine2 = data.BuyerDetail.Address,
-                        CountryId = "TH",
-                        CityName = data.BuyerDetail.District,
-                        CitySubDivisionName = data.BuyerDetail.SubDistrict,
-                        CountrySubDivisionName = data.BuyerDetail.Province,
-                        TaxIdSchemeId = data.BuyerDetail.CustomerType,
-                        PhoneNumber = data.Mobile
-                    },
-                    AdditionalReferencedDocument = new HAdditionalReferencedDocument
-                    {
-                        IssueAssignedId = "",
-                        IssueDateTime = "",
-                        ReferenceTypeCode = ""
-                    },
-                    ApplicableTradeTax = new HApplicableTradeTax
-                    {
-                        CurrencyCode = "THB",
-                        TypeCode = "VAT",
-                        CalculatedRate = "7",
-                        BasisAmount = data.TotalItemAmount,
-                        CalculatedAmount = data.TaxTotalAmount,
-                        IsIncludeVat = data.IncludedVAT
-                    },
-                    SpecifiedTradeAllowance = new HSpecifiedTradeAllowance
-                    {
-                        ChargeIndicator = "false",
-                        ActualAmount = discount,
-                        ReasonCode = "95",
-                        Reason = discountReason
-                    },
-                    SpecifiedTradeCharge = new HSpecifiedTradeCharge
-                    {
-                        ChargeIndicator = "",
-                        ActualAmount = "",
-                        ReasonCode = "",
-                        Reason = ""
-                    },
-                    SpecifiedTradeSettlementHeaderMonetarySummation = new HSpecifiedTradeSettlementHeaderMonetarySummation
-                    {
-                        OriginalInformationAmount = "0",
-                        DifferenceSalesInformationAmount = "0",
-                        LineTotalAmount = data.TotalItemAmount,
-                        TaxBasisTotalAmount = data.TaxBasisTotalAmount,
-                        TaxTotalAmount = data.TaxTotalAmount,
-                        GrandTotalAmount = data.GrandTotal
-                    }
-                };
-
-                result = new DataImportModelOneHeader()
-                {
-                    Documents = new List<DocumentOneHeader>()
-                    {
-                        new DocumentOneHeader()
-                        {
-                            DeliveryInfo = deliveryInfo,
-                            Header = header,
-                            Details = details,
-                            Remark = data.Remark ?? ""
-                        }
-                    }
-                };
-            }
-            catch (Exception e) { throw; }
-            return result;
-        }
-        public async Task<DataImportModelOneHeader> GenerateReceiptAsync(ReceiptViewModel data)
-        {
-            var result = new DataImportModelOneHeader();
-            // This call uses the overload of CreateLog that takes the message directly, where the
-            // other two builders call SetMessage separately. The logged event is the same kind.
-            ExceptionlessClient.Default.CreateLog(nameof(GenerateReceiptAsync), "Starting to Generate receipt.", Exceptionless.Logging.LogLevel.Info)
-                        .AddObject(data, "Data")
-                        .SetSource(nameof(GenerateReceiptAsync))
-                        .AddTags(nameof(GenerateReceipt))
-                        .Submit();
-            try
-            {
-                var keyTaxSeller = data.SellerKey + data.BranchCode;
-                // The same rule as in the other two builders applies. taxId drops the last five
-                // characters of SellerKey plus BranchCode, and a combined key under five
-                // characters throws.
-                var taxId = keyTaxSeller.Substring(0, keyTaxSeller.Length - 5);
-
-                var profile = await companyProfileRepository.GetCompanyProfileByTaxId(taxId, systemUser.CompanyCode);
-
-                var deliveryInfo = new DeliveryInfo
-                {
-                    EmailAddress1 = data.Email,
-                    SMSTelNo1 = data.Mobile.ToString(),
-                    CompanyCode = profile.CompanyCode,
-                    eDeliveryType = "1",
-                    IsAlertbySMS = "0",
-                    Password = profile?.IsSendPdfPassword == true ? PasswordHelper.GeneratePassword(data.BuyerDetail.TaxID, data.BuyerDetail.CustomerType) : "",
-                    TemplateToken = data.TemplateToken,
-                    JobTaskRequestId = ""
-                };
-
-                var details = new List<Detail>();
-                foreach (var item in data.ItemProducts)
-                {
-                    var chargeAmount = item.PricePerItem.ToString();
-                    var basisAmount = item.TotalAmount.ToString();
-                    var totalVatAmount = item.TotalVATAmount.ToString();
-                    var detail = new Detail
-                    {
-                        IncludedSupplyChainTradeLineItem = new DIncludedSupplyChainTradeLineItem
-                        {
-                            LineId = item.Number,
-                            Id = item.ProductCode,
-                            Name = item.ProductName,
-                            Description = item.Description ?? "",
-                            ChargeAmount = chargeAmount,
-                            BilledQuantity = item.Quantity.ToString(),
-                            BilledQuantityUnit = item.UnitName,
-                        },
-                        ApplicableTradeTax = new DApplicableTradeTax
-                        {
-                            TypeCode = "VAT",
-                            CalculatedRate = item.PercentVAT.ToString(),
-                            BasisAmount = basisAmount,
-                            CalculatedAmount = totalVatAmount
-                        },
-                        SpecifiedTradeAllowance = new DSpecifiedTradeAllowance
-                        {
-                            ChargeIndicator = "false",
-                            ActualAmount = item.Discount.ToString(),
-                            ReasonCode = "95",
-                            Reason = "ส่วนลดจากราคา"
-                        },
-                        SpecifiedTradeSettlementMonetarySummation = new DSpecifiedTradeSettlementMonetarySummation
-                        {
-                            TaxTotalAmount = totalVatAmount,
-                            NetLineTotalAmount = basisAmount,
-                            NetIncludingTaxesLineTotalAmount = item.TotalNetAmount.ToString()
-                        }
-                    };
-
-                    details.Add(detail);
-                }
-
-                var discount = data.DisCount?.Amount.ToString() ?? "0";
-                var discountReason = string.IsNullOrWhiteSpace(data.DisCount?.Description) ? "ส่วนลดจากราคา" : data.DisCount.Description;
-
-                var header = new Header
-                {
-                    ExchangedDocument = new HExchangedDocument
-                    {
-                        Id = data.DocumentNo,
-                        Name = "document_type_T07",
-                        TypeCode = "T07",
                         IssueDateTime = data.IssueDateTime,
                         CreationDateTime = data.CreatedDate,
                     },

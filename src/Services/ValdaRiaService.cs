@@ -7,7 +7,7 @@ using valdaRia.Core.Domain.Models.Enums;
 using valdaRia.Core.Domain.Models.V2;
 using valdaRia.Core.Domain.Models.V2.WebhooksDeliveryModels;
 using valdaRia.Core.Domain.ViewModels;
-using valdaRia.Core.Generator.Consts;
+using valdaRia.Core.Generator.Constants;
 using valdaRia.Core.Generator.Events;
 using valdaRia.Core.Generator.Interfaces;
 using valdaRia.Core.Generator.ViewModels;
@@ -159,7 +159,7 @@ namespace valdaRia.Core.Generator.Services
         #region V2
         public async Task<object> MapCalculateTaxInvoiceAsync(TaxInvoiceViewModel data)
         {
-            var model = await convertorService.ConvertTaxInvoiceToCalculateTaxInvoiceAsync(data);
+            var model = await MapDataFromGenericModelToValdaRiaOneHeaderForHSM(data);
             return model;
         }
 
@@ -169,77 +169,7 @@ namespace valdaRia.Core.Generator.Services
         /// </summary>
         public async Task<DataImportModelOneHeader> GenerateTaxInvoiceAsync(TaxInvoiceViewModel data)
         {
-            var model = await convertorService.ConvertTaxInvoiceAsync(data);
-            var validationResult = await ValidateJson(model);
-            return model;
-        }
-
-        public async Task<DataImportModelOneHeader> GenerateDebitNoteAsync(DebitNoteViewModel data)
-        {
-            var model = await convertorService.ConvertDebitNoteAsync(data);
-            var validationResult = await ValidateJson(model);
-            return model;
-        }
-
-        public async Task<DataImportModelOneHeader> GenerateCreditNoteAsync(CreditNoteViewModel data)
-        {
-            var model = await convertorService.ConvertCreditNoteAsync(data);
-            var validationResult = await ValidateJson(model);
-            return model;
-        }
-
-        public async Task<DataImportModelOneHeader> GenerateReplacedTaxInvoiceAsync(ReplacedTaxInvoiceViewModel data)
-        {
-            var model = await convertorService.ConvertReplacedTaxInvoiceAsync(data);
-            var validationResult = await ValidateJson(model);
-            return model;
-        }
-
-        public async Task<DataImportModelOneHeader> GenerateInvoiceAsync(InvoiceViewModel data)
-        {
-            var model = await convertorService.ConvertInvoiceAsync(data);
-            var validationResult = await ValidateJson(model);
-            return model;
-        }
-
-        public async Task<DataImportModelOneHeader> GenerateReceiptAsync(ReceiptViewModel data)
-        {
-            var model = await convertorService.ConvertReceiptAsync(data);
-            var validationResult = await ValidateJson(model);
-            return model;
-        }
-
-        public async Task<DataImportModelOneHeader> GenerateInvoiceAndTaxInvoiceAsync(InvoiceAndTaxInvoiceViewModel data)
-        {
-            var model = await convertorService.ConvertInvoiceAndTaxInvoiceAsync(data);
-            var validationResult = await ValidateJson(model);
-            return model;
-        }
-
-        public async Task<DataImportModelOneHeader> GenerateReceiptAndTaxInvoiceAsync(ReceiptAndTaxInvoiceViewModel data)
-        {
-            var model = await convertorService.ConvertReceiptAndTaxInvoiceAsync(data);
-            var validationResult = await ValidateJson(model);
-            return model;
-        }
-
-        public async Task<DataImportModelOneHeader> GenerateDeliveryOrderAndTaxInvoiceAsync(DeliveryOrderAndTaxInvoiceViewModel data)
-        {
-            var model = await convertorService.ConvertDeliveryOrderAndTaxInvoiceAsync(data);
-            var validationResult = await ValidateJson(model);
-            return model;
-        }
-
-        public async Task<DataImportModelOneHeader> GenerateAbbreviatedTaxInvoiceAsync(AbbreviatedTaxInvoiceViewModel data)
-        {
-            var model = await convertorService.ConvertAbbreviatedTaxInvoiceAsync(data);
-            var validationResult = await ValidateJson(model);
-            return model;
-        }
-
-        public async Task<DataImportModelOneHeader> GenerateReceiptAbbreviatedTaxInvoiceAsync(ReceiptAbbreviatedTaxInvoiceViewModel data)
-        {
-            var model = await convertorService.ConvertReceiptAbbreviatedTaxInvoiceAsync(data);
+            var model = await MapDataFromGenericModelToValdaRiaOneHeader(data);
             var validationResult = await ValidateJson(model);
             return model;
         }

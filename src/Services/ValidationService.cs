@@ -1167,7 +1167,7 @@ public class ValidationService : IValidationService
                 var isExpectedType = Enum.TryParse(deliveryModel.Documents[i].Header.BuyerTradeParty.TaxIdSchemeId, out TaxIdType expectedTaxIdType);
                 // Detects the type from the value itself. A mismatch with the declared scheme is
                 // reported with the format hint for that scheme.
-                var verifiedTaxIdType = taxId.IsValidTaxId();
+                var verifiedTaxIdType = ValidationHelper.IsValidTaxId(taxId);
                 if (isExpectedType && expectedTaxIdType != verifiedTaxIdType)
                 {
                     output.Validate = false;
