@@ -1,5 +1,4 @@
 using valdaRia.Core.Domain.ViewModels;
-using valdaRia.Delivery.Domain.Models.ThaiKyBusinessXSD;
 using valdaRia.Domain.Core.Models;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;

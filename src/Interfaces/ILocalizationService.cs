@@ -2,7 +2,6 @@ using System.Threading.Tasks;
 using Microsoft.Extensions.Options;
 using valdaRia.Domain.Core;
 using valdaRia.Core.Domain.Models;
-using valdaRia.Core.Domain.Configurations;
 
 namespace valdaRia.Core.Generator.Interfaces
 {

@@ -11,11 +11,8 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Options;
 using valdaRia.Core.Domain.ViewModels;
 using valdaRia.Core.Generator.Interfaces;
-using valdaRia.Core.Generator.TaxExporter.ThEtaxRc01;
-using valdaRia.Core.Generator.TaxExporter.ThEtaxVat;
 using ClosedXML.Excel;
 using valdaRia.Core.Domain.Interfaces.V2;
-using valdaRia.Core.Generator.TaxExporter;
 
 namespace valdaRia.Core.Generator.Services
 {

@@ -2,23 +2,14 @@ using AutoMapper;
 using ClosedXML.Excel;
 using valdaRia.Core.Domain;
 using valdaRia.Core.Domain.Models;
-using valdaRia.Core.Domain.Models.FlowAccount;
 using valdaRia.Core.Domain.ViewModels;
-using valdaRia.Core.Domain.ViewModels.Commons;
-using valdaRia.Core.Domain.ViewModels.FlowAccount;
 using valdaRia.Core.Generator.Interfaces;
-using valdaRia.Core.Storage.Interfaces;
 using valdaRia.Delivery.Domain.Models;
-using valdaRia.Domain.Core.Common.Localization;
 using valdaRia.Domain.Core.Constants;
 using valdaRia.Domain.Core.Enums;
 using valdaRia.Domain.Core.Extensions;
 using valdaRia.Domain.Core.Interfaces;
 using valdaRia.Domain.Core.Models;
-using valdaRia.Domain.Models;
-using valdaRia.Infrastructure.Core.Context;
-using valdaRia.Infrastructure.Core.Models;
-using valdaRia.Storage.Models;
 using Exceptionless;
 using LazyCache;
 using Microsoft.Extensions.Configuration;
@@ -169,6 +160,105 @@ namespace valdaRia.Core.Generator.Services
 			}
 
 			return Encoding.UTF8.GetBytes(sb.ToStringCrLf());
+		}
+
+		/// <summary>
+		/// Reads back the CSV that WriteCsvData writes: an "I" line opens a delivery, an "H" line a
+		/// document of it, a "D" line a detail of that document and an "SD" line a sub-detail of
+		/// that detail. Fields are read in the order they are written.
+		/// </summary>
+		public Task<DataImportModel> ConvertStandardModel(string data)
+		{
+			var result = new DataImportModel { DeliveryModels = new List<DeliveryModel>() };
+			foreach (var line in data.Split('\n').Select(it => it.TrimEnd('\r')).Where(it => it.Length > 0))
+			{
+				var values = System.Text.RegularExpressions.Regex.Matches(line, "\"([^\"]*)\"").Select(it => it.Groups[1].Value).ToArray();
+				var index = 1;
+				switch (values[0])
+				{
+					case "I":
+						var info = new DeliveryInfo { TemplateToken = values[1], CompanyCode = values[2] };
+						index = 5;
+						ReadCsvFields(info, values, ref index, nameof(DeliveryInfo.EmailAddress1), nameof(DeliveryInfo.EmailAddress2), nameof(DeliveryInfo.SMSTelNo1),
+							nameof(DeliveryInfo.Password), nameof(DeliveryInfo.PrintDeiveryType), nameof(DeliveryInfo.eDeliveryType), nameof(DeliveryInfo.IsAlertbySMS));
+						info.CustomEmailAddresses = SplitCsvList(values[index++]);
+						info.CustomSMSTelNos = SplitCsvList(values[index++]);
+						ReadCsvFields(info, values, ref index, CsvCustomFields(5));
+						result.DeliveryModels.Add(new DeliveryModel { DeliveryInfo = info, Documents = new List<Document>() });
+						break;
+					case "H":
+						var header = new Header();
+						foreach (var (part, fields) in CsvHeaderLayout)
+							ReadCsvFields(CsvPart(header, part), values, ref index, fields);
+						result.DeliveryModels[^1].Documents.Add(new Document { Header = header, Details = new List<Detail>() });
+						break;
+					case "D":
+						var detail = new Detail { SubDetails = new List<DCustom>() };
+						foreach (var (part, fields) in CsvDetailLayout)
+							ReadCsvFields(CsvPart(detail, part), values, ref index, fields);
+						result.DeliveryModels[^1].Documents[^1].Details.Add(detail);
+						break;
+					case "SD":
+						var subDetail = new DCustom();
+						ReadCsvFields(subDetail, values, ref index, CsvCustomFields(50));
+						result.DeliveryModels[^1].Documents[^1].Details[^1].SubDetails.Add(subDetail);
+						break;
+				}
+			}
+
+			return Task.FromResult(result);
+		}
+
+		private static readonly string[] CsvPartyFields = ["Id", "Name", "TaxId", "Postcode", "BuildingName", "AddressLine1", "AddressLine2", "Line3", "Line4", "Line5",
+			"StreetName", "CityName", "CitySubDivisionName", "CountryId", "CountrySubDivisionName", "BuildingNumber"];
+		private static readonly string[] CsvAllowanceFields = ["ChargeIndicator", "ActualAmount", "ReasonCode", "Reason"];
+
+		private static readonly (string Part, string[] Fields)[] CsvHeaderLayout =
+		[
+			(nameof(Header.ExchangedDocument), ["Id", "Name", "TypeCode", "IssueDateTime", "Purpose", "PurposeCode", "CreationDateTime", "Subject", "Content"]),
+			(nameof(Header.SellerTradeParty), CsvPartyFields),
+			(nameof(Header.BuyerTradeParty), CsvPartyFields),
+			(nameof(Header.AdditionalReferencedDocument), ["IssueAssignedId", "IssueDateTime", "ReferenceTypeCode"]),
+			(nameof(Header.ApplicableTradeTax), ["CurrencyCode", "TypeCode", "CalculatedRate", "BasisAmount", "CalculatedAmount"]),
+			(nameof(Header.SpecifiedTradeAllowance), CsvAllowanceFields),
+			(nameof(Header.SpecifiedTradeCharge), CsvAllowanceFields),
+			(nameof(Header.SpecifiedTradeSettlementHeaderMonetarySummation), ["OriginalInformationAmount", "LineTotalAmount", "DifferenceSalesInformationAmount",
+				"AllowanceTotalAmount", "ChargeTotalAmount", "TaxBasisTotalAmount", "TaxTotalAmount", "GrandTotalAmount"]),
+			(nameof(Header.Custom), CsvCustomFields(150)),
+		];
+
+		private static readonly (string Part, string[] Fields)[] CsvDetailLayout =
+		[
+			(nameof(Detail.IncludedSupplyChainTradeLineItem), ["LineId", "Id", "Name", "ChargeAmount", "BilledQuantity", "BilledQuantityUnit"]),
+			(nameof(Detail.ApplicableTradeTax), ["TypeCode", "CalculatedRate", "BasisAmount", "CalculatedAmount"]),
+			(nameof(Detail.SpecifiedTradeAllowance), CsvAllowanceFields),
+			(nameof(Detail.SpecifiedTradeSettlementMonetarySummation), ["TaxTotalAmount", "NetLineTotalAmount", "NetIncludingTaxesLineTotalAmount"]),
+			(nameof(Detail.Custom), CsvCustomFields(50)),
+		];
+
+		private static string[] CsvCustomFields(int count) => Enumerable.Range(1, count).Select(it => $"Custom{it:00}").ToArray();
+
+		private static List<string> SplitCsvList(string value) => string.IsNullOrEmpty(value) ? null : value.Split(',').ToList();
+
+		/// <summary>
+		/// Returns the named part of the owner, creating it when it is still null.
+		/// </summary>
+		private static object CsvPart(object owner, string part)
+		{
+			var property = owner.GetType().GetProperty(part);
+			var value = property.GetValue(owner) ?? Activator.CreateInstance(property.PropertyType);
+			property.SetValue(owner, value);
+			return value;
+		}
+
+		private static void ReadCsvFields(object target, string[] values, ref int index, params string[] fields)
+		{
+			foreach (var field in fields)
+			{
+				var value = index < values.Length ? values[index] : null;
+				index++;
+				target.GetType().GetProperty(field).SetValue(target, string.IsNullOrEmpty(value) ? null : value);
+			}
 		}
 
 	}

@@ -9,12 +9,12 @@ using valdaRia.Core.Domain.DTOs;
 using valdaRia.Core.Domain.Interfaces;
 using valdaRia.Core.Domain.Models.Enums;
 using valdaRia.Core.Domain.ViewModels;
-using valdaRia.Core.Domain.ViewModels.ValdaRiaTone;
 using valdaRia.Core.Generator.Models;
 using valdaRia.Core.Storage;
 using valdaRia.Delivery.Domain.Interfaces;
 using valdaRia.Delivery.Domain.Models.TOne;
 using valdaRia.Domain.Core.Enums;
+using valdaRia.Domain.Core.Interfaces;
 using valdaRia.Domain.Core.Models;
 using valdaRia.Domain.Core.ViewModels;
 using Exceptionless;
@@ -45,6 +45,7 @@ public class GeneratorContext : IGeneratorContext, IDisposable
     private readonly IJobTaskRepository _jobTaskRepository;
     private readonly IETaxGoToneService _valdaRiaToneService;
     private readonly ILogger<GeneratorContext> _logger;
+    private readonly ISystemUser systemUser;
 
     /// <summary>
     /// เช็คว่าได้โหลด Data แล้วรึยัง
@@ -66,6 +67,7 @@ public class GeneratorContext : IGeneratorContext, IDisposable
     public Product Product { get; private set; }
 
     public string ETaxNo { get; private set; }
+    public string UserID => systemUser.UserId;
 
     public bool IsBatchProcessing { get; private set; }
 
@@ -127,7 +129,7 @@ public class GeneratorContext : IGeneratorContext, IDisposable
         IProductRepository productRepository, IConfigurationRepository configurationRepository, ValdaRiaDbContext dbContext,
         IDocSignService docSignService, IStorageProviderFactory storageProviderFactory,
         ICompanyProfileRepository companyProfileRepository, IPdfEncrypter pdfEncrypter, IJobTaskRepository jobTaskRepository,
-        ILogger<GeneratorContext> logger, IETaxGoToneService valdaRiaToneService)
+        ILogger<GeneratorContext> logger, IETaxGoToneService valdaRiaToneService, ISystemUser systemUser)
     {
         this.templateTokenRepository = templateTokenRepository;
         this.companyRepository = companyRepository;
@@ -142,6 +144,7 @@ public class GeneratorContext : IGeneratorContext, IDisposable
         _jobTaskRepository = jobTaskRepository;
         _logger = logger;
         _valdaRiaToneService = valdaRiaToneService;
+        this.systemUser = systemUser;
     }
 
     /// <summary>

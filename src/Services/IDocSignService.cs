@@ -1,4 +1,3 @@
-using valdaRia.Core.Domain.Enums;
 using valdaRia.Domain.Core.Models;
 using Solrabex.Hsm.Core.Interfaces;
 

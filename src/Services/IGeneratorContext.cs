@@ -5,7 +5,6 @@ using valdaRia.Core.Domain.Models.Enums;
 using valdaRia.Core.Domain.ViewModels;
 using valdaRia.Core.Generator.Models;
 using valdaRia.Delivery.Domain.Models.TOne;
-using valdaRia.Delivery.Domain.ViewModels.THAILN.Response;
 using valdaRia.Domain.Core.Enums;
 using valdaRia.Domain.Core.Models;
 using Solrabex.Hsm.Core.Interfaces;
@@ -35,6 +34,7 @@ namespace valdaRia.Core.Generator.Services
         Company Company { get; }
         Product Product { get; }
         string ETaxNo { get; }
+        string UserID { get; }
 
         bool IsBatchProcessing { get; }
 

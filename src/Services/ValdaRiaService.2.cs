@@ -18,7 +18,6 @@ using valdaRia.Core.Generator.Interfaces;
 using valdaRia.Core.Generator.ViewModels;
 using valdaRia.Domain.Core.Dtos;
 using Exceptionless;
-using valdaRia.Domain.Core.Extentions;
 using valdaRia.Domain.Core.Models;
 using Solrabex.Hsm.Domain;
 using Newtonsoft.Json;

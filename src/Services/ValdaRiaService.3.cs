@@ -3,10 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using valdaRia.Core.Domain.ViewModels;
 using valdaRia.Core.Generator.Interfaces;
-using valdaRia.Core.Domain.Enums;
-using valdaRia.Core.Domain.Services;
-using valdaRia.Core.Storage.Interfaces.Services;
-using valdaRia.Core.Storage.Interfaces.Repositories;
 using Exceptionless;
 using valdaRia.Core.Domain.Helpers;
 

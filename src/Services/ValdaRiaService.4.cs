@@ -1,8 +1,6 @@
 using valdaRia.Core.Domain.Helpers;
 using valdaRia.Core.Domain.ViewModels;
 using valdaRia.Core.Generator.Interfaces;
-using valdaRia.Core.Storage.Repositories;
-using valdaRia.Core.Storage.Services;
 using Exceptionless;
 using Newtonsoft.Json;
 

@@ -1,12 +1,8 @@
 using Exceptionless;
-using Exceptionless.Models;
 using valdaRia.Core.Domain.ViewModels;
 using valdaRia.Core.Domain.Helpers;
-using valdaRia.Core.Generator.DictionaryMapping;
 using valdaRia.Core.Generator.Interfaces;
 using valdaRia.Core.Generator.Models;
-using valdaRia.Core.Generator.Validators;
-using valdaRia.Core.MongoDBStorage.Interface;
 using valdaRia.Domain.Core.Models;
 using FluentValidation;
 using Newtonsoft.Json;

@@ -1,9 +1,6 @@
-using valdaRia.Core.Domain.Enums;
 using valdaRia.Core.Domain.Helpers;
-using valdaRia.Core.Domain.Requests.Queries.TaxInvoiceItem;
 using valdaRia.Core.Domain.ViewModels;
 using valdaRia.Core.Generator.Interfaces;
-using valdaRia.Core.Storage.Interfaces;
 using valdaRia.Domain.Core.Models;
 using Exceptionless;
 using MediatR;

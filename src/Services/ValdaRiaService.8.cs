@@ -1,7 +1,6 @@
 using valdaRia.Core.Generator.Interfaces;
 using valdaRia.Core.Domain.Interfaces;
 using valdaRia.Core.Domain.Helpers;
-using valdaRia.Domain.Core.Data;
 using valdaRia.Domain.Core.Helpers;
 using valdaRia.Domain.Core.Interfaces;
 using Microsoft.Extensions.Configuration;

@@ -1,0 +1,5 @@
+namespace valdaRia.Core.Application.ViewModels;
+
+public class ReportVatSummary
+{
+}

@@ -1,0 +1,6 @@
+namespace valdaRia.Core.Domain.CoreModels;
+
+public enum ETaxJobTaskStatus
+{
+    ExportData = 1
+}

@@ -1,0 +1,5 @@
+namespace valdaRia.Core.Domain.DTOs;
+
+public class GenerationJobRequestDto
+{
+}

@@ -1,0 +1,5 @@
+namespace valdaRia.Core.Domain.Interfaces;
+
+public interface IJobTaskDetailService
+{
+}

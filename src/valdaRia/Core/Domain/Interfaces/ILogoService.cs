@@ -1,0 +1,9 @@
+using valdaRia.Core.Domain.ViewModels;
+
+namespace valdaRia.Core.Domain.Interfaces;
+
+public interface ILogoService
+{
+    Task<(byte[]?, string?)> GetLogoByCompanyProfile(CompanyProfileViewModel profile);
+    Task<string?> GetLogoBase64ByCompanyProfile(CompanyProfileViewModel profile);
+}

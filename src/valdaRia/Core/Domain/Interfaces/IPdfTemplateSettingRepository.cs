@@ -1,0 +1,8 @@
+using valdaRia.Domain.Core.Models;
+
+namespace valdaRia.Core.Domain.Interfaces;
+
+public interface IPdfTemplateSettingRepository
+{
+    Task<PdfTemplateSetting> GetByCompanyProfileIdAndDocumentCodeAsync(string companyProfileId, string documentCode);
+}

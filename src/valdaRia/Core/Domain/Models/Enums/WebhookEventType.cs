@@ -1,0 +1,6 @@
+namespace valdaRia.Core.Domain.Models.Enums;
+
+public enum WebhookEventType
+{
+    StatusCompleted
+}

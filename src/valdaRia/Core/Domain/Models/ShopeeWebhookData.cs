@@ -1,0 +1,10 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
+
+namespace valdaRia.Core.Domain.Models;
+
+[JsonObject(NamingStrategyType = typeof(SnakeCaseNamingStrategy))]
+public class ShopeeWebhookData
+{
+    public string OrderId { get; set; }
+}

@@ -1,0 +1,8 @@
+namespace valdaRia.Core.Domain.ViewModels.Addresses;
+
+/// <summary>
+/// Mapped by name from SubDistrict.
+/// </summary>
+public class SubDistrictViewModel
+{
+}

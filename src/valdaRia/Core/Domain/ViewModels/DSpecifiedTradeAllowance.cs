@@ -1,0 +1,9 @@
+namespace valdaRia.Core.Domain.ViewModels;
+
+public class DSpecifiedTradeAllowance
+{
+    public string ChargeIndicator { get; set; }
+    public string ActualAmount { get; set; }
+    public string ReasonCode { get; set; }
+    public string Reason { get; set; }
+}

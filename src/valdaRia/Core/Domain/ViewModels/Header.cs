@@ -1,0 +1,14 @@
+namespace valdaRia.Core.Domain.ViewModels;
+
+public class Header
+{
+    public HExchangedDocument ExchangedDocument { get; set; }
+    public HSellerTradeParty SellerTradeParty { get; set; }
+    public HBuyerTradeParty BuyerTradeParty { get; set; }
+    public HAdditionalReferencedDocument AdditionalReferencedDocument { get; set; }
+    public HApplicableTradeTax ApplicableTradeTax { get; set; }
+    public HSpecifiedTradeAllowance SpecifiedTradeAllowance { get; set; }
+    public HSpecifiedTradeCharge SpecifiedTradeCharge { get; set; }
+    public HSpecifiedTradeSettlementHeaderMonetarySummation SpecifiedTradeSettlementHeaderMonetarySummation { get; set; }
+    public HCustom Custom { get; set; }
+}

@@ -1,0 +1,5 @@
+namespace valdaRia.Domain.Core.Dtos;
+
+public class ReGenerateDocumentDto
+{
+}

@@ -1,0 +1,7 @@
+namespace valdaRia.Domain.Core.Enums;
+
+public enum JobTaskManualDuplicateType
+{
+    Companies,
+    DocumentNo
+}

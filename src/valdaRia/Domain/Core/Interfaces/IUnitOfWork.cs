@@ -1,0 +1,5 @@
+namespace valdaRia.Domain.Core.Interfaces;
+
+public interface IUnitOfWork
+{
+}

@@ -1,0 +1,13 @@
+using valdaRia.Core.Domain.Models.Enums;
+
+namespace valdaRia.Domain.Core.Models;
+
+public class JobTask
+{
+    public string EtaxNo { get; set; }
+    public string CompanyCode { get; set; }
+    public string ProductCode { get; set; }
+    public int CountFile { get; set; }
+    public JobStatus JobStatus { get; set; }
+    public DateTime DateCreated { get; set; }
+}

@@ -1,0 +1,7 @@
+namespace valdaRia.Domain.Core.Models;
+
+public class Post
+{
+    public string SubDistrictCode { get; set; }
+    public SubDistrict SubDistrictCodeNavigation { get; set; }
+}

@@ -1,0 +1,7 @@
+namespace valdaRia.Domain.Core.Models;
+
+public class PrintNetParameter
+{
+    public string WorkflowPath { get; set; }
+    public string Parameter { get; set; }
+}

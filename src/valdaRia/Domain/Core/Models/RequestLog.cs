@@ -1,0 +1,9 @@
+namespace valdaRia.Domain.Core.Models;
+
+public class RequestLog
+{
+    public string Action { get; set; }
+    public string RawData { get; set; }
+    public bool? IsBatch { get; set; }
+    public string Message { get; set; }
+}

@@ -1,0 +1,7 @@
+namespace valdaRia.Domain.Core.Models;
+
+public enum StorageProvider
+{
+    Local,
+    Unit
+}

@@ -1,0 +1,13 @@
+using Microsoft.EntityFrameworkCore;
+
+namespace valdaRia.Domain.Core.Models;
+
+public class ValdaRiaDbContext : DbContext
+{
+    public ValdaRiaDbContext(DbContextOptions<ValdaRiaDbContext> options) : base(options)
+    {
+    }
+
+    public DbSet<KeyPair> KeyPairs { get; set; }
+    public DbSet<PrintNetParameter> PrintNetParameters { get; set; }
+}

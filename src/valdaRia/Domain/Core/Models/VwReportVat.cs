@@ -1,0 +1,5 @@
+namespace valdaRia.Domain.Core.Models;
+
+public class VwReportVat
+{
+}

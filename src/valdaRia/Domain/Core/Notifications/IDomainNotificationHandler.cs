@@ -1,0 +1,7 @@
+using MediatR;
+
+namespace valdaRia.Domain.Core.Notifications;
+
+public interface IDomainNotificationHandler : INotificationHandler<DomainNotification>
+{
+}

@@ -1,0 +1,5 @@
+namespace valdaRia.Domain.Core.ViewModels;
+
+public class CreateUpdateCompanyViewModel
+{
+}
