@@ -165,14 +165,14 @@ namespace valdaRia.Core.Generator.Services
 		/// <summary>
 		/// Reads back the CSV that WriteCsvData writes: an "I" line opens a delivery, an "H" line a
 		/// document of it, a "D" line a detail of that document and an "SD" line a sub-detail of
-		/// that detail. Fields are read in the order they are written.
+		/// that detail. Fields are read in the order they are written, doubled quotes as one.
 		/// </summary>
 		public Task<DataImportModel> ConvertStandardModel(string data)
 		{
 			var result = new DataImportModel { DeliveryModels = new List<DeliveryModel>() };
 			foreach (var line in data.Split('\n').Select(it => it.TrimEnd('\r')).Where(it => it.Length > 0))
 			{
-				var values = System.Text.RegularExpressions.Regex.Matches(line, "\"([^\"]*)\"").Select(it => it.Groups[1].Value).ToArray();
+				var values = System.Text.RegularExpressions.Regex.Matches(line, "\"((?:[^\"]|\"\")*)\"").Select(it => it.Groups[1].Value.Replace("\"\"", "\"")).ToArray();
 				var index = 1;
 				switch (values[0])
 				{
@@ -255,9 +255,8 @@ namespace valdaRia.Core.Generator.Services
 		{
 			foreach (var field in fields)
 			{
-				var value = index < values.Length ? values[index] : null;
+				target.GetType().GetProperty(field).SetValue(target, index < values.Length ? values[index] : null);
 				index++;
-				target.GetType().GetProperty(field).SetValue(target, string.IsNullOrEmpty(value) ? null : value);
 			}
 		}
 
