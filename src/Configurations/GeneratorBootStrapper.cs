@@ -8,6 +8,7 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Solrabex.Hsm.Core.Pdf;
 using valdaRia.Core.Generator.CommandHandlers;
+using valdaRia.Core.Generator.Commands;
 using valdaRia.Core.Generator.EventHandlers;
 using valdaRia.Core.Domain.Commands;
 using valdaRia.Core.Domain.Events;
@@ -36,11 +37,19 @@ public static class GeneratorBootStrapper
         /// Add Generator Services
         services.AddScoped<IGeneratorContext, GeneratorContext>();
         services.AddScoped<IRunningNumberGenerationService, RunningNumberGenerationService>();
+        services.AddScoped<IETaxGoService, ValdaRiaService>();
+        services.AddScoped<IGeneratorService, GeneratorService>();
+        services.AddScoped<IPdfService, PdfService>();
+        services.AddScoped<IPdfmeService, PdfmeService>();
+        services.AddScoped<IPrintnetService, PrintnetService>();
+        services.AddScoped<IExcelService, ExcelService>();
 
         services.AddScoped<IAddressGeneratorService, AddressGeneratorService>();
         services.AddScoped<ILogoService, LogoService>();
 
         services.AddScoped<IXmlService, XmlService>();
+        services.AddScoped<IXmlGenerator, XmlGeneratorWrapper>();
+        services.AddScoped<IXmlSchemaValidationService, XmlSchemaValidationService>();
         services.AddScoped<IWebhookActivityInitializationService, WebhookActivityInitializationService>();
 
         // HSM Services
@@ -52,6 +61,15 @@ public static class GeneratorBootStrapper
 
         // Fix Missing Doc in DocOne
         services.AddScoped<IRequestHandler<FixMissingDocOneFileCommand, bool>, FixMissingDocOneFileCommandHandler>();
+
+        // Import commands sent by ImportDataEventHandler
+        services.AddScoped<IRequestHandler<ProcessTaskImportDataCommand, bool>, ImportDataCommandHandler>();
+        services.AddScoped<IRequestHandler<ProcessTaskImportWebCommand, bool>, ImportDataCommandHandler>();
+        services.AddScoped<IRequestHandler<ProcessTaskImportExcelCommand, bool>, ImportDataCommandHandler>();
+        services.AddScoped<IRequestHandler<ProcessTaskImportD365Command, bool>, ImportDataCommandHandler>();
+        services.AddScoped<IRequestHandler<ProcessTaskImportFlowAccountCommand, bool>, ImportDataCommandHandler>();
+        services.AddScoped<IRequestHandler<ProcessTaskImportShopeeCommand, bool>, ImportDataCommandHandler>();
+        services.AddScoped<IRequestHandler<ProcessTaskImportLazadaCommand, bool>, ImportDataCommandHandler>();
 
         // Register EventHandler
         services.AddTransient<IIntegrationEventHandler<ImportDataEvent>, ImportDataEventHandler>();
@@ -73,6 +91,10 @@ public static class GeneratorBootStrapper
         services.AddTransient<IIntegrationEventHandler<AddOrUpdateCustomerEvent>, AddOrUpdateCustomerEventHandler>();
         services.AddTransient<IIntegrationEventHandler<D365ConsumerEvent>, D365ConsumerEventHandler>();
         services.AddTransient<IIntegrationEventHandler<FlowAccountConsumerEvent>, FlowAccountConsumerEventHandler>();
+        services.AddTransient<IIntegrationEventHandler<UpdateJobTaskStatusEvent>, UpdateJobTaskStatusEventHandler>();
+        services.AddTransient<IIntegrationEventHandler<UpdateJobTaskStatEvent>, UpdateJobTaskStatEventHandler>();
+        services.AddTransient<IIntegrationEventHandler<UpdateJobTaskDetailStatusEvent>, UpdateJobTaskDetailStatusEventHandler>();
+        services.AddTransient<IIntegrationEventHandler<UpdateReportDateDocumentEvent>, UpdateReportDateDocumentEventHandler>();
 
         // Running Number Redis
         services.AddTransient<IIntegrationEventHandler<RunningNumberPersistEvent>, RunningNumberPersistEventHandler>();
@@ -97,7 +119,7 @@ public static class GeneratorBootStrapper
         services.TryAddScoped<IFileService, FileService>();
 
         // Register EventHandler
-        services.AddTransient<IIntegrationEventHandler<GenerateDocumentEvent>, GenerateDocumenEventHandler>();
+        services.AddTransient<IIntegrationEventHandler<DocumentGenerateQueueEvent>, DocumentGenerateQueueEventHandler>();
 
         return services;
     }

@@ -45,7 +45,7 @@ public class GeneratorRunOnServiceStartup : IRunOnServiceStartup
     /// </summary>
     public async Task ConfigureGeneratorEventBus()
     {
-        // File copy, customer and running-number events all share this group.
+        // File copy, customer, running-number and job-task status events all share this group.
         string groupNameCopyFile = "-Generator";
         await eventBus.SubscribeAsync<CopyXmlToDocOneEvent, IIntegrationEventHandler<CopyXmlToDocOneEvent>>(groupNameCopyFile);
         await eventBus.SubscribeAsync<CopyPdfToDocOneEvent, IIntegrationEventHandler<CopyPdfToDocOneEvent>>(groupNameCopyFile);
@@ -54,6 +54,10 @@ public class GeneratorRunOnServiceStartup : IRunOnServiceStartup
         await eventBus.SubscribeAsync<AddOrUpdateCustomerEvent, IIntegrationEventHandler<AddOrUpdateCustomerEvent>>(groupNameCopyFile);
         await eventBus.SubscribeAsync<RunningNumberPersistEvent, IIntegrationEventHandler<RunningNumberPersistEvent>>(groupNameCopyFile);
         await eventBus.SubscribeAsync<RunningNumberSettingsChangedEvent, IIntegrationEventHandler<RunningNumberSettingsChangedEvent>>(groupNameCopyFile);
+        await eventBus.SubscribeAsync<UpdateJobTaskStatusEvent, IIntegrationEventHandler<UpdateJobTaskStatusEvent>>(groupNameCopyFile);
+        await eventBus.SubscribeAsync<UpdateJobTaskStatEvent, IIntegrationEventHandler<UpdateJobTaskStatEvent>>(groupNameCopyFile);
+        await eventBus.SubscribeAsync<UpdateJobTaskDetailStatusEvent, IIntegrationEventHandler<UpdateJobTaskDetailStatusEvent>>(groupNameCopyFile);
+        await eventBus.SubscribeAsync<UpdateReportDateDocumentEvent, IIntegrationEventHandler<UpdateReportDateDocumentEvent>>(groupNameCopyFile);
 
         // re-sign xml from upload side
         string groupNameResign = $"-NoWait";
@@ -64,7 +68,8 @@ public class GeneratorRunOnServiceStartup : IRunOnServiceStartup
 
         // import data
         string groupNameImportData = "-ImportData";
-        // Every import source, whether file, web, spreadsheet or marketplace, shares one group.
+        // Every import source, whether file, web, spreadsheet or marketplace, shares one group,
+        // with the queued generation they lead to.
         await eventBus.SubscribeAsync<ImportDataEvent, IIntegrationEventHandler<ImportDataEvent>>(groupNameImportData);
         await eventBus.SubscribeAsync<ImportWebEvent, IIntegrationEventHandler<ImportWebEvent>>(groupNameImportData);
         await eventBus.SubscribeAsync<ImportExcelEvent, IIntegrationEventHandler<ImportExcelEvent>>(groupNameImportData);
@@ -72,6 +77,7 @@ public class GeneratorRunOnServiceStartup : IRunOnServiceStartup
         await eventBus.SubscribeAsync<ImportFlowAccountEvent, IIntegrationEventHandler<ImportFlowAccountEvent>>(groupNameImportData);
         await eventBus.SubscribeAsync<ImportShopeeEvent, IIntegrationEventHandler<ImportShopeeEvent>>(groupNameImportData);
         await eventBus.SubscribeAsync<ImportLazadaEvent, IIntegrationEventHandler<ImportLazadaEvent>>(groupNameImportData);
+        await eventBus.SubscribeAsync<DocumentGenerateQueueEvent, IIntegrationEventHandler<DocumentGenerateQueueEvent>>(groupNameImportData);
 
         // event consumer
         string groupNameEventConsumer = $"-EventConsumer";

@@ -1,0 +1,82 @@
+using EventBus;
+using EventBus.Abstractions;
+using LazyCache;
+using MediatR;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
+using StackExchange.Redis;
+using valdaRia.Core.Domain.Interfaces;
+using valdaRia.Core.Domain.Models;
+using valdaRia.Core.Generator.AutoMapper;
+using valdaRia.Core.Generator.Interfaces;
+using valdaRia.Domain.Core.Bus;
+using valdaRia.Domain.Core.Interfaces;
+using valdaRia.Domain.Core.Models;
+using valdaRia.Domain.Core.Notifications;
+using valdaRia.Infrastructure.Core.Bus;
+using valdaRia.Infrastructure.Core.Identity;
+
+namespace valdaRia.Infrastructure.Core;
+
+/// <summary>
+/// What the generator module's classes are built from: database, event bus, Redis, caches,
+/// AutoMapper, MediatR, the named HTTP clients, the signed-in user and the settings.
+/// </summary>
+public static class InfrastructureBootStrapper
+{
+    public static IServiceCollection AddValdaRiaInfrastructure(this IServiceCollection services, IConfiguration configuration)
+    {
+        services.AddDbContext<ValdaRiaDbContext>(options => options.UseNpgsql(configuration.GetConnectionString("ValdaRia")));
+
+        services.AddSingleton<IEventBus>(sp => new RabbitMqEventBus(sp.GetRequiredService<IServiceScopeFactory>(),
+            sp.GetRequiredService<ILogger<RabbitMqEventBus>>(), configuration["EventBus:Connection"], configuration["EventBus:ExchangeName"]));
+
+        // Without a reachable Redis the multiplexer stays disconnected and the running numbers
+        // come from the database.
+        services.Configure<RedisSettings>(configuration.GetSection("Redis"));
+        services.AddSingleton<IConnectionMultiplexer>(_ =>
+        {
+            var options = ConfigurationOptions.Parse(configuration["Redis:ConnectionString"] ?? "localhost");
+            options.AbortOnConnectFail = false;
+            return ConnectionMultiplexer.Connect(options);
+        });
+
+        services.AddMemoryCache();
+        services.AddSingleton<IAppCache>(_ => new CachingService());
+        services.AddAutoMapper(cfg => cfg.AddProfiles(GeneratorAutoMapperConfiguration.RegisterMappings()));
+
+        services.AddScoped<IMediator, Mediator>();
+        services.AddScoped<IMediatorHandler, InMemoryBus>();
+        services.AddScoped<IDomainNotificationHandler, DomainNotificationHandler>();
+        services.AddScoped<IUnitOfWork, UnitOfWork>();
+
+        foreach (var client in configuration.GetSection("HttpClients").GetChildren())
+        {
+            services.AddHttpClient(client.Key, c => c.BaseAddress = new Uri(client.Value));
+        }
+
+        services.AddSingleton<ISystemUser>(configuration.GetSection("SystemUser").Get<SystemUser>() ?? new SystemUser());
+        services.Configure<ExcelMappingModel>(configuration.GetSection("ExcelMapping"));
+
+        return services;
+    }
+
+    /// <summary>
+    /// Creates the database from the model, then runs every startup task once (phrases, then the
+    /// event subscriptions).
+    /// </summary>
+    public static async Task StartValdaRiaAsync(this IServiceProvider provider)
+    {
+        using var scope = provider.CreateScope();
+        await scope.ServiceProvider.GetRequiredService<ValdaRiaDbContext>().Database.EnsureCreatedAsync();
+        foreach (var startup in scope.ServiceProvider.GetServices<IRunOnServiceStartup>())
+        {
+            await startup.RunAsync();
+        }
+
+        var logger = scope.ServiceProvider.GetRequiredService<ILogger<IRunOnServiceStartup>>();
+        logger.LogInformation("Phrases loaded: {Loaded}", scope.ServiceProvider.GetRequiredService<ILocalizationService>().GetLocalization() != null);
+    }
+}
