@@ -17,7 +17,7 @@ public class HostFixture : IAsyncLifetime
     public async Task InitializeAsync()
     {
         Directory.SetCurrentDirectory(AppContext.BaseDirectory);
-        var configuration = new ConfigurationBuilder().AddJsonFile("appsettings.json").Build();
+        var configuration = new ConfigurationBuilder().AddJsonFile("appsettings.json").AddEnvironmentVariables().Build();
         var services = new ServiceCollection().AddLogging();
         services.AddValdaRiaInfrastructure(configuration);
         services.ConfigureValdaRiaGeneratorSystem(configuration);

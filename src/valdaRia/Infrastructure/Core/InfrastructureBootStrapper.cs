@@ -52,6 +52,8 @@ public static class InfrastructureBootStrapper
         services.AddScoped<IDomainNotificationHandler, DomainNotificationHandler>();
         services.AddScoped<IUnitOfWork, UnitOfWork>();
 
+        // Repositories and services over ValdaRiaDbContext
+
         foreach (var client in configuration.GetSection("HttpClients").GetChildren())
         {
             services.AddHttpClient(client.Key, c => c.BaseAddress = new Uri(client.Value));
