@@ -9,6 +9,7 @@ command -v pg_ctlcluster >/dev/null || need+=(postgresql)
 command -v redis-server >/dev/null || need+=(redis-server)
 command -v rabbitmq-server >/dev/null || need+=(rabbitmq-server)
 command -v amqp-publish >/dev/null || need+=(amqp-tools)
+command -v 7zz >/dev/null || need+=(7zip)
 if [ ${#need[@]} -gt 0 ]; then
     export DEBIAN_FRONTEND=noninteractive
     apt-get update -qq
@@ -22,7 +23,7 @@ pg_ctlcluster "$pg_version" main start >/dev/null 2>&1 || true
 su postgres -c "psql -qc \"ALTER USER postgres PASSWORD 'postgres'\""
 
 # Redis
-redis-cli ping >/dev/null 2>&1 || redis-server --daemonize yes >/dev/null
+redis-cli ping >/dev/null 2>&1 || redis-server --daemonize yes --dir /tmp >/dev/null
 
 # RabbitMQ (user guest from localhost)
 if ! rabbitmqctl -q status >/dev/null 2>&1; then

@@ -56,7 +56,7 @@ namespace valdaRia.Core.Generator.CommandHandlers
             {
                 return false;
             }
-            var docOneConfig = await configurationRepository.GetById(ConfigType.DocOneConnectionString);
+            var docOneConfig = await configurationRepository.GetById(ConfigType.DocOne);
             var company = await companyRepository.GetByIdAsync<string>(document.CompanyCode);
             // The PDF is looked up under BasePath/temp/yyyyMMdd/PDF using the creation date with
             // the English culture, so dates such as 20240105 stay Gregorian whatever the thread

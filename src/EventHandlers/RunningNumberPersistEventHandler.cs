@@ -13,12 +13,12 @@ namespace valdaRia.Core.Generator.EventHandlers
         public RunningNumberPersistEventHandler(IRunningNumberSettingRepository repo) => _repo = repo;
 
         /// <summary>
-        /// StartAt is passed to the repository unchanged; what it means for the stored end number
-        /// is decided there.
+        /// StartAt is one less than the last number issued; the repository takes the number to
+        /// start at, so the stored end number moves up to the number issued.
         /// </summary>
         public async Task Handle(RunningNumberPersistEvent @event)
         {
-            await _repo.IncrementEndNumberAsync(@event.CompanyCode, @event.DocumentCode, @event.StartAt);
+            await _repo.IncrementEndNumberAsync(@event.CompanyCode, @event.DocumentCode, @event.StartAt + 1);
         }
     }
 }

@@ -46,11 +46,12 @@ namespace valdaRia.Core.Generator.EventHandlers
             {
                 var redisKey = RedisKeys.GetRunningNumberKey(company, item.DocumentCode, item.RunningType);
 
+                // A suffix size of 0 or less pads to 4, as the numbers issued from the database do.
                 var entries = new[]
                 {
                     new HashEntry("prefix", item.Prefix ?? string.Empty),
                     new HashEntry("endNumber", item.EndNumber.ToString()),
-                    new HashEntry("suffixSize", item.SuffixSize.ToString()),
+                    new HashEntry("suffixSize", (item.SuffixSize > 0 ? item.SuffixSize : 4).ToString()),
                     new HashEntry("startNumber", item.StartNumber.ToString()),
                     new HashEntry("isActive", "true"),
                     new HashEntry("runningType", item.RunningType.ToString())

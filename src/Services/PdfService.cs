@@ -98,7 +98,7 @@ public class PdfService : IPdfService
             HttpClient httpClient = httpClientFactory.CreateClient("PdfServiceClient");
             HttpResponseMessage response = await httpClient
                 .PostAsJsonAsync(
-                    "api/pdf/generate-preview",
+                    "api/pdf/generate-pdfa3",
                     new { basePath, dateFolder, templateNo, documentCode, pdfFilename, xmlFilename, filePdf, generatorContext },
                     new System.Text.Json.JsonSerializerOptions
                     {

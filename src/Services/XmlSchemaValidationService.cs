@@ -1,6 +1,7 @@
 using valdaRia.Core.Domain;
 using valdaRia.Core.Generator.Interfaces;
 using valdaRia.Core.Generator.Xml;
+using Microsoft.Extensions.Configuration;
 using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Xsl;
@@ -10,16 +11,18 @@ namespace valdaRia.Core.Generator.Services;
 public class XmlSchemaValidationService : IXmlSchemaValidationService
 {
     private readonly CustomXmlUrlResolver xmlUrlResolver;
-    private static readonly Uri KnownSchemasUri = new("https://schema-host.example/ETAX/XMLSchema/ETDA/data/standard/known.txt");
+    // The schema host is a setting (XmlSchemaValidation:KnownSchemasUri); the outside host is the fallback.
+    private readonly Uri KnownSchemasUri;
     private readonly XsltSettings xsltSettings = new()
     {
         EnableDocumentFunction = true,
         EnableScript = false
     };
 
-    public XmlSchemaValidationService()
+    public XmlSchemaValidationService(IConfiguration configuration)
     {
         this.xmlUrlResolver = new();
+        KnownSchemasUri = new(configuration["XmlSchemaValidation:KnownSchemasUri"] ?? "https://schema-host.example/ETAX/XMLSchema/ETDA/data/standard/known.txt");
     }
 
 
@@ -85,8 +88,9 @@ public class XmlSchemaValidationService : IXmlSchemaValidationService
     {
         try
         {
-            // Find the processing instruction: <?xml-model href="..."?>
-            if (await reader.ReadAsync() && reader.NodeType == XmlNodeType.ProcessingInstruction && reader.Name == "xml-model")
+            // Find the processing instruction: <?xml-model href="..."?>, after the XML declaration if there is one
+            while (await reader.ReadAsync() && reader.NodeType is XmlNodeType.XmlDeclaration or XmlNodeType.Whitespace) { }
+            if (reader.NodeType == XmlNodeType.ProcessingInstruction && reader.Name == "xml-model")
             {
                 var pi = reader.Value;
                 const string hrefPrefix = "href=\"";

@@ -4,4 +4,12 @@
 // answering from the request it got.
 var app = WebApplication.CreateBuilder(args).Build();
 
+app.MapTOneFileRoutes();
+app.MapPdfRoutes();
+app.MapPrintNetRoutes();
+app.MapCoreRoutes();
+app.MapXmlServiceRoutes();
+app.MapDocOneNumberingRoutes();
+app.MapObjectStoreRoutes();
+app.MapSchemaHostRoutes();
 app.Run();

@@ -5,6 +5,7 @@ using MediatR;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Extensions.Logging;
 using StackExchange.Redis;
 using valdaRia.Core.Domain.Interfaces;
@@ -17,6 +18,8 @@ using valdaRia.Domain.Core.Models;
 using valdaRia.Domain.Core.Notifications;
 using valdaRia.Infrastructure.Core.Bus;
 using valdaRia.Infrastructure.Core.Identity;
+using valdaRia.Infrastructure.Core.Services;
+using valdaRia.Infrastructure.Core.Repositories;
 
 namespace valdaRia.Infrastructure.Core;
 
@@ -28,6 +31,7 @@ public static class InfrastructureBootStrapper
 {
     public static IServiceCollection AddValdaRiaInfrastructure(this IServiceCollection services, IConfiguration configuration)
     {
+        services.TryAddSingleton(configuration);
         services.AddDbContext<ValdaRiaDbContext>(options => options.UseNpgsql(configuration.GetConnectionString("ValdaRia")));
 
         services.AddSingleton<IEventBus>(sp => new RabbitMqEventBus(sp.GetRequiredService<IServiceScopeFactory>(),
@@ -53,6 +57,35 @@ public static class InfrastructureBootStrapper
         services.AddScoped<IUnitOfWork, UnitOfWork>();
 
         // Repositories and services over ValdaRiaDbContext
+        services.AddSingleton<Solrabex.ThaiNLP.IThaiNlpService, Solrabex.ThaiNLP.Services.ThaiNlpService>();
+        services.AddScoped<ICustomerRepository, CustomerRepository>();
+        services.AddScoped<IJobTaskRepository, JobTaskRepository>();
+        services.AddScoped<IWebHookActivityRepository, WebHookActivityRepository>();
+        services.AddScoped<IReportV2Service, ReportV2Service>();
+        services.AddScoped<IJobTaskService, JobTaskService>();
+        services.AddScoped<IRequestLogService, RequestLogService>();
+        services.AddScoped<valdaRia.Delivery.Domain.Interfaces.SolrabexCore.ISolrabexCoreService, SolrabexCoreService>();
+        services.AddScoped<valdaRia.Delivery.Domain.IntegrationEventHandlers.WebhookNotificationEventHandler>();
+        services.AddScoped<IConfigurationRepository, ConfigurationRepository>();
+        services.AddScoped<ICloudFlareService, CloudFlareService>();
+        services.AddScoped<IJobTaskDetailService, JobTaskDetailService>();
+        services.AddScoped<valdaRia.Delivery.Domain.Interfaces.IETaxGoToneService, ETaxGoToneService>();
+        services.AddScoped<IRunningNumberSettingRepository, RunningNumberSettingRepository>();
+        services.AddScoped<ICoinService, valdaRia.Infrastructure.Core.Services.CoinService>();
+        services.AddScoped<IProvinceRepository, ProvinceRepository>();
+        services.AddScoped<IDistrictRepository, DistrictRepository>();
+        services.AddScoped<ISubDistrictRepository, SubDistrictRepository>();
+        services.AddScoped<IPostRepository, PostRepository>();
+        services.AddScoped<valdaRia.Core.Domain.Interfaces.V2.IAddressV2Repository, AddressV2Repository>();
+        services.AddScoped<IPdfTemplateRepository, PdfTemplateRepository>();
+        services.AddScoped<IPdfTemplateSettingRepository, PdfTemplateSettingRepository>();
+        services.AddScoped<ITemplateTokenRepository, TemplateTokenRepository>();
+        services.AddScoped<IProductRepository, ProductRepository>();
+        services.AddScoped<ICompanyRepository, CompanyRepository>();
+        services.AddScoped<ICompanyProfileRepository, CompanyProfileRepository>();
+        services.AddScoped<ICompanyProfileService, valdaRia.Infrastructure.Core.Services.CompanyProfileService>();
+        services.AddScoped<IJobTaskDetailRepository, JobTaskDetailRepository>();
+        services.AddScoped<IRequestHandler<valdaRia.Delivery.Domain.Commands.DocOne.ProcessTaskDocOneCommand, bool>, valdaRia.Delivery.Domain.CommandHandlers.ProcessTaskDocOneCommandHandler>();
 
         foreach (var client in configuration.GetSection("HttpClients").GetChildren())
         {

@@ -1,3 +1,5 @@
+using valdaRia.Core.Domain.Models.Enums;
+
 namespace valdaRia.Core.Domain.Constants;
 
 /// <summary>
@@ -5,5 +7,8 @@ namespace valdaRia.Core.Domain.Constants;
 /// </summary>
 public static class ConfigCode
 {
-    public const int DocumentSignCertificateContent = 9;
+    /// <summary>
+    /// The signing setting GeneratorContext reads as ConfigType.DocSignEndpoint: both feed CreateXmlSigner.
+    /// </summary>
+    public const int DocumentSignCertificateContent = (int)ConfigType.DocSignEndpoint;
 }

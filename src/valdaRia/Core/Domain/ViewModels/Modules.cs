@@ -5,5 +5,5 @@ namespace valdaRia.Core.Domain.ViewModels;
 /// </summary>
 public static class Modules
 {
-    public static string Webhook { get; set; }
+    public static string Webhook { get; set; } = "5";
 }

@@ -1,3 +1,5 @@
+#nullable disable
+
 using valdaRia.Domain.Core.Enums;
 
 namespace valdaRia.Domain.Core.Models;

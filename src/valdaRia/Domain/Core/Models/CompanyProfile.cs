@@ -1,3 +1,5 @@
+#nullable disable
+
 namespace valdaRia.Domain.Core.Models;
 
 public class CompanyProfile
@@ -21,4 +23,5 @@ public class CompanyProfile
     public Guid? TenantId { get; set; }
     public bool? IsSendSms { get; set; }
     public bool? IsSendPdfPassword { get; set; }
+    public string LogoFileName { get; set; }
 }

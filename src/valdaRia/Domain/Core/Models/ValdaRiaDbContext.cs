@@ -10,10 +10,56 @@ public class ValdaRiaDbContext : DbContext
 
     public DbSet<KeyPair> KeyPairs { get; set; }
     public DbSet<PrintNetParameter> PrintNetParameters { get; set; }
+    public DbSet<Configuration> Configurations { get; set; }
+    public DbSet<RunningNumberSetting> RunningNumberSettings { get; set; }
+    public DbSet<TemplateToken> TemplateTokens { get; set; }
+    public DbSet<Product> Products { get; set; }
+    public DbSet<Company> Companies { get; set; }
+    public DbSet<CompanyProfile> CompanyProfiles { get; set; }
+    public DbSet<JobTaskDetail> JobTaskDetails { get; set; }
+    public DbSet<JobTask> JobTasks { get; set; }
+    public DbSet<Customer> Customers { get; set; }
+    public DbSet<WebHookActivity> WebHookActivities { get; set; }
+    public DbSet<RequestLog> RequestLogs { get; set; }
+    public DbSet<valdaRia.Delivery.Domain.Models.TOne.DocOneFile> DocOneFiles { get; set; }
+    public DbSet<Province> Provinces { get; set; }
+    public DbSet<District> Districts { get; set; }
+    public DbSet<SubDistrict> SubDistricts { get; set; }
+    public DbSet<Post> Posts { get; set; }
+    public DbSet<PdfTemplate> PdfTemplates { get; set; }
+    public DbSet<PdfTemplateContent> PdfTemplateContents { get; set; }
+    public DbSet<PdfTemplateSetting> PdfTemplateSettings { get; set; }
 
     protected override void OnModelCreating(ModelBuilder modelBuilder)
     {
         // PrintNetParameters are looked up by their workflow path.
         modelBuilder.Entity<PrintNetParameter>().HasKey(p => p.WorkflowPath);
+        modelBuilder.Entity<Province>().HasKey(p => p.ProvinceCode);
+        modelBuilder.Entity<District>().HasKey(d => d.DistrictCode);
+        modelBuilder.Entity<District>().HasOne(d => d.ProvinceCodeNavigation).WithMany().HasForeignKey(d => d.ProvinceCode);
+        modelBuilder.Entity<SubDistrict>().HasKey(s => s.SubDistrictCode);
+        modelBuilder.Entity<SubDistrict>().HasOne(s => s.DistrictCodeNavigation).WithMany().HasForeignKey(s => s.DistrictCode);
+        modelBuilder.Entity<Post>().HasKey(p => new { p.SubDistrictCode, p.PostCode });
+        modelBuilder.Entity<Post>().HasOne(p => p.SubDistrictCodeNavigation).WithMany().HasForeignKey(p => p.SubDistrictCode);
+        // DocOne date cycles are Thai wall-clock dates.
+        modelBuilder.Entity<valdaRia.Delivery.Domain.Models.TOne.DocOneFile>().Property(d => d.DateCycle).HasColumnType("timestamp without time zone");
+        modelBuilder.Entity<TemplateToken>().HasKey(t => t.Token);
+        modelBuilder.Entity<Product>().HasKey(p => new { p.CompanyCode, p.ProductCode, p.TemplateNo });
+        modelBuilder.Entity<Company>().HasKey(c => c.CompanyCode);
+        modelBuilder.Entity<JobTaskDetail>().HasKey(d => new { d.EtaxNo, d.DocumentNo });
+        // Job task detail dates are Thai wall-clock times.
+        modelBuilder.Entity<JobTaskDetail>().Property(d => d.DateDocument).HasColumnType("timestamp without time zone");
+        modelBuilder.Entity<JobTaskDetail>().Property(d => d.DateCreated).HasColumnType("timestamp without time zone");
+        modelBuilder.Entity<JobTaskDetail>().Property(d => d.DateCompleted).HasColumnType("timestamp without time zone");
+        // Job task and webhook activity dates are Thai wall-clock times.
+        modelBuilder.Entity<JobTask>().Property(j => j.DateCreated).HasColumnType("timestamp without time zone");
+        modelBuilder.Entity<JobTask>().Property(j => j.DateReport).HasColumnType("timestamp without time zone");
+        modelBuilder.Entity<WebHookActivity>().Property(w => w.DateCreated).HasColumnType("timestamp without time zone");
+        modelBuilder.Entity<Customer>().HasKey(c => new { c.TaxId, c.CompanyCode });
+        modelBuilder.Entity<JobTaskDetail>().OwnsMany(d => d.JobTaskDetailItems, i =>
+        {
+            i.WithOwner().HasForeignKey("EtaxNo", "DocumentNo");
+            i.HasKey("EtaxNo", "DocumentNo", "LineId");
+        });
     }
 }

@@ -6,7 +6,6 @@ namespace valdaRia.Core.Domain.Models.Enums;
 public enum ConfigType
 {
     DocOne = 1,
-    DocOneConnectionString = 2,
     DocSignEndpoint = 3,
     DocSignPdfTimestampServer = 4,
     BatchSizeWorker = 5,

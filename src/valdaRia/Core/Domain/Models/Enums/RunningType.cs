@@ -5,4 +5,8 @@ namespace valdaRia.Core.Domain.Models.Enums;
 /// </summary>
 public enum RunningType
 {
+    /// <summary>
+    /// One sequence that runs on, never reset.
+    /// </summary>
+    Continuous = 1
 }

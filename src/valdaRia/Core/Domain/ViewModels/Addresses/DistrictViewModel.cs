@@ -5,4 +5,8 @@ namespace valdaRia.Core.Domain.ViewModels.Addresses;
 /// </summary>
 public class DistrictViewModel
 {
+    public string DistrictCode { get; set; }
+    public string DistrictName { get; set; }
+    public string DistrictNameEn { get; set; }
+    public string ProvinceCode { get; set; }
 }

@@ -5,4 +5,6 @@ namespace valdaRia.Core.Domain.ViewModels.Addresses;
 /// </summary>
 public class PostViewModel
 {
+    public string PostCode { get; set; }
+    public string SubDistrictCode { get; set; }
 }

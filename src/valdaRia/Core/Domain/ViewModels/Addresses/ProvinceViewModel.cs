@@ -5,4 +5,7 @@ namespace valdaRia.Core.Domain.ViewModels.Addresses;
 /// </summary>
 public class ProvinceViewModel
 {
+    public string ProvinceCode { get; set; }
+    public string ProvinceName { get; set; }
+    public string ProvinceNameEn { get; set; }
 }

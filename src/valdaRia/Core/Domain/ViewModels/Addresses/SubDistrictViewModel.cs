@@ -5,4 +5,8 @@ namespace valdaRia.Core.Domain.ViewModels.Addresses;
 /// </summary>
 public class SubDistrictViewModel
 {
+    public string SubDistrictCode { get; set; }
+    public string SubDistrictName { get; set; }
+    public string SubDistrictNameEn { get; set; }
+    public string DistrictCode { get; set; }
 }

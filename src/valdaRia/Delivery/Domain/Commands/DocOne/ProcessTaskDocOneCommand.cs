@@ -4,7 +4,7 @@ using valdaRia.Domain.Core.Commands;
 namespace valdaRia.Delivery.Domain.Commands.DocOne;
 
 /// <summary>
-/// Registers one archived file with DocOne; its handler lives in the delivery service.
+/// Registers one archived file with DocOne (ProcessTaskDocOneCommandHandler records it).
 /// </summary>
 public class ProcessTaskDocOneCommand : Command
 {

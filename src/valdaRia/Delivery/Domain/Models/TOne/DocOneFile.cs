@@ -2,6 +2,7 @@ namespace valdaRia.Delivery.Domain.Models.TOne;
 
 public class DocOneFile
 {
+    public long Id { get; set; }
     public int DocId { get; set; }
     public string CustomerCode { get; set; }
     public string ProductCode { get; set; }
