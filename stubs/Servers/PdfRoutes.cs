@@ -29,7 +29,7 @@ public static class PdfRoutes
     }
 
     /// <summary>One line per document of the import; a document without a number is refused.</summary>
-    private static IResult Render(string title, JsonObject body)
+    internal static IResult Render(string title, JsonObject body)
     {
         var lines = new List<string> { title };
         foreach (var delivery in Values(body["dataImport"]?["DeliveryModels"]))

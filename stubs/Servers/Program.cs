@@ -12,4 +12,5 @@ app.MapXmlServiceRoutes();
 app.MapDocOneNumberingRoutes();
 app.MapObjectStoreRoutes();
 app.MapSchemaHostRoutes();
+app.MapGeneratorRoutes();
 app.Run();

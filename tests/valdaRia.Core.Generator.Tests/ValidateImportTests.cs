@@ -17,7 +17,7 @@ public class ValidateImportTests(HostFixture host)
     private const string SellerTaxIdRequired = "Deliverys[1].Document[0].Header.SellerTradeParty.TaxId is required.";
 
     /// <summary>Seeds a company with one profile, product and template token; returns the token, tax id and company code.</summary>
-    private async Task<(string Token, string TaxId, string CompanyCode)> SeedAsync()
+    internal async Task<(string Token, string TaxId, string CompanyCode)> SeedAsync()
     {
         var code = $"C{Guid.NewGuid():N}"[..7];
         var taxId = string.Concat(Guid.NewGuid().ToByteArray().Take(13).Select(b => (char)('1' + b % 9)));
@@ -33,7 +33,7 @@ public class ValidateImportTests(HostFixture host)
         return (token, taxId, code);
     }
 
-    private static JObject Document(string token, string sellerTaxId, string id) => JsonConvert.DeserializeObject<JObject>($$"""
+    internal static JObject Document(string token, string sellerTaxId, string id) => JsonConvert.DeserializeObject<JObject>($$"""
         {
           "DeliveryInfo": { "TemplateToken": "{{token}}" },
           "Documents": [{
