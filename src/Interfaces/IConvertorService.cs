@@ -31,6 +31,7 @@ namespace valdaRia.Core.Generator.Interfaces
         /// here.
         /// </summary>
         Task<DataImportModel> ConvertStandardModelFromXlsx(IFormFile xlsx,string companyCode);
+        Task<DataImportModel> ConvertExcelFileAsync(string companyCode, IFormFile xlsx);
         Task<PdfGenModel> ConvertToPdf(Document data, string languageType);
         Task<byte[]> ConvertCsv(DataImportModel rawData);
         /// <summary>

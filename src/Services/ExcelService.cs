@@ -52,7 +52,7 @@ namespace valdaRia.Core.Generator.Services
                     .Submit();
 
                 var model = await convertorService
-                    .ConvertStandardModelFromXlsx(file, companyCode);
+                    .ConvertExcelFileAsync(companyCode, file);
 
                 // A null model means the workbook could not be parsed into the expected template.
                 if (model == null)

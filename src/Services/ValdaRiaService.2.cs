@@ -175,7 +175,7 @@ namespace valdaRia.Core.Generator.Services
             else
             {
                 var jobTask = await jobTaskService.GetTaskById(batchId);
-                var jobStatus = jobTask.JobStatus;
+                var jobStatus = jobTask?.JobStatus;
 
                 // Any status not listed, including ones added to the enum later, is reported as
                 // not found.

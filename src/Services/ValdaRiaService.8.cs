@@ -403,7 +403,7 @@ public partial class ValdaRiaService : IETaxGoService
                             document.Header.ExchangedDocument.CreationDateTime = subJob.DateCreated.ToString("yyyy-MM-ddTHH:mm:ss");
                         }
                         var result = await generatorService.ReGenerate(typeSimple, false);
-                        listErrorMessages.Add(response.ErrorMessage ?? "");
+                        listErrorMessages.Add(result.ErrorMessage ?? "");
                     }
 
                 }

@@ -34,7 +34,7 @@ public class GeneratorContextSignXmlTests(HostFixture host)
         var db = scope.ServiceProvider.GetRequiredService<ValdaRiaDbContext>();
         var company = new Company { CompanyCode = code, GuId = Guid.NewGuid(), Hsmslot = 2, OutputPath = Path.GetTempPath(), IsDocOne = isDocOne, CustomerCode = "CUST" };
         db.Companies.Add(company);
-        db.CompanyProfiles.Add(new CompanyProfile { CompanyCode = code + "01", TaxId = "0105551234567", BranchNo = "00000", TenantId = company.GuId });
+        db.CompanyProfiles.Add(new CompanyProfile { CompanyCode = code + "01", CompanyName = code, TaxId = "0105551234567", BranchNo = code[^5..], TenantId = company.GuId });
         db.Products.Add(new Product { CompanyCode = code, ProductCode = "P1", TemplateNo = "T1", WorkingFlag = (int)(Workings.ApplyDigitalSignature | Workings.ProcessJobTask) });
         db.TemplateTokens.Add(new TemplateToken { Token = code, CompanyCode = code, ProductCode = "P1", TemplateNo = "T1" });
         db.JobTasks.Add(new JobTask { EtaxNo = code, CompanyCode = code, ProductCode = "P1", CountFile = 1, DateCreated = new DateTime(2026, 1, 1) });

@@ -140,7 +140,7 @@ public class PdfSideTests(HostFixture host)
         var code = await SeedAddressAsync(scope.ServiceProvider);
         var profile = await SeedLogoAsync(scope.ServiceProvider, 80, 40);
         var db = scope.ServiceProvider.GetRequiredService<ValdaRiaDbContext>();
-        db.CompanyProfiles.Add(new CompanyProfile { CompanyCode = profile.CompanyCode, TaxId = profile.TaxId, BranchNo = "00000", TenantId = profile.TenantId, LogoFileName = profile.LogoFileName });
+        db.CompanyProfiles.Add(new CompanyProfile { CompanyCode = profile.CompanyCode, CompanyName = profile.CompanyCode, TaxId = profile.TaxId, BranchNo = "00000", TenantId = profile.TenantId, LogoFileName = profile.LogoFileName });
         await db.SaveChangesAsync();
         var party = new { Sub = $"S{code}", District = $"D{code}", Province = $"P{code}" };
         var document = new Document

@@ -57,6 +57,13 @@ public static class InfrastructureBootStrapper
         services.AddScoped<IUnitOfWork, UnitOfWork>();
 
         // Repositories and services over ValdaRiaDbContext
+        services.AddScoped<ID365IntegrationScenarioRepository, D365IntegrationScenarioRepository>();
+        services.AddScoped<IJobTaskDetailV2Repository, JobTaskDetailV2Repository>();
+        services.AddScoped<ID365IntegrationScenarioService, D365IntegrationScenarioService>();
+        services.AddScoped<IFlowAccountIntegrationService, FlowAccountIntegrationService>();
+        services.AddScoped<IShopeeService, ShopeeService>();
+        services.AddScoped<ILazadaService, LazadaService>();
+        services.AddScoped<IFileImportHistoryRepository, FileImportHistoryRepository>();
         services.AddSingleton<Solrabex.ThaiNLP.IThaiNlpService, Solrabex.ThaiNLP.Services.ThaiNlpService>();
         services.AddScoped<ICustomerRepository, CustomerRepository>();
         services.AddScoped<IJobTaskRepository, JobTaskRepository>();

@@ -1,6 +1,9 @@
+using System.Text.Json.Serialization;
+
 namespace valdaRia.Core.Domain.Models;
 
 public class AccessTokenResult
 {
+    [JsonPropertyName("access_token")]
     public string AccessToken { get; set; }
 }

@@ -29,6 +29,11 @@ public class ValdaRiaDbContext : DbContext
     public DbSet<PdfTemplate> PdfTemplates { get; set; }
     public DbSet<PdfTemplateContent> PdfTemplateContents { get; set; }
     public DbSet<PdfTemplateSetting> PdfTemplateSettings { get; set; }
+    public DbSet<D365IntegrationScenario> D365IntegrationScenarios { get; set; }
+    public DbSet<FlowAccountIntegrationSetting> FlowAccountIntegrationSettings { get; set; }
+    public DbSet<ShopeeIntegrationSetting> ShopeeIntegrationSettings { get; set; }
+    public DbSet<LazadaIntegrationSetting> LazadaIntegrationSettings { get; set; }
+    public DbSet<valdaRia.Core.Domain.Models.FileImportHistory> FileImportHistories { get; set; }
 
     protected override void OnModelCreating(ModelBuilder modelBuilder)
     {
@@ -56,6 +61,12 @@ public class ValdaRiaDbContext : DbContext
         modelBuilder.Entity<JobTask>().Property(j => j.DateReport).HasColumnType("timestamp without time zone");
         modelBuilder.Entity<WebHookActivity>().Property(w => w.DateCreated).HasColumnType("timestamp without time zone");
         modelBuilder.Entity<Customer>().HasKey(c => new { c.TaxId, c.CompanyCode });
+        modelBuilder.Entity<D365IntegrationScenario>().HasKey(s => s.SubscriptionId);
+        modelBuilder.Entity<FlowAccountIntegrationSetting>().HasKey(s => s.CompanyProfileCode);
+        modelBuilder.Entity<ShopeeIntegrationSetting>().HasKey(s => s.ShopId);
+        modelBuilder.Entity<ShopeeIntegrationSetting>().Property(s => s.ShopId).ValueGeneratedNever();
+        modelBuilder.Entity<LazadaIntegrationSetting>().HasKey(s => s.SellerId);
+        modelBuilder.Entity<valdaRia.Core.Domain.Models.FileImportHistory>().HasKey(h => h.FileName);
         modelBuilder.Entity<JobTaskDetail>().OwnsMany(d => d.JobTaskDetailItems, i =>
         {
             i.WithOwner().HasForeignKey("EtaxNo", "DocumentNo");

@@ -1,7 +1,10 @@
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
 using valdaRia.Core.Domain.Interfaces;
 using valdaRia.Core.Domain.Models.Enums;
 using valdaRia.Core.Domain.ViewModels;
+using valdaRia.Core.Generator.Interfaces;
+using valdaRia.Core.Generator.Services;
 using valdaRia.Domain.Core.Dtos;
 using valdaRia.Domain.Core.Interfaces;
 using valdaRia.Domain.Core.Models;
@@ -9,7 +12,7 @@ using ZonedDateTime;
 
 namespace valdaRia.Infrastructure.Core.Services;
 
-public class JobTaskService(ValdaRiaDbContext context, ITemplateTokenRepository templateTokenRepository, ISystemUser systemUser) : IJobTaskService
+public class JobTaskService(ValdaRiaDbContext context, ITemplateTokenRepository templateTokenRepository, ISystemUser systemUser, IServiceScopeFactory scopeFactory) : IJobTaskService
 {
     /// <summary>One job task for the batch, owned by the company and product of the batch's template token.</summary>
     public async Task AddTask(List<SendDataRequestModel> datas, string eTaxNo)
@@ -27,10 +30,20 @@ public class JobTaskService(ValdaRiaDbContext context, ITemplateTokenRepository 
         await context.SaveChangesAsync();
     }
 
-    /// <summary>Puts the signed-in company's job tasks back to the first waiting step.</summary>
-    public Task AddTaskReGenerate(ReGenerateDocumentDto dto) =>
-        context.JobTasks.Where(j => j.CompanyCode == systemUser.CompanyCode)
+    /// <summary>
+    /// Puts the signed-in company's job tasks back to the first waiting step and runs their
+    /// regeneration (ValdaRiaService.ReGenerateService) in the background, in its own scope.
+    /// </summary>
+    public async Task AddTaskReGenerate(ReGenerateDocumentDto dto)
+    {
+        await context.JobTasks.Where(j => j.CompanyCode == systemUser.CompanyCode)
             .ExecuteUpdateAsync(s => s.SetProperty(j => j.JobStatus, JobStatus.WaitingJsonSchemaValidation).SetProperty(j => j.ErrorMessage, (string)null));
+        _ = Task.Run(async () =>
+        {
+            using var scope = scopeFactory.CreateScope();
+            await ((ValdaRiaService)scope.ServiceProvider.GetRequiredService<IETaxGoService>()).ReGenerateService(dto);
+        });
+    }
 
     public Task<JobTask> GetTaskById(string id) => context.JobTasks.FirstOrDefaultAsync(j => j.EtaxNo == id);
 
