@@ -57,7 +57,7 @@ public static class PdfRoutes
     }
 
     /// <summary>A list as the caller's ReferenceHandler.Preserve writes it ({"$values": [...]}) or plain.</summary>
-    private static IEnumerable<JsonNode?> Values(JsonNode? node) => (node is JsonObject o ? o["$values"] : node) as JsonArray ?? [];
+    internal static IEnumerable<JsonNode?> Values(JsonNode? node) => (node is JsonObject o ? o["$values"] : node) as JsonArray ?? [];
 }
 
 /// <summary>A minimal one-page PDF with one line of Helvetica text per given line (non-ASCII shown as '?').</summary>

@@ -20,7 +20,7 @@ public static class XmlServiceRoutes
     private static IResult Generate(JsonNode? dataImport, string? xmlFile)
     {
         // The client sends with ReferenceHandler.Preserve: lists come as { "$id", "$values" }.
-        var documents = Values(dataImport?["DeliveryModels"]).SelectMany(d => Values(d?["Documents"])).ToList();
+        var documents = PdfRoutes.Values(dataImport?["DeliveryModels"]).SelectMany(d => PdfRoutes.Values(d?["Documents"])).ToList();
         if (documents.Count == 0)
         {
             return Result("DataImport has no documents.");
@@ -43,7 +43,6 @@ public static class XmlServiceRoutes
         return Result(missing.Count == 0 ? null : string.Join(" ", missing));
     }
 
-    private static IEnumerable<JsonNode?> Values(JsonNode? list) => (list?["$values"] ?? list) as JsonArray ?? [];
 
     private static IResult Result(string? error) => Results.Ok(new { IsSuccess = error == null, ErrorMessage = error, WarningMessage = (string?)null, StatusCode = 200 });
 }

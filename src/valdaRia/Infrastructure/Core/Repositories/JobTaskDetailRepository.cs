@@ -41,18 +41,14 @@ public class JobTaskDetailRepository(ValdaRiaDbContext db) : IJobTaskDetailRepos
     public async Task<List<string>> IsExistDocumentNoByTypeAsync(string companyCode, DeliveryModel deliveryModel)
     {
         var documents = deliveryModel.Documents.Select(d => d.Header.ExchangedDocument).ToList();
-        var numbers = documents.Select(d => d.Id).ToList();
-        var existing = await db.JobTaskDetails.Where(d => d.CompanyCode == companyCode && numbers.Contains(d.DocumentNo))
-            .Select(d => new { d.DocumentNo, d.DocumentType }).ToListAsync();
-        return documents.Where(d => existing.Any(e => e.DocumentNo == d.Id && e.DocumentType == d.TypeCode)).Select(d => d.Id).Distinct().ToList();
+        var stored = await StoredDocumentsAsync(db, companyCode, documents.Select(d => d.Id).ToList());
+        return documents.Where(d => stored.Contains((d.Id, d.TypeCode))).Select(d => d.Id).Distinct().ToList();
     }
 
     public async Task<List<JobTaskManualDuplicate>> IsExistDocumentNoByTypeAsync(JobTaskManualDto task)
     {
-        var numbers = task.JobTaskDetails.Select(d => d.DocumentNo).ToList();
-        var existing = await db.JobTaskDetails.Where(d => d.CompanyCode == task.CompanyCode && numbers.Contains(d.DocumentNo))
-            .Select(d => new { d.DocumentNo, d.DocumentType }).ToListAsync();
-        return task.JobTaskDetails.Where(d => existing.Any(e => e.DocumentNo == d.DocumentNo && e.DocumentType == d.DocumentType))
+        var stored = await StoredDocumentsAsync(db, task.CompanyCode, task.JobTaskDetails.Select(d => d.DocumentNo).ToList());
+        return task.JobTaskDetails.Where(d => stored.Contains((d.DocumentNo, d.DocumentType)))
             .Select(d => new JobTaskManualDuplicate
             {
                 DuplicateType = JobTaskManualDuplicateType.DocumentNo,
@@ -61,6 +57,11 @@ public class JobTaskDetailRepository(ValdaRiaDbContext db) : IJobTaskDetailRepos
                 DocumentType = d.DocumentType
             }).ToList();
     }
+
+    /// <summary>Number and type of the company's stored documents among these numbers.</summary>
+    internal static async Task<HashSet<(string, string)>> StoredDocumentsAsync(ValdaRiaDbContext db, string companyCode, List<string> numbers) =>
+        (await db.JobTaskDetails.Where(d => d.CompanyCode == companyCode && numbers.Contains(d.DocumentNo))
+            .Select(d => new { d.DocumentNo, d.DocumentType }).ToListAsync()).Select(d => (d.DocumentNo, d.DocumentType)).ToHashSet();
 
     /// <summary>
     /// A job task detail keeps no template number, so documents are matched on company, product

@@ -14,11 +14,10 @@ public class JobTaskDetailV2Repository(ValdaRiaDbContext db) : IJobTaskDetailV2R
     public async Task<DataImportModel> RemoveExistedDocument(string companyCode, DataImportModel model)
     {
         var numbers = model.DeliveryModels.SelectMany(d => d.Documents).Select(d => d.Header.ExchangedDocument.Id).ToList();
-        var existing = await db.JobTaskDetails.Where(d => d.CompanyCode == companyCode && numbers.Contains(d.DocumentNo))
-            .Select(d => new { d.DocumentNo, d.DocumentType }).ToListAsync();
+        var stored = await JobTaskDetailRepository.StoredDocumentsAsync(db, companyCode, numbers);
         foreach (var delivery in model.DeliveryModels)
         {
-            delivery.Documents.RemoveAll(d => existing.Any(e => e.DocumentNo == d.Header.ExchangedDocument.Id && e.DocumentType == d.Header.ExchangedDocument.TypeCode));
+            delivery.Documents.RemoveAll(d => stored.Contains((d.Header.ExchangedDocument.Id, d.Header.ExchangedDocument.TypeCode)));
         }
 
         model.DeliveryModels.RemoveAll(d => d.Documents.Count == 0);

@@ -17,22 +17,7 @@ public class LazadaService(ValdaRiaDbContext db, IHttpClientFactory httpClientFa
     public async Task<IntegrationSettingViewModel> GetLazadaIntegrationSettingAsync(string sellerId)
     {
         var setting = await db.LazadaIntegrationSettings.AsNoTracking().FirstOrDefaultAsync(s => s.SellerId == sellerId);
-        return setting == null ? null : new IntegrationSettingViewModel
-        {
-            IsActive = setting.IsActive,
-            IntegrationDetailSettings =
-            [
-                new IntegrationDetailSettingDto
-                {
-                    IsActive = setting.IsActive,
-                    PlatFormSetting = new PlatformSettingViewModel
-                    {
-                        AccessToken = setting.AccessToken,
-                        EtaxInvoiceRequestSetting = new EtaxInvoiceRequestSetting { CompanyProfileId = int.Parse(setting.CompanyProfileId), DocumentCode = setting.DocumentType }
-                    }
-                }
-            ]
-        };
+        return setting == null ? null : ShopeeService.ToViewModel(setting.IsActive, setting.CompanyProfileId, setting.DocumentType, new PlatformSettingViewModel { AccessToken = setting.AccessToken });
     }
 
     public Task<LazadaOrder> GetOrder(string tradeOrderId, string sellerId, string accessToken) =>

@@ -17,21 +17,17 @@ public class ShopeeService(ValdaRiaDbContext db, IHttpClientFactory httpClientFa
     public async Task<IntegrationSettingViewModel> GetShopeeIntegrationSettingAsync(long shopId)
     {
         var setting = await db.ShopeeIntegrationSettings.AsNoTracking().FirstOrDefaultAsync(s => s.ShopId == shopId);
-        return setting == null ? null : new IntegrationSettingViewModel
+        return setting == null ? null : ToViewModel(setting.IsActive, setting.CompanyProfileId, setting.DocumentType, new PlatformSettingViewModel { ShopAccessToken = setting.ShopAccessToken });
+    }
+
+    /// <summary>A platform's stored setting as the consumers read it: one detail setting holding the platform's own.</summary>
+    internal static IntegrationSettingViewModel ToViewModel(bool isActive, string companyProfileId, string documentType, PlatformSettingViewModel platformSetting)
+    {
+        platformSetting.EtaxInvoiceRequestSetting = new EtaxInvoiceRequestSetting { CompanyProfileId = int.Parse(companyProfileId), DocumentCode = documentType };
+        return new IntegrationSettingViewModel
         {
-            IsActive = setting.IsActive,
-            IntegrationDetailSettings =
-            [
-                new IntegrationDetailSettingDto
-                {
-                    IsActive = setting.IsActive,
-                    PlatFormSetting = new PlatformSettingViewModel
-                    {
-                        ShopAccessToken = setting.ShopAccessToken,
-                        EtaxInvoiceRequestSetting = new EtaxInvoiceRequestSetting { CompanyProfileId = int.Parse(setting.CompanyProfileId), DocumentCode = setting.DocumentType }
-                    }
-                }
-            ]
+            IsActive = isActive,
+            IntegrationDetailSettings = [new IntegrationDetailSettingDto { IsActive = isActive, PlatFormSetting = platformSetting }]
         };
     }
 
