@@ -1,5 +1,6 @@
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 using valdaRia.Core.Generator.Configurations.DependencyInjection;
 using valdaRia.Infrastructure.Core;
 using Xunit;
@@ -18,7 +19,7 @@ public class HostFixture : IAsyncLifetime
     {
         Directory.SetCurrentDirectory(AppContext.BaseDirectory);
         var configuration = new ConfigurationBuilder().AddJsonFile("appsettings.json").AddEnvironmentVariables().Build();
-        var services = new ServiceCollection().AddLogging();
+        var services = new ServiceCollection().AddLogging(logging => logging.AddProvider(HostLog.Provider));
         services.AddValdaRiaInfrastructure(configuration);
         services.ConfigureValdaRiaGeneratorSystem(configuration);
         Services = services.BuildServiceProvider();

@@ -1,7 +1,6 @@
 using System.Text;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.Logging;
 using Newtonsoft.Json.Linq;
 using valdaRia.Core.Domain.ViewModels;
 using valdaRia.Core.Generator.Interfaces;
@@ -17,20 +16,9 @@ namespace valdaRia.Core.Generator.Tests;
 
 /// <summary>Preview, status, replay and regeneration calls of IETaxGoService, and the generator/PDFME routes they reach.</summary>
 [Collection("host")]
-public class PreviewStatusRegenerateTests
+public class PreviewStatusRegenerateTests(HostFixture host)
 {
     private const string Unknown = "00000000-0000-0000-0000-000000000000";
-    private readonly HostFixture host;
-
-    public PreviewStatusRegenerateTests(HostFixture host)
-    {
-        this.host = host;
-        if (!HostLog.Added)
-        {
-            host.Services.GetRequiredService<ILoggerFactory>().AddProvider(HostLog.Provider);
-            HostLog.Added = true;
-        }
-    }
 
     /// <summary>One delivery of a seeded company holding the given documents.</summary>
     private async Task<(JObject Delivery, string Token, string Code)> DeliveryAsync(params string[] ids)

@@ -16,20 +16,9 @@ using Xunit;
 namespace valdaRia.Core.Generator.Tests;
 
 [Collection("host")]
-public class SendImportTests
+public class SendImportTests(HostFixture host)
 {
     private const string Unpaid = "Insufficient transaction balance";
-    private readonly HostFixture host;
-
-    public SendImportTests(HostFixture host)
-    {
-        this.host = host;
-        if (!HostLog.Added)
-        {
-            host.Services.GetRequiredService<ILoggerFactory>().AddProvider(HostLog.Provider);
-            HostLog.Added = true;
-        }
-    }
 
     /// <summary>A seeded company writing to its own output folder; returns its token, tax id, code and today's folder.</summary>
     private async Task<(string Token, string TaxId, string Code, string Today)> SeedAsync()
@@ -190,7 +179,6 @@ internal sealed class HostLog : ILoggerProvider, ILogger
 {
     public static readonly HostLog Provider = new();
     public static readonly ConcurrentQueue<string> Lines = new();
-    public static bool Added;
     public ILogger CreateLogger(string categoryName) => this;
     public IDisposable? BeginScope<TState>(TState state) where TState : notnull => null;
     public bool IsEnabled(LogLevel logLevel) => true;
