@@ -72,7 +72,7 @@ public class PreviewStatusRegenerateTests(HostFixture host)
             var profile = await db.CompanyProfiles.SingleAsync(p => p.CompanyCode == code + "0001");
             db.PdfTemplates.Add(new PdfTemplate { PdfTemplateId = id, CompanyCode = code, TemplateName = "Custom", IsActive = true });
             db.PdfTemplateContents.Add(new PdfTemplateContent { PdfTemplateId = id, LanguageCode = "th", IsActive = true, RawContent = """{"schemas":[]}""" });
-            db.PdfTemplateSettings.Add(new PdfTemplateSetting { TemplateId = id, CompanyCode = code, CompanyProfileId = profile.CompanyProfileId, DocumentCode = "388", DateCreated = DateTime.UtcNow });
+            db.PdfTemplateSettings.Add(new PdfTemplateSetting { TemplateId = id, CompanyCode = code, CompanyProfileId = profile.CompanyProfileId, DocumentCode = "388", DateCreated = ZonedDateTime.ZonedDateTimeHelper.Now });
             await db.SaveChangesAsync();
         }
 

@@ -24,7 +24,7 @@ public class RunningNumberTests(HostFixture host)
         db.Products.Add(new Product { CompanyCode = company, ProductCode = "P1", TemplateNo = "1", CompanyProfileCode = company + "0001" });
         db.TemplateTokens.Add(new TemplateToken { Token = token, CompanyCode = company, ProductCode = "P1", TemplateNo = "1" });
         db.RunningNumberSettings.Add(new RunningNumberSetting { CompanyCode = company + "0001", DocumentCode = "388", RunningType = 1, Prefix = "INV",
-            SuffixSize = 4, StartNumber = 1, IsActive = true, DateCreated = DateTime.UtcNow });
+            SuffixSize = 4, StartNumber = 1, IsActive = true, DateCreated = ZonedDateTime.ZonedDateTimeHelper.Now });
         await db.SaveChangesAsync();
         return (company, company + "0001", token);
     }

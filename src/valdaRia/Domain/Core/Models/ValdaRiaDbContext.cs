@@ -35,6 +35,13 @@ public class ValdaRiaDbContext : DbContext
     public DbSet<LazadaIntegrationSetting> LazadaIntegrationSettings { get; set; }
     public DbSet<valdaRia.Core.Domain.Models.FileImportHistory> FileImportHistories { get; set; }
 
+    // Dates are Thai wall-clock times (ZonedDateTimeHelper.Now), kept without a time zone.
+    protected override void ConfigureConventions(ModelConfigurationBuilder configurationBuilder)
+    {
+        configurationBuilder.Properties<DateTime>().HaveColumnType("timestamp without time zone");
+        configurationBuilder.Properties<DateTime?>().HaveColumnType("timestamp without time zone");
+    }
+
     protected override void OnModelCreating(ModelBuilder modelBuilder)
     {
         // PrintNetParameters are looked up by their workflow path.
@@ -46,20 +53,10 @@ public class ValdaRiaDbContext : DbContext
         modelBuilder.Entity<SubDistrict>().HasOne(s => s.DistrictCodeNavigation).WithMany().HasForeignKey(s => s.DistrictCode);
         modelBuilder.Entity<Post>().HasKey(p => new { p.SubDistrictCode, p.PostCode });
         modelBuilder.Entity<Post>().HasOne(p => p.SubDistrictCodeNavigation).WithMany().HasForeignKey(p => p.SubDistrictCode);
-        // DocOne date cycles are Thai wall-clock dates.
-        modelBuilder.Entity<valdaRia.Delivery.Domain.Models.TOne.DocOneFile>().Property(d => d.DateCycle).HasColumnType("timestamp without time zone");
         modelBuilder.Entity<TemplateToken>().HasKey(t => t.Token);
         modelBuilder.Entity<Product>().HasKey(p => new { p.CompanyCode, p.ProductCode, p.TemplateNo });
         modelBuilder.Entity<Company>().HasKey(c => c.CompanyCode);
         modelBuilder.Entity<JobTaskDetail>().HasKey(d => new { d.EtaxNo, d.DocumentNo });
-        // Job task detail dates are Thai wall-clock times.
-        modelBuilder.Entity<JobTaskDetail>().Property(d => d.DateDocument).HasColumnType("timestamp without time zone");
-        modelBuilder.Entity<JobTaskDetail>().Property(d => d.DateCreated).HasColumnType("timestamp without time zone");
-        modelBuilder.Entity<JobTaskDetail>().Property(d => d.DateCompleted).HasColumnType("timestamp without time zone");
-        // Job task and webhook activity dates are Thai wall-clock times.
-        modelBuilder.Entity<JobTask>().Property(j => j.DateCreated).HasColumnType("timestamp without time zone");
-        modelBuilder.Entity<JobTask>().Property(j => j.DateReport).HasColumnType("timestamp without time zone");
-        modelBuilder.Entity<WebHookActivity>().Property(w => w.DateCreated).HasColumnType("timestamp without time zone");
         modelBuilder.Entity<Customer>().HasKey(c => new { c.TaxId, c.CompanyCode });
         modelBuilder.Entity<D365IntegrationScenario>().HasKey(s => s.SubscriptionId);
         modelBuilder.Entity<FlowAccountIntegrationSetting>().HasKey(s => s.CompanyProfileCode);
