@@ -44,7 +44,7 @@ public class FileEventsTests(HostFixture host)
         var name = $"INV-1.{kind.ToLower()}";
         var source = NewFile(name, "out");
         IntegrationEvent @event = kind == "PDF"
-            ? new CopyPdfToDocOneEvent("2024-03-05T10:20:00", dir, "E1", company, "P1", "388", "Buyer", source, null, EnabledFeatures.SendPdfDataInformationToDocone)
+            ? new CopyPdfToDocOneEvent("2024-03-05T10:20:00", dir, "E1", company, null, "388", null, source, null, EnabledFeatures.SendPdfDataInformationToDocone)
             : new CopyXmlToDocOneEvent("2024-03-05T10:20:00", dir, source, "E1", name, company, "P1", "388", "Buyer", null, EnabledFeatures.SendPdfDataInformationToDocone);
         await Bus.PublishAsync(@event, waitForConfirm: true);
 

@@ -2,5 +2,5 @@ namespace valdaRia.Core.Domain.CoreModels;
 
 public enum ETaxJobTaskStatus
 {
-    ExportData = 1
+    ExportData = 14
 }

@@ -1,3 +1,5 @@
+#nullable disable
+
 namespace valdaRia.Core.Domain.Models;
 
 public class FileImportHistory

@@ -1,3 +1,5 @@
+#nullable disable
+
 using valdaRia.Core.Domain.Models.Enums;
 
 namespace valdaRia.Domain.Core.Models;

@@ -1,3 +1,5 @@
+#nullable disable
+
 namespace valdaRia.Domain.Core.Models;
 
 public class RunningNumberSetting

@@ -1,3 +1,5 @@
+#nullable disable
+
 namespace valdaRia.Delivery.Domain.Models.TOne;
 
 public class DocOneFile
