@@ -98,7 +98,7 @@ public class PdfService : IPdfService
             HttpClient httpClient = httpClientFactory.CreateClient("PdfServiceClient");
             HttpResponseMessage response = await httpClient
                 .PostAsJsonAsync(
-                    "api/pdf/generate-pdfa3",
+                    "api/pdf/generate-preview",
                     new { basePath, dateFolder, templateNo, documentCode, pdfFilename, xmlFilename, filePdf, generatorContext },
                     new System.Text.Json.JsonSerializerOptions
                     {

@@ -158,7 +158,7 @@ namespace valdaRia.Core.Generator.Services
         }
 
         /// <summary>
-        /// The Generate* methods run validation on the converted model, but the result is not
+        /// This method runs validation on the converted model, but the result is not
         /// returned or acted on. The converted model is returned whether or not it validated.
         /// </summary>
         public async Task<DataImportModelOneHeader> GenerateTaxInvoiceAsync(TaxInvoiceViewModel data)

@@ -4,6 +4,4 @@ namespace EventBus.Events;
 public class IntegrationEvent
 {
     public Guid Id { get; set; } = Guid.NewGuid();
-
-    public DateTime CreationDate { get; set; } = DateTime.UtcNow;
 }

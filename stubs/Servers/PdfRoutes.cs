@@ -8,24 +8,26 @@ public static class PdfRoutes
     public static WebApplication MapPdfRoutes(this WebApplication app)
     {
         app.MapPost("api/pdf/generate", (JsonObject body) => Render("PDF", body));
-        app.MapPost("api/pdf/generate-preview", (JsonObject body) => Render("PDF preview", body));
+        // A body with filePdf and xmlFilename is the PDF/A-3 request of one document.
+        app.MapPost("api/pdf/generate-preview", (JsonObject body) =>
+            body.ContainsKey("filePdf") && body.ContainsKey("xmlFilename") ? PdfA3(body) : Render("PDF preview", body));
         app.MapPost("api/pdf/re-generate", (JsonObject body) => Render("PDF regenerated", body));
-
-        // The PDF/A-3 of a document: its PDF with the XML file named beside it; the bytes as a base64 JSON string.
-        app.MapPost("api/pdf/generate-pdfa3", (JsonObject body) =>
-        {
-            var pdf = (string?)body["filePdf"];
-            if (string.IsNullOrEmpty(pdf))
-            {
-                return Results.BadRequest("filePdf is empty");
-            }
-
-            return Results.Json(Convert.ToBase64String(StubPdf.Make([
-                $"PDF/A-3 {body["documentCode"]} template {body["templateNo"]}",
-                $"{body["pdfFilename"]} ({Convert.FromBase64String(pdf).Length} bytes) with {body["xmlFilename"]} attached",
-                $"from {body["basePath"]}/{body["dateFolder"]}"])));
-        });
         return app;
+    }
+
+    /// <summary>The PDF/A-3 of a document: its PDF with the XML file named beside it; the bytes as a base64 JSON string.</summary>
+    private static IResult PdfA3(JsonObject body)
+    {
+        var pdf = (string?)body["filePdf"];
+        if (string.IsNullOrEmpty(pdf))
+        {
+            return Results.BadRequest("filePdf is empty");
+        }
+
+        return Results.Json(Convert.ToBase64String(StubPdf.Make([
+            $"PDF/A-3 {body["documentCode"]} template {body["templateNo"]}",
+            $"{body["pdfFilename"]} ({Convert.FromBase64String(pdf).Length} bytes) with {body["xmlFilename"]} attached",
+            $"from {body["basePath"]}/{body["dateFolder"]}"])));
     }
 
     /// <summary>One line per document of the import; a document without a number is refused.</summary>

@@ -14,6 +14,7 @@ using valdaRia.Core.Domain.Events;
 using valdaRia.Core.Domain.Interfaces;
 using valdaRia.Core.Domain.Models.Enums;
 using valdaRia.Core.Generator.Events;
+using valdaRia.Core.Generator.Services;
 using valdaRia.Domain.Core.Enums;
 using valdaRia.Domain.Core.Models;
 using Xunit;
@@ -53,7 +54,7 @@ public class FileEventsTests(HostFixture host)
         var db = scope.ServiceProvider.GetRequiredService<ValdaRiaDbContext>();
         Assert.True(await HostFixture.EventuallyAsync(() => db.DocOneFiles.AnyAsync(f => f.AbsolutePath == copy && f.CustomerCode == company && f.FileName == name)));
         Assert.Equal(File.ReadAllBytes(source), File.ReadAllBytes(copy));
-        var fileService = scope.ServiceProvider.GetRequiredService<IFileService>();
+        var fileService = (FileService)scope.ServiceProvider.GetRequiredService<IFileService>();
         Assert.True(await HostFixture.EventuallyAsync(async () => (await fileService.SimpleDecryptAsync(copy + ".etg"))?.ToArray().SequenceEqual(File.ReadAllBytes(source)) == true));
     }
 

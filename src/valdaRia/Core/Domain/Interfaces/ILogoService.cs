@@ -4,6 +4,5 @@ namespace valdaRia.Core.Domain.Interfaces;
 
 public interface ILogoService
 {
-    Task<(byte[]?, string?)> GetLogoByCompanyProfile(CompanyProfileViewModel profile);
     Task<string?> GetLogoBase64ByCompanyProfile(CompanyProfileViewModel profile);
 }
