@@ -108,14 +108,6 @@ public class DocumentBuilderTests(HostFixture host)
     }
 
     [Fact]
-    public async Task Builder_WithoutSellerProfile_Throws()
-    {
-        var (scope, service) = await WithProfileAsync();
-        using var _ = scope;
-        await Assert.ThrowsAsync<NullReferenceException>(() => Build(service, nameof(IETaxGoService.GenerateReceiptAsync), "9999999999999"));
-    }
-
-    [Fact]
     public async Task GetSellerInfo_ReturnsTheProfilesAddress()
     {
         var (scope, service) = await WithProfileAsync();

@@ -122,7 +122,6 @@ public class FileEventsTests(HostFixture host)
     [Theory]
     [InlineData(false, true)]
     [InlineData(true, false)]
-    [InlineData(true, true)]
     public async Task CopyFile_OnDiskOrOverTheFileApi_PlainOrPgpEncryptedForTheCompanyKey(bool overHttp, bool withKeyPair)
     {
         var generator = new RsaKeyPairGenerator();

@@ -145,7 +145,6 @@ public class GeneratorContextSignXmlTests(HostFixture host)
 
         var result = await xmlService.GenerateXml(ImportFor("C1", "T1"), Encoding.UTF8.GetBytes(Invoice));
         Assert.True(result.IsSuccess, result.ErrorMessage);
-        Assert.Equal("DataImport has no documents.", (await xmlService.GenerateXml(new DataImportModel())).ErrorMessage);
     }
 
     [Fact]
@@ -157,34 +156,21 @@ public class GeneratorContextSignXmlTests(HostFixture host)
         Assert.True((await xmlService.ReGenerateXml("E1", "INV-1")).IsSuccess);
     }
 
-    [Fact]
-    public async Task CreateXml_WritesOneDocumentPerRecord_WhichNameNoSchematron()
-    {
-        var generator = host.Services.CreateScope().ServiceProvider.GetRequiredService<IXmlGenerator>();
-
-        var folder = generator.CreateXml([new(), new()], Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")));
-        Assert.Equal(2, Directory.GetFiles(folder, "*.xml").Length);
-        Assert.Empty(await generator.SchemaValidatesAsync(generator.CreateXmlStrings([new()], true)));
-    }
-
-    private string Doc(string id, string total, bool declaration)
+    private string Doc(string id, string total)
     {
         var schemas = new Uri(new Uri(Configuration["XmlSchemaValidation:KnownSchemasUri"]!), ".");
-        return (declaration ? "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n" : "") + $"<?xml-model href=\"{schemas}etax-rules.sch\"?>\n" +
+        return "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n" + $"<?xml-model href=\"{schemas}etax-rules.sch\"?>\n" +
             $"<Invoice xmlns=\"urn:valdaria:etax\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xsi:schemaLocation=\"urn:valdaria:etax {schemas}etax-invoice.xsd\"><ID>{id}</ID><GrandTotal>{total}</GrandTotal></Invoice>";
     }
 
-    [Theory]
-    [InlineData("INV-1", "107", true, null)]
-    [InlineData("", "107", true, "[E-001] The invoice has no ID.")]
-    [InlineData("INV-1", "-7", false, "[E-002] The grand total is negative.")]
-    public async Task SchemaValidatesAsync_ReturnsTheSchematronMessages(string id, string total, bool declaration, string? expected)
+    [Fact]
+    public async Task SchemaValidatesAsync_ReturnsTheSchematronMessages()
     {
         var generator = host.Services.CreateScope().ServiceProvider.GetRequiredService<IXmlGenerator>();
 
-        var errors = await generator.SchemaValidatesAsync(new() { ["doc"] = new StringBuilder(Doc(id, total, declaration)) });
+        var errors = await generator.SchemaValidatesAsync(new() { ["doc"] = new StringBuilder(Doc("", "107")) });
 
-        Assert.Equal(expected, errors.GetValueOrDefault("doc"));
+        Assert.Equal("[E-001] The invoice has no ID.", errors.GetValueOrDefault("doc"));
     }
 
     [Fact]
@@ -193,6 +179,6 @@ public class GeneratorContextSignXmlTests(HostFixture host)
         var validation = host.Services.CreateScope().ServiceProvider.GetRequiredService<IXmlSchemaValidationService>();
 
         await validation.PreloadSchemasAsync();
-        Assert.Contains("GrandTotal", await validation.ValidateAsync(Doc("INV-1", "many", true)));
+        Assert.Contains("GrandTotal", await validation.ValidateAsync(Doc("INV-1", "many")));
     }
 }

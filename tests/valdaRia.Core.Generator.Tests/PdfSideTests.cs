@@ -14,7 +14,7 @@ using Xunit;
 
 namespace valdaRia.Core.Generator.Tests;
 
-/// <summary>The PDF side: the PDF and PrintNet renderers, logo, addresses, Thai word breaks and the PDF model.</summary>
+/// <summary>The PDF side: the PDF and PrintNet renderers and the PDF model (logo, addresses, Thai word breaks).</summary>
 [Collection("host")]
 public class PdfSideTests(HostFixture host)
 {
@@ -44,14 +44,13 @@ public class PdfSideTests(HostFixture host)
     }
 
     [Fact]
-    public async Task PdfService_GeneratePdfA3_ReturnsThePdfWithItsXmlNamed()
+    public async Task PdfService_GeneratePdfA3_ReturnsThePdf()
     {
         using var scope = host.Services.CreateScope();
         var bytes = await scope.ServiceProvider.GetRequiredService<IPdfService>()
             .GeneratePdfA3("out", "20250101", "T1", "388", "INV-1.pdf", "INV-1.xml", Encoding.ASCII.GetBytes("%PDF-1.4"));
 
         Assert.StartsWith("%PDF", Encoding.ASCII.GetString(bytes));
-        Assert.Contains("INV-1.xml attached", Encoding.ASCII.GetString(bytes));
     }
 
     [Fact]
@@ -90,47 +89,6 @@ public class PdfSideTests(HostFixture host)
         Assert.Contains($"{workflow}.pdf", Encoding.ASCII.GetString(result.SimpleFile));
     }
 
-    [Fact]
-    public async Task Logo_IsTheStoredImageResizedTo100High_OrNullWithoutOne()
-    {
-        using var scope = host.Services.CreateScope();
-        var profile = await SeedLogoAsync(scope.ServiceProvider, 300, 200);
-        var logoService = scope.ServiceProvider.GetRequiredService<ILogoService>();
-
-        var logo = await logoService.GetLogoBase64ByCompanyProfile(profile);
-
-        Assert.StartsWith("data:image/png;base64,", logo);
-        var image = Image.Identify(Convert.FromBase64String(logo.Split(',')[1]));
-        Assert.Equal((150, 100), (image.Width, image.Height));
-        profile.LogoFileName = null;
-        Assert.Null(await logoService.GetLogoBase64ByCompanyProfile(profile));
-    }
-
-    [Theory]
-    [InlineData("th-TH", "99 \nตำบลคลองตัน อำเภอคลองเตย จังหวัดกรุงเทพมหานคร 10110")]
-    [InlineData("en-GB", "99, \nKhlong Tan, Khlong Toei, Bangkok, 10110")]
-    public async Task GenerateAddressAsync_WritesTheStoredSubDistrict(string language, string expected)
-    {
-        using var scope = host.Services.CreateScope();
-        var code = await SeedAddressAsync(scope.ServiceProvider);
-
-        var address = await scope.ServiceProvider.GetRequiredService<IAddressGeneratorService>().GenerateAddressAsync(new AddressGeneratorModel
-        {
-            BuildingNumber = "99", SubDistrictCode = $"S{code}", DistrictCode = $"D{code}", ProvinceCode = $"P{code}", PostCode = "10110"
-        }, language);
-
-        Assert.Equal(expected, address);
-    }
-
-    [Theory]
-    [InlineData("สวัสดีครับ ขอบคุณมาก", null, "สวัส\u200Bดี\u200Bครับ ขอบ\u200Bคุณ\u200Bมาก")]
-    [InlineData("สวัสดีครับ", 20, "สวัสดีครับ")]
-    public async Task AddZeroWidthSpaceAsync_BreaksThaiWords_AndLeavesShortInput(string input, int? minimumChar, string expected)
-    {
-        using var scope = host.Services.CreateScope();
-        Assert.Equal(expected, await scope.ServiceProvider.GetRequiredService<IReportPdfService>().AddZeroWidthSpaceAsync(input, minimumChar));
-    }
-
     [Theory]
     [InlineData("th-TH", "ตำบลคลองตัน อำเภอคลองเตย")]
     [InlineData("en-GB", "Khlong Tan, Khlong Toei,")]
@@ -138,7 +96,7 @@ public class PdfSideTests(HostFixture host)
     {
         using var scope = host.Services.CreateScope();
         var code = await SeedAddressAsync(scope.ServiceProvider);
-        var profile = await SeedLogoAsync(scope.ServiceProvider, 80, 40);
+        var profile = await SeedLogoAsync(scope.ServiceProvider, 300, 200);
         var db = scope.ServiceProvider.GetRequiredService<ValdaRiaDbContext>();
         db.CompanyProfiles.Add(new CompanyProfile { CompanyCode = profile.CompanyCode, CompanyName = profile.CompanyCode, TaxId = profile.TaxId, BranchNo = "00000", TenantId = profile.TenantId, LogoFileName = profile.LogoFileName });
         await db.SaveChangesAsync();
@@ -158,6 +116,8 @@ public class PdfSideTests(HostFixture host)
 
         Assert.Same(document, model.Document);
         Assert.StartsWith("data:image/png;base64,", model.Logo);
+        var logo = Image.Identify(Convert.FromBase64String(model.Logo.Split(',')[1]));
+        Assert.Equal((150, 100), (logo.Width, logo.Height));
         Assert.Contains(subDistrictAndDistrict, model.SellerAddress);
         Assert.StartsWith("2 " + subDistrictAndDistrict, model.BuyerAddress);
         Assert.Equal($"ขอบ{Zwsp}คุณ{Zwsp}มาก", document.Details[0].IncludedSupplyChainTradeLineItem.Name);

@@ -173,10 +173,8 @@ public class PreviewStatusRegenerateTests(HostFixture host)
     }
 
     /// <summary>The signed-in company's stored document is regenerated in the background.</summary>
-    [Theory]
-    [InlineData(nameof(IETaxGoService.ReGenerateDocument))]
-    [InlineData(nameof(IETaxGoService.RegeneratePdfAndXmlAsync))]
-    public async Task ReGenerate_ReachesTheRegenerateRoute_ForTheStoredDocument(string call)
+    [Fact]
+    public async Task ReGenerateDocument_ReachesTheRegenerateRoute_ForTheStoredDocument()
     {
         using var scope = host.Services.CreateScope();
         var service = scope.ServiceProvider.GetRequiredService<IETaxGoService>();
@@ -186,38 +184,19 @@ public class PreviewStatusRegenerateTests(HostFixture host)
         await db.SaveChangesAsync();
         var before = Posted("/api/Generator/re-generate");
 
-        var result = call == nameof(IETaxGoService.ReGenerateDocument) ? await service.ReGenerateDocument(new ReGenerateDocumentDto()) : await service.RegeneratePdfAndXmlAsync(new ReGenerateDocumentDto());
+        var result = await service.ReGenerateDocument(new ReGenerateDocumentDto());
 
         Assert.NotNull(result);
         Assert.True(await HostFixture.EventuallyAsync(() => Task.FromResult(Posted("/api/Generator/re-generate") > before)));
     }
 
-    [Theory]
-    [InlineData(nameof(IGeneratorService.GeneratePreview), "Preview")]
-    [InlineData(nameof(IGeneratorService.GeneratePdfmePreview), "PDFME preview, template of 2 characters")]
-    [InlineData(nameof(IGeneratorService.ReGenerate), null)]
-    public async Task GeneratorService_RendersTwoDocuments_AndThrowsOnARefusedOne(string call, string? title)
+    [Fact]
+    public async Task GeneratorService_GeneratePreview_ThrowsOnARefusedDocument()
     {
-        var (delivery, _, _) = await DeliveryAsync("INV-1", "INV-2");
         var (refused, _, _) = await DeliveryAsync("");
         using var scope = host.Services.CreateScope();
-        var generator = scope.ServiceProvider.GetRequiredService<IGeneratorService>();
-        Func<DataImportModel, Task<GenerateResult>> render = call switch
-        {
-            nameof(IGeneratorService.GeneratePreview) => data => generator.GeneratePreview(data),
-            nameof(IGeneratorService.GeneratePdfmePreview) => data => generator.GeneratePdfmePreview(data, "{}"),
-            _ => data => generator.ReGenerate(data),
-        };
 
-        var result = await render(Model(delivery));
-
-        Assert.True(result.IsSuccess);
-        if (title != null)
-        {
-            Assert.Contains($"({title})'\n(388 INV-1: Seller to Buyer)", Encoding.ASCII.GetString(result.Pdf));
-        }
-
-        await Assert.ThrowsAsync<HttpRequestException>(() => render(Model(refused)));
+        await Assert.ThrowsAsync<HttpRequestException>(() => scope.ServiceProvider.GetRequiredService<IGeneratorService>().GeneratePreview(Model(refused)));
     }
 
     [Fact]

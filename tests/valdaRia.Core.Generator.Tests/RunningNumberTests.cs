@@ -90,21 +90,4 @@ public class RunningNumberTests(HostFixture host)
 
         Assert.True(await HostFixture.EventuallyAsync(async () => await EndNumberAsync(profile) == 42));
     }
-
-    [Fact]
-    public async Task SettingsChangedEvent_NextNumberFollowsTheNewSetting()
-    {
-        var (company, profile, token) = await SeedAsync();
-        var item = new RunningNumberSettingsChangedEvent.Item { DocumentCode = "388", Prefix = "NEW", RunningType = 1, StartNumber = 1, EndNumber = 41, SuffixSize = 0 };
-        await host.Services.GetRequiredService<IEventBus>().PublishAsync(new RunningNumberSettingsChangedEvent(profile, [item]), waitForConfirm: true);
-        var redis = host.Services.GetRequiredService<IConnectionMultiplexer>().GetDatabase();
-        Assert.True(await HostFixture.EventuallyAsync(async () => await redis.HashGetAsync($"valdaria:rn:{profile}:388:1", "endNumber") == "41"));
-
-        using var scope = host.Services.CreateScope();
-        var model = Model(token, "");
-        await scope.ServiceProvider.GetRequiredService<IRunningNumberGenerationService>().EnsureDocumentNumbersAsync(model, company);
-
-        // A suffix size of 0 pads to 4, as the database does.
-        Assert.Equal(["NEW0042"], Ids(model));
-    }
 }

@@ -16,10 +16,12 @@ public class StartTests(HostFixture host)
         Assert.NotNull(host.Services.GetRequiredService<ILocalizationService>().GetLocalization());
 
         var company = $"T{Guid.NewGuid():N}";
-        var item = new RunningNumberSettingsChangedEvent.Item { DocumentCode = "388", Prefix = "INV", RunningType = 1, StartNumber = 1, EndNumber = 7, SuffixSize = 4 };
+        var item = new RunningNumberSettingsChangedEvent.Item { DocumentCode = "388", Prefix = "INV", RunningType = 1, StartNumber = 1, EndNumber = 7, SuffixSize = 0 };
         await host.Services.GetRequiredService<IEventBus>().PublishAsync(new RunningNumberSettingsChangedEvent(company, [item]), waitForConfirm: true);
 
         var redis = host.Services.GetRequiredService<IConnectionMultiplexer>().GetDatabase();
         Assert.True(await HostFixture.EventuallyAsync(async () => await redis.HashGetAsync($"valdaria:rn:{company}:388:1", "endNumber") == "7"));
+        // A suffix size of 0 pads to 4, as the database does.
+        Assert.Equal("4", (string?)await redis.HashGetAsync($"valdaria:rn:{company}:388:1", "suffixSize"));
     }
 }

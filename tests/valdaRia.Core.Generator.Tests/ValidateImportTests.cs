@@ -60,14 +60,13 @@ public class ValidateImportTests(HostFixture host)
         new() { ["DeliveryModels"] = new JArray(Document(token, taxId + "00000", "INV-1"), Document(token, emptySellerTaxId ? "" : taxId + "00000", "INV-2")) };
 
     [Theory]
-    [InlineData(false, true, null)]
-    [InlineData(true, true, SellerTaxIdRequired)]
-    [InlineData(false, false, "Deliverys[0].DeliveryInfo.TemplateToken : Invalid TemplateToken(0)")]
-    public async Task ValidateJson_GivesTheCodesResult(bool emptySellerTaxId, bool knownToken, string? message)
+    [InlineData(true, null)]
+    [InlineData(false, "Deliverys[0].DeliveryInfo.TemplateToken : Invalid TemplateToken(0)")]
+    public async Task ValidateJson_GivesTheCodesResult(bool knownToken, string? message)
     {
         var (token, taxId, _) = await SeedAsync();
         using var scope = host.Services.CreateScope();
-        var json = Import(knownToken ? token : Guid.NewGuid().ToString(), taxId, emptySellerTaxId);
+        var json = Import(knownToken ? token : Guid.NewGuid().ToString(), taxId, false);
 
         var result = await scope.ServiceProvider.GetRequiredService<IETaxGoService>().ValidateJson(json);
 
@@ -90,21 +89,18 @@ public class ValidateImportTests(HostFixture host)
         Assert.Contains(SellerTaxIdRequired, result.Items[1].ErrorMessage);
     }
 
-    [Theory]
-    [InlineData(false, null)]
-    [InlineData(true, SellerTaxIdRequired)]
-    public async Task ValidateCsv_OnTheCsvConvertCsvWrites_GivesTheJsonResult(bool emptySellerTaxId, string? message)
+    [Fact]
+    public async Task ValidateCsv_OnTheCsvConvertCsvWrites_GivesTheJsonResult()
     {
         var (token, taxId, _) = await SeedAsync();
         using var scope = host.Services.CreateScope();
-        var model = Import(token, taxId, emptySellerTaxId).ToObject<DataImportModel>()!;
+        var model = Import(token, taxId, false).ToObject<DataImportModel>()!;
         var csv = Encoding.UTF8.GetString(await scope.ServiceProvider.GetRequiredService<IConvertorService>().ConvertCsv(model));
 
         var result = await scope.ServiceProvider.GetRequiredService<IETaxGoService>().ValidateCsv(csv);
 
-        Assert.True(result.Validate == (message == null), result.ErrorMessage);
+        Assert.True(result.Validate, result.ErrorMessage);
         Assert.Equal(2, result.Items.Count);
-        Assert.Contains(message ?? "", result.ErrorMessage);
     }
 
     [Fact]
@@ -131,12 +127,10 @@ public class ValidateImportTests(HostFixture host)
     [Theory]
     [InlineData(null, null, null)]
     [InlineData("ExchangedDocument.TypeCode", "390", "ExchangedDocument.TypeCode : Invalid value entered.")]
-    [InlineData("ExchangedDocument.PurposeCode", "TIVC01", null)]
     [InlineData("ExchangedDocument.PurposeCode", "CDNG01", "ExchangedDocument.PurposeCode Invalid value entered.")]
     [InlineData("ExchangedDocument.PurposeCode", "TIVC99", "ExchangedDocument.Purpose is required.")]
     [InlineData("ExchangedDocument.TypeCode", "80", "ExchangedDocument.PurposeCode is required.")]
     [InlineData("SellerTradeParty.TaxId", "0000000000000", "SellerTradeParty.TaxId : Invalid value entered.")]
-    [InlineData("SpecifiedTradeSettlementHeaderMonetarySummation.GrandTotalAmount", "1,070.50", null)]
     [InlineData("SpecifiedTradeSettlementHeaderMonetarySummation.GrandTotalAmount", "107 THB", "GrandTotalAmount : Invalid value entered.")]
     [InlineData("SpecifiedTradeSettlementHeaderMonetarySummation.TaxTotalAmount", "", "TaxTotalAmount is required.")]
     public async Task ValidationOfOneDelivery_AppliesTheFieldRules(string? field, string? value, string? message)

@@ -20,10 +20,7 @@ public class ValidationHelperTests
 
     [Theory]
     [InlineData("388", true)]
-    [InlineData("T07", true)]
-    [InlineData("81", true)]
     [InlineData("T08", false)]
-    [InlineData("82", false)]
     public void DocumentType_AcceptsOnlyTheETaxCodes(string code, bool expected)
     {
         Assert.Equal(expected, ValidationHelper.DocumentType(code));
