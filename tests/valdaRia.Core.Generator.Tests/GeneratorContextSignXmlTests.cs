@@ -159,7 +159,7 @@ public class GeneratorContextSignXmlTests(HostFixture host)
     private string Doc(string id, string total)
     {
         var schemas = new Uri(new Uri(Configuration["XmlSchemaValidation:KnownSchemasUri"]!), ".");
-        return "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n" + $"<?xml-model href=\"{schemas}etax-rules.sch\"?>\n" +
+        return $"<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<?xml-model href=\"{schemas}etax-rules.sch\"?>\n" +
             $"<Invoice xmlns=\"urn:valdaria:etax\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xsi:schemaLocation=\"urn:valdaria:etax {schemas}etax-invoice.xsd\"><ID>{id}</ID><GrandTotal>{total}</GrandTotal></Invoice>";
     }
 

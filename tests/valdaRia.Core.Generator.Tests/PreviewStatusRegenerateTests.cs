@@ -7,7 +7,6 @@ using valdaRia.Core.Generator.Interfaces;
 using valdaRia.Domain.Core.Dtos;
 using valdaRia.Domain.Core.Interfaces;
 using valdaRia.Domain.Core.Models;
-using valdaRia.Core.Generator.ViewModels;
 using valdaRia.Infrastructure.Core.Identity;
 using valdaRia.Infrastructure.Core.Services;
 using Xunit;

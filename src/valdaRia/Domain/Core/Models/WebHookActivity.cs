@@ -8,7 +8,7 @@ public class WebHookActivity
     public string EtaxNo { get; set; }
     public string DocumentNo { get; set; }
     public string WebhookUrl { get; set; }
-    public string? CompanyCode { get; set; }
+    public string CompanyCode { get; set; }
     public string EventsJson { get; set; }
     public string EventType { get; set; }
     public int RetryCount { get; set; }
