@@ -16,25 +16,33 @@ if [ ${#need[@]} -gt 0 ]; then
     apt-get install -y -qq "${need[@]}" >/dev/null
 fi
 
+# up CHECK PROCESS START: waits until CHECK answers, running START whenever no PROCESS runs
+up() {
+    for _ in $(seq 1 90); do
+        eval "$1" >/dev/null 2>&1 && return 0
+        pgrep -f "$2" >/dev/null || eval "$3" >/dev/null 2>&1 || true
+        sleep 1
+    done
+    echo "$2 did not start" >&2; return 1
+}
+
 # PostgreSQL: user postgres, password postgres (appsettings.json)
 pg_version=$(ls /usr/lib/postgresql | sort -n | tail -1)
 pg_lsclusters -h | grep -q "^$pg_version main" || pg_createcluster "$pg_version" main >/dev/null
-pg_ctlcluster "$pg_version" main start >/dev/null 2>&1 || true
+# a server killed with the last session can leave its lock file, or be still going away: start
+# only once none of its processes runs
+up pg_isready "bin/postgres|^postgres: " "rm -f /var/run/postgresql/.s.PGSQL.*.lock; pg_ctlcluster $pg_version main start"
 su postgres -c "psql -qc \"ALTER USER postgres PASSWORD 'postgres'\""
 
 # Redis
-redis-cli ping >/dev/null 2>&1 || redis-server --daemonize yes --dir /tmp >/dev/null
+up "redis-cli ping" redis-server "redis-server --daemonize yes --dir /tmp"
 
 # RabbitMQ (user guest from localhost)
-if ! rabbitmqctl -q status >/dev/null 2>&1; then
-    rabbitmq-server -detached
-    for _ in $(seq 1 60); do rabbitmqctl -q await_startup >/dev/null 2>&1 && break; sleep 1; done
-fi
+up "rabbitmqctl -q status" beam.smp "rabbitmq-server -detached"
 
 # Stub servers
-if ! curl -s -o /dev/null http://127.0.0.1:5080/; then
+curl -s -o /dev/null http://127.0.0.1:5080/ ||
     dotnet build -v q -nologo stubs/Servers/valdaRia.StubServers.csproj -o /tmp/valdaRia-stub-servers >/dev/null
-    nohup dotnet /tmp/valdaRia-stub-servers/valdaRia.StubServers.dll --urls http://127.0.0.1:5080 >/tmp/valdaRia-stub-servers.log 2>&1 &
-    for _ in $(seq 1 60); do curl -s -o /dev/null http://127.0.0.1:5080/ && break; sleep 1; done
-fi
+up "curl -s -o /dev/null http://127.0.0.1:5080/" valdaRia.StubServers.dll \
+    "nohup dotnet /tmp/valdaRia-stub-servers/valdaRia.StubServers.dll --urls http://127.0.0.1:5080 >/tmp/valdaRia-stub-servers.log 2>&1 &"
 echo "services ready: PostgreSQL, Redis, RabbitMQ, stub servers on 127.0.0.1:5080"
