@@ -10,7 +10,7 @@ namespace valdaRia.Core.Generator.Interfaces;
 /// <summary>
 /// Validation, generation, preview and reference-data operations for tax documents.
 /// </summary>
-public interface IETaxGoService
+public partial interface IETaxGoService
 {
    Task<ValidationResult> ValidateCsv(string data);
    Task<ValidationResult> ValidateJson(JObject data);

@@ -11,7 +11,7 @@ namespace valdaRia.Core.Generator.Interfaces
     /// Contract for importing tax document data, fetching generated PDFs, managing Excel templates
     /// and tracking temporary tool file names.
     /// </summary>
-    public interface IETaxGoService
+    public partial interface IETaxGoService
     {
         /// <summary>
         /// Returns a failed response rather than throwing for empty input, multi-document real-time

@@ -56,7 +56,7 @@ namespace valdaRia.Core.Generator.Services
             // The document code is the exchanged document name without the "document_type_"
             // prefix. For example, "document_type_380" becomes "380". It falls back to an empty
             // string when any part of the path is missing.
-            var documentCode = data.DeliveryModels[0]?.Documents?[0]?.Header?.ExchangedDocument?.Name?.Replace("document_type_", "") ?? "";
+            var documentCode = data.DeliveryModels[0]?.Documents?.FirstOrDefault()?.Header?.ExchangedDocument?.Name?.Replace("document_type_", "") ?? "";
             // A missing company profile does not stop the request. It only means the standard
             // layout is used further down.
             var companyProfile = (await this.companyProfileRepository.GetByCompanyCode(companyProfileCode))?.FirstOrDefault();

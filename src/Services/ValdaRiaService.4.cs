@@ -143,7 +143,7 @@ public partial class ValdaRiaService : IETaxGoService
             AdditionalReferencedDocument = new HAdditionalReferencedDocument
             {
                 IssueAssignedId = data.ReferenceDocument.ReferenceNo,
-                IssueDateTime = data.IssueDateTime,
+                IssueDateTime = data.ReferenceDocument.IssueDateTime,
                 ReferenceTypeCode = data.ReferenceDocument.ReferenceCode
             },
             ApplicableTradeTax = new HApplicableTradeTax

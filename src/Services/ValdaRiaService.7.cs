@@ -347,7 +347,7 @@ namespace valdaRia.Core.Generator.Services
                 AdditionalReferencedDocument = new HAdditionalReferencedDocument
                 {
                     IssueAssignedId = jobTaskDetail?.DocumentNo,
-                    IssueDateTime = data.IssueDateTime,
+                    IssueDateTime = jobTaskDetail?.DateDocument.ToString("yyyy-MM-ddTHH:mm:ss", System.Globalization.CultureInfo.InvariantCulture),
                     ReferenceTypeCode = jobTaskDetail?.DocumentType,
                 },
                 ApplicableTradeTax = new HApplicableTradeTax

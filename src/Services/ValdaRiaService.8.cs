@@ -181,7 +181,7 @@ public partial class ValdaRiaService : IETaxGoService
 
     public async Task<object?> MapDataFromGenericModelToValdaRiaOneHeaderForHSM(TaxInvoiceViewModel data)
     {
-        var companyProfile = await companyProfileRepository.GetCompanyProfileByTaxId(data.BuyerDetail.TaxID, systemUser.CompanyCode);
+        var companyProfile = await companyProfileRepository.GetCompanyProfileByTaxId(data.SellerKey, systemUser.CompanyCode);
         var deliveryInfo = new DeliveryInfo
         {
             EmailAddress1 = data.Email,
@@ -197,7 +197,7 @@ public partial class ValdaRiaService : IETaxGoService
         decimal vatMul = 0m;
         foreach (var item in data.ItemProducts)
         {
-            vatMul = item.PercentVAT /100;
+            vatMul = Math.Max(vatMul, item.PercentVAT /100);
         }
         decimal allTotalAmount = 0, allVatAmount = 0, allAmountIncVat = 0;
         var details = new List<Detail>();
@@ -237,7 +237,7 @@ public partial class ValdaRiaService : IETaxGoService
                     ChargeIndicator = "false",
                     ActualAmount = item.Discount.ToString(),
                     ReasonCode = "95",
-                    Reason = "^ส่วนลดจากราคา",
+                    Reason = "ส่วนลดจากราคา",
                 },
                 SpecifiedTradeSettlementMonetarySummation = new DSpecifiedTradeSettlementMonetarySummation
                 {
@@ -268,10 +268,11 @@ public partial class ValdaRiaService : IETaxGoService
         }
         else
         {
-            // VAT is added on top. For example, a basis of 100 with vatMul 0.07 gives 7 tax and a
-            // grand total of 107. Only this branch subtracts the header discount from the
-            // subtotal; both branches subtract it from the grand total later.
-            taxTotalAmount = taxBasisTotalAmount * vatMul;
+            // VAT is added on top, as the sum of the lines' VAT. For example, a 7% line of 100 and
+            // an exempt line of 100 give 7 tax and a grand total of 207. Only this branch subtracts
+            // the header discount from the subtotal; both branches subtract it from the grand total
+            // later.
+            taxTotalAmount = allVatAmount;
             subtotalToBePaid = taxBasisTotalAmount - (data.DisCount?.Amount ?? decimal.Zero);
             amountOfGrandTotal = taxBasisTotalAmount + taxTotalAmount;
         }
@@ -290,7 +291,7 @@ public partial class ValdaRiaService : IETaxGoService
             {
                 Id = data.SellerKey,
                 Name = companyProfile.CompanyName,
-                TaxId = data.BuyerDetail.TaxID,
+                TaxId = data.SellerKey + data.BranchCode,
                 Postcode = companyProfile.PostCode,
                 AddressLine1 = companyProfile.Address1,
                 AddressLine2 = companyProfile.Address2,
@@ -308,9 +309,9 @@ public partial class ValdaRiaService : IETaxGoService
                 AddressLine1 = data.BuyerDetail.Address,
                 AddressLine2 = $"{data.BuyerDetail.SubDistrict} {data.BuyerDetail.District} {data.BuyerDetail.Province}",
                 CountryId = "TH",
-                CityName = data.BuyerDetail.Province,
+                CityName = data.BuyerDetail.District,
                 CitySubDivisionName = data.BuyerDetail.SubDistrict,
-                CountrySubDivisionName = data.BuyerDetail.District,
+                CountrySubDivisionName = data.BuyerDetail.Province,
 
                 TaxIdSchemeId = data.BuyerDetail.CustomerType,
                 PhoneNumber = data.Mobile

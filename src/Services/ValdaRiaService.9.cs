@@ -127,8 +127,11 @@ namespace valdaRia.Core.Generator.Services
                       };
 
                 // 4. PROCESS EACH BATCH
+                var (suppliedPdfFile, suppliedXmlFile) = (pdfFile, xmlFile);
                 foreach (var batch in batches)
                 {
+                    // Each group starts from the caller's files, not from another group's output.
+                    (pdfFile, xmlFile) = (suppliedPdfFile, suppliedXmlFile);
                     // The key is built as "DeliveryCode|Process", so index 0 is the delivery code
                     // and index 1 the process; a null code gives an empty segment and
                     // Convert.ToInt32 throws FormatException, caught by the outer handler.
@@ -264,8 +267,7 @@ namespace valdaRia.Core.Generator.Services
                         }
 
                         // Both files are replaced by the generator's output, so a caller-supplied
-                        // file is overwritten too; the reassigned values carry into the next batch
-                        // iteration, which then skips generation if both are non-null.
+                        // file is overwritten too, for this group only.
                         pdfFile = generating.PdfFile;
                         xmlFile = generating.XmlFile;
                     
@@ -418,12 +420,13 @@ namespace valdaRia.Core.Generator.Services
 
             if (IsMultiTemplate(templateToken))
             {
-                // With all three templates set, Mail uses Normal and SMS uses Sms; any other
-                // delivery code yields null, which the caller reports as a missing template and
-                // stops the whole send.
+                // With all three templates set, Mail uses Normal, Email uses Email and SMS uses
+                // Sms; any other delivery code yields null, which the caller reports as a missing
+                // template and stops the whole send.
                 templateId = deliveryCode switch
                 {
                     (int)SendingMethodProperty.Mail => templateToken?.Normal?.Id ?? 0,
+                    (int)SendingMethodProperty.Email => templateToken?.Email?.Id ?? 0,
                     (int)SendingMethodProperty.SMS => templateToken?.Sms?.Id ?? 0,
                     _ => null
                 };

@@ -129,7 +129,8 @@ public class XmlSchemaValidationService : IXmlSchemaValidationService
         {
             var line = await reader.ReadLineAsync();
             var schemaUri = new Uri(KnownSchemasUri, line!);
-            schemaSet.Add(XmlSchema.Read(XmlReader.Create(schemaUri.AbsoluteUri, readerSettings), null));
+            using var schemaReader = XmlReader.Create(schemaUri.AbsoluteUri, readerSettings);
+            schemaSet.Add(XmlSchema.Read(schemaReader, null));
         }
         var lstUnSetSchemas = schemaSet.Schemas().Cast<XmlSchema>().ToList();
         foreach (var schema in lstUnSetSchemas)

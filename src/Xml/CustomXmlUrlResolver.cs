@@ -22,8 +22,8 @@ public class CustomXmlUrlResolver : XmlUrlResolver
         // A reference to a Schematron file is redirected to its XSLT counterpart before resolving.
         if (System.IO.Path.GetExtension(relativeUri)!.Equals(SchematronExt, StringComparison.OrdinalIgnoreCase))
         {
-            // Replace rewrites every ".sch" in the string, not only the extension.
-            relativeUri = relativeUri.Replace(SchematronExt, XsltExt);
+            // Only the extension is rewritten, not a ".sch" elsewhere in the string.
+            relativeUri = relativeUri[..^SchematronExt.Length] + XsltExt;
         }
 
         var uri = base.ResolveUri(baseUri, relativeUri)!;

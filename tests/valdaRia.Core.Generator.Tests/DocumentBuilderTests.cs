@@ -26,7 +26,7 @@ public class DocumentBuilderTests(HostFixture host)
         },
         DisCount = new { Amount = 5m, Description = "" },
         TotalItemAmount = "240", TaxBasisTotalAmount = "235", TaxTotalAmount = "16.45", GrandTotal = "251.45", IncludedVAT = false,
-        Reason = "price", ReasonCode = "CDNG01", ReferenceDocument = new { ReferenceNo = "R1", ReferenceCode = "388" },
+        Reason = "price", ReasonCode = "CDNG01", ReferenceDocument = new { ReferenceNo = "R1", ReferenceCode = "388", IssueDateTime = "2024-12-01T00:00:00" },
     });
 
     private async Task<(IServiceScope Scope, IETaxGoService Service)> WithProfileAsync()
@@ -70,6 +70,17 @@ public class DocumentBuilderTests(HostFixture host)
         Assert.Equal("5", document.Header.SpecifiedTradeAllowance.ActualAmount);
     }
 
+    [Theory]
+    [InlineData(nameof(IETaxGoService.GenerateDebitNoteAsync))]
+    [InlineData(nameof(IETaxGoService.GenerateCreditNoteAsync))]
+    public async Task Note_RefersToTheReferencedDocument_WithItsOwnDate(string builder)
+    {
+        var (scope, service) = await WithProfileAsync();
+        using var _ = scope;
+        var reference = Assert.Single((await Build(service, builder, TaxId)).Documents).Header.AdditionalReferencedDocument;
+        Assert.Equal(("R1", "2024-12-01T00:00:00", "388"), (reference.IssueAssignedId, reference.IssueDateTime, reference.ReferenceTypeCode));
+    }
+
     [Fact]
     public async Task ReplacedTaxInvoice_TakesLinesAndTotalsFromTheOriginal()
     {
@@ -79,7 +90,7 @@ public class DocumentBuilderTests(HostFixture host)
         var db = scope.ServiceProvider.GetRequiredService<ValdaRiaDbContext>();
         db.JobTaskDetails.Add(new JobTaskDetail
         {
-            EtaxNo = original, DocumentNo = original, DocumentType = "388", Price = 240m, Vat = 16.8m, Total = 256.8m, Discount = 0m, TaxIdSchemeId = "TXID",
+            EtaxNo = original, DocumentNo = original, DocumentType = "388", DateDocument = new DateTime(2024, 12, 1), Price = 240m, Vat = 16.8m, Total = 256.8m, Discount = 0m, TaxIdSchemeId = "TXID",
             JobTaskDetailItems = [new() { LineId = "1", NetLineTotalAmount = "140" }, new() { LineId = "2", NetLineTotalAmount = "100" }],
         });
         await db.SaveChangesAsync();
@@ -90,21 +101,25 @@ public class DocumentBuilderTests(HostFixture host)
 
         Assert.Equal(("388", "Seller Co"), (document.Header.ExchangedDocument.TypeCode, document.Header.SellerTradeParty.Name));
         Assert.Equal(["140", "100"], document.Details.Select(d => d.SpecifiedTradeSettlementMonetarySummation.NetLineTotalAmount));
-        Assert.Equal(("256.8", original), (document.Header.SpecifiedTradeSettlementHeaderMonetarySummation.GrandTotalAmount, document.Header.AdditionalReferencedDocument.IssueAssignedId));
+        Assert.Equal(("256.8", original, "2024-12-01T00:00:00"), (document.Header.SpecifiedTradeSettlementHeaderMonetarySummation.GrandTotalAmount, document.Header.AdditionalReferencedDocument.IssueAssignedId, document.Header.AdditionalReferencedDocument.IssueDateTime));
     }
 
-    [Fact]
-    public async Task MapCalculateTaxInvoice_ComputesTotalsFromTheLines()
+    /// <summary>The seller is the form's seller, the buyer's address as in the other builders; the tax is the lines' VAT.</summary>
+    [Theory]
+    [InlineData(7, "16.8", "251.8")]
+    [InlineData(0, "9.8", "244.8")]
+    public async Task MapCalculateTaxInvoice_ComputesTotalsFromTheLines(decimal secondLineVat, string tax, string grandTotal)
     {
         var (scope, service) = await WithProfileAsync();
         using var _ = scope;
-        var form = Form("x");
-        form["BuyerDetail"]!["TaxID"] = TaxId;
+        var form = Form(TaxId);
+        form["ItemProducts"]![1]!["PercentVAT"] = secondLineVat;
 
         var document = Assert.IsType<DocumentOneHeader>(await service.MapCalculateTaxInvoiceAsync(form.ToObject<TaxInvoiceViewModel>()!));
 
-        var totals = document.Header.SpecifiedTradeSettlementHeaderMonetarySummation;
-        Assert.Equal(("Seller Co", "240", "235", "16.80", "251.80"), (document.Header.SellerTradeParty.Name, totals.LineTotalAmount, totals.TaxBasisTotalAmount, totals.TaxTotalAmount, totals.GrandTotalAmount));
+        var (seller, buyer, totals) = (document.Header.SellerTradeParty, document.Header.BuyerTradeParty, document.Header.SpecifiedTradeSettlementHeaderMonetarySummation);
+        Assert.Equal(("Seller Co", TaxId + "00000", "D", "P"), (seller.Name, seller.TaxId, buyer.CityName, buyer.CountrySubDivisionName));
+        Assert.Equal(("7.00", "240", "235", tax, grandTotal), (document.Header.ApplicableTradeTax.CalculatedRate, totals.LineTotalAmount, totals.TaxBasisTotalAmount, totals.TaxTotalAmount, totals.GrandTotalAmount));
     }
 
     [Fact]

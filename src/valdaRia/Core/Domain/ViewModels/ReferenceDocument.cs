@@ -7,4 +7,5 @@ public class ReferenceDocument
 {
     public string ReferenceNo { get; set; }
     public string ReferenceCode { get; set; }
+    public string IssueDateTime { get; set; }
 }
