@@ -70,7 +70,7 @@ public class D365ConsumerEventHandler : IntegrationEventHandler, IIntegrationEve
             var decryptedClientState = EncryptionHelper.Decrypt(group.ClientState);
             // Matching is on the encrypted client state as received; the decrypted form is used
             // only for the scenario lookup.
-            var groupEvents = request.Value.Where(it => it.SubscriptionId == group.SubscriptionId && it.ClientState == group.ClientState)
+            var groupEvents = request.Value.Where(it => it.ChangeType != "deleted" && it.SubscriptionId == group.SubscriptionId && it.ClientState == group.ClientState)
                                            .ToList();
             
             // Each failure below skips only this subscription; the remaining groups in the batch

@@ -32,8 +32,7 @@ public class DeleteFileEventHandler : IIntegrationEventHandler<DeleteFileEvent>
             await Policy.Handle<IOException>()
                     .WaitAndRetryAsync(3, attemp => TimeSpan.FromSeconds(Math.Pow(2, attemp)), (ex, time) =>
                     {
-                        // The log is created but not submitted here.
-                        ExceptionlessClient.Default.CreateLog($"Fail to delete file due to '{ex.Message}' retry in {time.TotalSeconds:n1}s");
+                        ExceptionlessClient.Default.CreateLog($"Fail to delete file due to '{ex.Message}' retry in {time.TotalSeconds:n1}s").Submit();
                     }).ExecuteAsync(async () => await fileService.DeleteAsync(@event.Path));
         }
     }

@@ -44,10 +44,10 @@ namespace valdaRia.Core.Generator.EventHandlers
             _logger = logger;
         }
         /// <summary>
-        /// Dot does not match newlines here, so this strips only a signature block that sits on a
-        /// single line; a multi-line signature is left in place.
+        /// Dot matches newlines here, so this strips a signature block whether it sits on one line
+        /// or spans several.
         /// </summary>
-        private static readonly Lazy<Regex> removeSignature = new Lazy<Regex>(() => new Regex(@"<ds:Signature\s\S.+</ds:Signature>"));
+        private static readonly Lazy<Regex> removeSignature = new Lazy<Regex>(() => new Regex(@"<ds:Signature\s\S.+</ds:Signature>", RegexOptions.Singleline));
 
         public async Task Handle(ResignXmlAndUploadEvent @event)
         {
@@ -146,8 +146,9 @@ namespace valdaRia.Core.Generator.EventHandlers
                 }
 
 
-                // A failed local write is logged and swallowed, so the cloud write and upload
-                // event still go ahead.
+                // A failed local write is logged; it is swallowed only when the XML came from cloud
+                // storage, so the cloud write and upload event still go ahead. Otherwise it is
+                // rethrown and no upload is queued.
                 try
                 {
                     await retryPolicy.ExecuteAsync(() =>
@@ -158,6 +159,10 @@ namespace valdaRia.Core.Generator.EventHandlers
                 catch (Exception ex)
                 {                        
                     _logger.LogInformation($"[ResignXml] Warning: Could not save file to {@event.XmlPath}. Error: {ex.Message}");
+                    if (_cloudFlareFileInfo == null)
+                    {
+                        throw;
+                    }
                 }
 
 

@@ -14,6 +14,7 @@ using Solrabex.Cryptography.PGP;
 using Org.BouncyCastle.Bcpg.OpenPgp;
 using Polly;
 using Polly.Retry;
+using Polly.Timeout;
 using FileHelper = valdaRia.Core.Generator.Helpers.FileHelper;
 
 namespace valdaRia.Core.Generator.Services;
@@ -40,12 +41,11 @@ public class FileService : IFileService
         if (this.useIoOverHttp)
         {
             var payload = new { Path = path, Contents = contents, Encoding = encoding?.CodePage };
-            return TryExecuteAndRetryAsync(this.TOneApiHttpClient.PostAsJsonAsync("io/file/append-all-lines", payload, cancellationToken));
+            return TryExecuteAndRetryAsync(async ct => (await this.TOneApiHttpClient.PostAsJsonAsync("io/file/append-all-lines", payload, ct)).EnsureSuccessStatusCode(), cancellationToken);
         }
         else
         {
-            // This overload ignores the encoding argument and writes UTF-8.
-            return File.AppendAllLinesAsync(path, contents, cancellationToken);
+            return File.AppendAllLinesAsync(path, contents, encoding ?? Encoding.UTF8, cancellationToken);
         }
     }
 
@@ -54,7 +54,7 @@ public class FileService : IFileService
         if (this.useIoOverHttp)
         {
             var payload = new { Path = path, Contents = contents, Encoding = encoding?.CodePage };
-            return TryExecuteAndRetryAsync(this.TOneApiHttpClient.PostAsJsonAsync("io/file/append-all-text", payload, cancellationToken));
+            return TryExecuteAndRetryAsync(async ct => (await this.TOneApiHttpClient.PostAsJsonAsync("io/file/append-all-text", payload, ct)).EnsureSuccessStatusCode(), cancellationToken);
         }
         else
         {
@@ -111,10 +111,9 @@ public class FileService : IFileService
                 })
             .ExecuteAsync(async () =>
             {
-                // This uses the private overload of TryExecuteAndRetryAsync, so the outer three
-                // retries re-issue the copy request each time, while its inner retries reuse one
-                // request.
-                await TryExecuteAndRetryAsync(TOneApiHttpClient.PostAsJsonAsync("io/file/copy", new { source, destination, overwrite }));
+                // The outer three retries re-issue the copy request each time, and so do the inner
+                // retries of TryExecuteAndRetryAsync.
+                await TryExecuteAndRetryAsync(async ct => (await TOneApiHttpClient.PostAsJsonAsync("io/file/copy", new { source, destination, overwrite }, ct)).EnsureSuccessStatusCode());
 
                 // Checksums are read back through the same remote read path, so a missing file on
                 // either side surfaces as FileNotFoundException and triggers another outer retry.
@@ -156,13 +155,13 @@ public class FileService : IFileService
                         .AddObject(new { source, destination })
                         .Submit();
 
-                    await TryExecuteAndRetryAsync(TOneApiHttpClient.PostAsJsonAsync("io/file/copy", new
+                    await TryExecuteAndRetryAsync(async ct => (await TOneApiHttpClient.PostAsJsonAsync("io/file/copy", new
                     {
                         source,
                         destination,
                         keyPair?.FileExtension,
                         publicKey = pgpPublicKey?.GetEncoded()
-                    }));
+                    }, ct)).EnsureSuccessStatusCode());
                 }
                 else
                 {
@@ -175,7 +174,7 @@ public class FileService : IFileService
                             .AddObject(new { source, destination, temp, storageType = storageService.Type.ToString() })
                             .Submit();
 
-                        await File.WriteAllBytesAsync(temp, await this.ReadAllBytesAsync(source));
+                        await File.WriteAllBytesAsync(temp, await this.ReadAllBytesAsync(source) ?? throw new FileNotFoundException($"File not found or inaccessible: {source}"));
                         if (keyPair != null)
                         {
                             ExceptionlessClient.Default.CreateLog("CopyFileAsync", "Encrypting file with PGP")
@@ -281,12 +280,12 @@ public class FileService : IFileService
             if (string.IsNullOrEmpty(ext))
             {
                 // get as directory
-                return TryExecuteAndRetryAsync(TOneApiHttpClient.GetFromJsonAsync<bool>($"io/directory/exists?path={UrlEncoder.Default.Encode(path)}"));
+                return TryExecuteAndRetryAsync(ct => TOneApiHttpClient.GetFromJsonAsync<bool>($"io/directory/exists?path={UrlEncoder.Default.Encode(path)}", ct));
             }
             else
             {
                 // get as file
-                return TryExecuteAndRetryAsync(TOneApiHttpClient.GetFromJsonAsync<bool>($"io/file/exists?path={UrlEncoder.Default.Encode(path)}"));
+                return TryExecuteAndRetryAsync(ct => TOneApiHttpClient.GetFromJsonAsync<bool>($"io/file/exists?path={UrlEncoder.Default.Encode(path)}", ct));
             }
         }
         else
@@ -312,7 +311,7 @@ public class FileService : IFileService
         {
             // A 204 response yields null here, which is returned as a null byte array rather than
             // an exception.
-            var res = await TryExecuteAndRetryAsync(TryGetFromJsonAsync<string>($"io/file/read-all-bytes?path={UrlEncoder.Default.Encode(path)}", cancellationToken));
+            var res = await TryExecuteAndRetryAsync(ct => TryGetFromJsonAsync<string>($"io/file/read-all-bytes?path={UrlEncoder.Default.Encode(path)}", ct), cancellationToken);
 
             if (string.IsNullOrEmpty(res))
             {
@@ -364,7 +363,7 @@ public class FileService : IFileService
 
         if (this.useIoOverHttp)
         {
-            using var res = await TryExecuteAndRetryAsync(this.TOneApiHttpClient.PostAsJsonAsync("io/file/read-all-text", new { Path = path, encoding = encoding?.CodePage }, cancellationToken));
+            using var res = await TryExecuteAndRetryAsync(async ct => (await this.TOneApiHttpClient.PostAsJsonAsync("io/file/read-all-text", new { Path = path, encoding = encoding?.CodePage }, ct)).EnsureSuccessStatusCode(), cancellationToken);
 
             return await res.Content.ReadAsStringAsync(cancellationToken);
         }
@@ -379,7 +378,7 @@ public class FileService : IFileService
         if (this.useIoOverHttp)
         {
             var payload = new { Path = path, Bytes = bytes };
-            return TryExecuteAndRetryAsync(this.TOneApiHttpClient.PostAsJsonAsync("io/file/write-all-bytes", payload, cancellationToken));
+            return TryExecuteAndRetryAsync(async ct => (await this.TOneApiHttpClient.PostAsJsonAsync("io/file/write-all-bytes", payload, ct)).EnsureSuccessStatusCode(), cancellationToken);
         }
         else
         {
@@ -392,7 +391,7 @@ public class FileService : IFileService
         if (this.useIoOverHttp)
         {
             var payload = new { Path = path, Contents = contents, Encoding = encoding?.CodePage };
-            return TryExecuteAndRetryAsync(this.TOneApiHttpClient.PostAsJsonAsync("io/file/write-all-lines", payload, cancellationToken));
+            return TryExecuteAndRetryAsync(async ct => (await this.TOneApiHttpClient.PostAsJsonAsync("io/file/write-all-lines", payload, ct)).EnsureSuccessStatusCode(), cancellationToken);
         }
         else
         {
@@ -405,7 +404,7 @@ public class FileService : IFileService
         if (this.useIoOverHttp)
         {
             var payload = new { Path = path, Contents = contents, Encoding = encoding?.CodePage };
-            return TryExecuteAndRetryAsync(this.TOneApiHttpClient.PostAsJsonAsync("io/file/write-all-text", payload, cancellationToken));
+            return TryExecuteAndRetryAsync(async ct => (await this.TOneApiHttpClient.PostAsJsonAsync("io/file/write-all-text", payload, ct)).EnsureSuccessStatusCode(), cancellationToken);
         }
         else
         {
@@ -417,7 +416,7 @@ public class FileService : IFileService
     {
         if (this.useIoOverHttp)
         {
-            return TryExecuteAndRetryAsync(this.TOneApiHttpClient.PostAsJsonAsync("io/directory/create-directory", new { Path = path }));
+            return TryExecuteAndRetryAsync(async ct => (await this.TOneApiHttpClient.PostAsJsonAsync("io/directory/create-directory", new { Path = path }, ct)).EnsureSuccessStatusCode());
         }
         else
         {
@@ -430,7 +429,7 @@ public class FileService : IFileService
     {
         if (this.useIoOverHttp)
         {
-            return TryExecuteAndRetryAsync<HttpResponseMessage>(TOneApiHttpClient.DeleteAsync($"io/file/delete?path={UrlEncoder.Default.Encode(path)}"));
+            return TryExecuteAndRetryAsync<HttpResponseMessage>(async ct => (await TOneApiHttpClient.DeleteAsync($"io/file/delete?path={UrlEncoder.Default.Encode(path)}", ct)).EnsureSuccessStatusCode());
         }
         else
         {
@@ -500,9 +499,15 @@ public class FileService : IFileService
             // Stream the output directly to a MemoryStream
             var ms = new MemoryStream();
             // Standard output is read to the end before returning, which ends when the process
-            // closes it; the exit code is not checked, so a wrong password gives a short or empty
-            // stream.
+            // closes it; a wrong password or a corrupt archive ends 7-Zip with a non-zero exit
+            // code, which fails the call with its error output.
             await process.StandardOutput.BaseStream.CopyToAsync(ms);
+            var error = await process.StandardError.ReadToEndAsync();
+            await process.WaitForExitAsync();
+            if (process.ExitCode != 0)
+            {
+                throw new InvalidDataException($"7-Zip exited with code {process.ExitCode}: {error}");
+            }
             // The stream position is at the end after the copy, so callers must rewind before
             // reading.
             return ms;
@@ -562,7 +567,7 @@ public class FileService : IFileService
         string[] files;
         if (this.useIoOverHttp)
         {
-            using var res = await TryExecuteAndRetryAsync(this.TOneApiHttpClient.PostAsJsonAsync("io/directory/get-files", new { path, searchPattern, searchOption }, CancellationToken.None));
+            using var res = await TryExecuteAndRetryAsync(ct => this.TOneApiHttpClient.PostAsJsonAsync("io/directory/get-files", new { path, searchPattern, searchOption }, ct));
 
             if (res.IsSuccessStatusCode)
             {
@@ -630,21 +635,22 @@ public class FileService : IFileService
             .Handle<HttpRequestException>(it => it.StatusCode >= HttpStatusCode.BadGateway)
             .Or<OperationCanceledException>()
             .Or<TimeoutException>()
+            .Or<TimeoutRejectedException>()
             .WaitAndRetryAsync(10,
                 retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)));
 
-        // A timeout here raises a Polly TimeoutRejectedException, which the retry's handled types
-        // do not list.
+        // A timeout here cancels the attempt's request through its token and raises a Polly
+        // TimeoutRejectedException, which the retry handles.
         var timeoutPolicy = Policy.TimeoutAsync(TimeSpan.FromSeconds(10));
 
         return retryPolicy.WrapAsync(timeoutPolicy);
     });
 
-    private static Task<T> TryExecuteAndRetryAsync<T>(Task<T> task)
+    private static Task<T> TryExecuteAndRetryAsync<T>(Func<CancellationToken, Task<T>> request, CancellationToken cancellationToken = default)
     {
-        // The task is created once by the caller, so a retry re-awaits the same finished task
-        // instead of re-sending the request; only the first attempt does real work.
-        return retryIfServiceUnavailableAsync.Value.ExecuteAsync(() => task);
+        // The request is made anew for each attempt with the attempt's token, so a retry re-sends
+        // it and the timeout can cancel it.
+        return retryIfServiceUnavailableAsync.Value.ExecuteAsync(request, cancellationToken);
     }
 
     public async Task<string> CalculateChecksumAsync(string filePath)

@@ -9,6 +9,7 @@ using Org.BouncyCastle.Crypto.Generators;
 using Org.BouncyCastle.Crypto.Parameters;
 using Org.BouncyCastle.Math;
 using Org.BouncyCastle.Security;
+using System.Text;
 using valdaRia.Core.Domain.Commands;
 using valdaRia.Core.Domain.Events;
 using valdaRia.Core.Domain.Interfaces;
@@ -55,7 +56,8 @@ public class FileEventsTests(HostFixture host)
         Assert.True(await HostFixture.EventuallyAsync(() => db.DocOneFiles.AnyAsync(f => f.AbsolutePath == copy && f.CustomerCode == company && f.FileName == name)));
         Assert.Equal(File.ReadAllBytes(source), File.ReadAllBytes(copy));
         var fileService = (FileService)scope.ServiceProvider.GetRequiredService<IFileService>();
-        Assert.True(await HostFixture.EventuallyAsync(async () => (await fileService.SimpleDecryptAsync(copy + ".etg"))?.ToArray().SequenceEqual(File.ReadAllBytes(source)) == true));
+        // The archive is written by a queued event; one still being written fails to decompress.
+        Assert.True(await HostFixture.EventuallyAsync(async () => (await fileService.SimpleDecryptAsync(copy + ".etg").ContinueWith(t => t.IsCompletedSuccessfully ? t.Result : null))?.ToArray().SequenceEqual(File.ReadAllBytes(source)) == true));
     }
 
     [Fact]
@@ -144,6 +146,31 @@ public class FileEventsTests(HostFixture host)
         await handler.Handle(new CopyFileEvent(source, destination, company.CompanyCode, dir, withKeyPair ? keyPair.Id : null));
 
         Assert.Equal(File.ReadAllBytes(source), withKeyPair ? Decrypt(destination + ".pgp", keys.PrivateKey) : File.ReadAllBytes(destination));
+    }
+
+    [Fact]
+    public async Task FileApi_AnErrorStatus_FailsTheWriteAndTheRead()
+    {
+        Environment.SetEnvironmentVariable("USE_IO_OVER_HTTP", "true");
+        var fileService = host.Services.CreateScope().ServiceProvider.GetRequiredService<IFileService>();
+        Environment.SetEnvironmentVariable("USE_IO_OVER_HTTP", null);
+        var missing = Path.Combine(dir, "missing", "a.txt");
+
+        await Assert.ThrowsAsync<HttpRequestException>(() => fileService.WriteAllBytesAsync(missing, [1]));
+        await Assert.ThrowsAsync<HttpRequestException>(() => fileService.ReadAllTextAsync(missing));
+    }
+
+    [Fact]
+    public async Task FileService_AppendsLinesInTheGivenEncoding_AndFailsADecompressionWithAWrongPassword()
+    {
+        var fileService = (FileService)host.Services.CreateScope().ServiceProvider.GetRequiredService<IFileService>();
+        var file = Path.Combine(dir, "lines.txt");
+
+        await fileService.AppendAllLinesAsync(file, ["café"], Encoding.Latin1);
+        Assert.Equal(Encoding.Latin1.GetBytes("café" + Environment.NewLine), File.ReadAllBytes(file));
+
+        await fileService.SimpleEncryptAsync(file);
+        await Assert.ThrowsAsync<InvalidDataException>(() => fileService.DecompressFileAsync(file + ".etg", "wrong"));
     }
 
     private static byte[] Decrypt(string file, PgpPrivateKey key)

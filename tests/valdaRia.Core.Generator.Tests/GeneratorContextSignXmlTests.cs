@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography.Xml;
 using System.Text;
@@ -105,13 +106,18 @@ public class GeneratorContextSignXmlTests(HostFixture host)
     }
 
     [Theory]
-    [InlineData(false)]
-    [InlineData(true)]
-    public async Task ResignXmlAndUpload_ReplacesTheOldSignature_AndPublishesTheUpload(bool fromObjectStore)
+    [InlineData(false, false)]
+    [InlineData(true, false)]
+    [InlineData(false, true)]
+    public async Task ResignXmlAndUpload_ReplacesTheOldSignature_AndPublishesTheUpload(bool fromObjectStore, bool multiLine)
     {
         var code = await SeedAsync();
         var oldKey = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?> { ["Hsm:CertificateLabel"] = "old key" }).Build().GetSection("Hsm");
         var oldSigned = await new ServiceCollection().AddHsmCore(oldKey).BuildServiceProvider().GetRequiredService<IXmlDocumentSigner>().SignAsync(Encoding.UTF8.GetBytes(Invoice), 1, "old key");
+        if (multiLine)
+        {
+            oldSigned = Encoding.UTF8.GetBytes(Encoding.UTF8.GetString(oldSigned).Replace("</ds:SignedInfo>", "</ds:SignedInfo>\n"));
+        }
         Assert.Equal("CN=old key", SignedBy(oldSigned));
         var path = Path.Combine(Path.GetTempPath(), code + ".xml");
         var stored = Path.Combine(Path.GetFullPath(Configuration["Storage:RootPath"] ?? "storage"), code, "xml", code, "INV-1.xml");
@@ -136,6 +142,26 @@ public class GeneratorContextSignXmlTests(HostFixture host)
         Assert.Equal("CN=valdaRia e-Tax signing", SignedBy(await File.ReadAllBytesAsync(fromObjectStore ? stored : path)));
         Assert.True(await HostFixture.EventuallyAsync(async () => await channel.BasicGetAsync(queue, true) is { } message && Encoding.UTF8.GetString(message.Body.Span).Contains(code)));
         await connection.DisposeAsync();
+    }
+
+    [Fact]
+    public async Task ResignXmlAndUpload_ALocalFileThatCannotBeWritten_FailsBeforeTheUpload()
+    {
+        var code = await SeedAsync();
+        var path = Path.Combine(Path.GetTempPath(), code + ".xml");
+        await File.WriteAllTextAsync(path, Invoice);
+        // The immutable flag keeps even root from writing the file.
+        await Process.Start("chattr", ["+i", path]).WaitForExitAsync();
+        var handler = host.Services.CreateScope().ServiceProvider.GetRequiredService<IIntegrationEventHandler<ResignXmlAndUploadEvent>>();
+
+        try
+        {
+            await Assert.ThrowsAsync<UnauthorizedAccessException>(() => handler.Handle(new ResignXmlAndUploadEvent { ETaxNo = code, DocumentNo = "INV-1", CompanyCode = code, XmlPath = path }));
+        }
+        finally
+        {
+            await Process.Start("chattr", ["-i", path]).WaitForExitAsync();
+        }
     }
 
     [Fact]
