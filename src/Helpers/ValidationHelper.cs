@@ -33,10 +33,10 @@ public static partial class ValidationHelper
     private static partial Regex ValidNumeric();
 
     /// <summary>
-    /// 100 with only zero decimals, or one or two digits with any decimals; not end-anchored, so
-    /// "150" passes on its "15" prefix.
+    /// 100 with only zero decimals, or one or two digits with any decimals; end-anchored, so
+    /// "150" fails.
     /// </summary>
-    [GeneratedRegex(@"^(100([.][0]{0,})?|[0-9]{1,2}([.][0-9]{0,})?)", RegexOptions.IgnoreCase)]
+    [GeneratedRegex(@"^(100([.][0]{0,})?|[0-9]{1,2}([.][0-9]{0,})?)$", RegexOptions.IgnoreCase)]
     private static partial Regex ValidPercentage();
 
     /// <summary>
@@ -186,9 +186,8 @@ public static partial class ValidationHelper
             return TaxIdType.Invalid;
         }
 
-        // The result of this match is not used; any non-numeric value falls through to CCPT.
-        ValidTaxIdOthrRegex.Value.IsMatch(data);
-        return TaxIdType.CCPT;
+        // Any other value is CCPT when it starts with a letter followed by letters or digits.
+        return ValidTaxIdOthrRegex.Value.IsMatch(data) ? TaxIdType.CCPT : TaxIdType.Invalid;
     }
 
     /// <summary>

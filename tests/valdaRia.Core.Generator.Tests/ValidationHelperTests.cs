@@ -12,6 +12,8 @@ public class ValidationHelperTests
     [InlineData("01055561234567", TaxIdType.Invalid)]
     [InlineData("n/a", TaxIdType.OTHR)]
     [InlineData("AB1234567", TaxIdType.CCPT)]
+    [InlineData("123", TaxIdType.Invalid)]
+    [InlineData("-.-", TaxIdType.Invalid)]
     [InlineData("", TaxIdType.Invalid)]
     public void IsValidTaxId_ClassifiesTheValue(string taxId, TaxIdType expected)
     {
