@@ -137,13 +137,12 @@ public partial class ConvertorService : IConvertorService
       // An unparseable price leaves the sale price at 0, so the line is kept with zero amounts
       // instead of failing the order.
       decimal.TryParse(first.ItemPrice, out decimal salePrice);
-      // Item prices are VAT-inclusive; the unit net is rounded before it is multiplied by
-      // quantity, and VAT is taken from the rounded net. Example: 107.00 x 3 gives net 300.00, VAT
-      // 21.00, gross 321.00.
-      decimal unitBeforeVat = salePrice > 0 ? decimal.Divide(salePrice, 1.07m) : 0m;
-      decimal lineNet = RoundDecimal(RoundDecimal(unitBeforeVat, 2) * qty, 2);
-      decimal lineVat = RoundDecimal(lineNet * 0.07m, 2);
+      // Item prices are VAT-inclusive; the line net is the line gross divided by 1.07 and rounded,
+      // and VAT is the rest of the gross. Example: 107.00 x 3 gives net 300.00, VAT 21.00, gross
+      // 321.00; 100.00 x 3 gives net 280.37, VAT 19.63, gross 300.00.
       decimal lineGross = RoundDecimal(salePrice * qty, 2);
+      decimal lineNet = salePrice > 0 ? RoundDecimal(decimal.Divide(lineGross, 1.07m), 2) : 0m;
+      decimal lineVat = salePrice > 0 ? lineGross - lineNet : 0m;
 
       var d = new Detail
       {
@@ -301,10 +300,11 @@ public partial class ConvertorService : IConvertorService
       return;
     }
 
-    // Each line except the last gets its share of the new VAT rounded to 2 places, and the last
-    // line takes whatever is left, so the line VAT always sums exactly to the header VAT despite
-    // rounding.
+    // Each line except the last gets its share of the new VAT and of the new basis rounded to 2
+    // places, and the last line takes whatever is left, so the line VAT and net amounts always sum
+    // exactly to the header VAT and basis despite rounding.
     decimal remainingVat = newTotalTax;
+    decimal remainingNet = newTotalBasis;
     int lastIndex = details.Count;
     for (int i = 0; i < lastIndex; i++)
     {
@@ -317,8 +317,9 @@ public partial class ConvertorService : IConvertorService
       decimal ratio = netBeforeDiscount > 0 ? itemTotal / netBeforeDiscount : 0m;
       
       decimal itemVat = (i == lastIndex - 1) ? remainingVat : RoundDecimal(newTotalTax * ratio, 2);
-      decimal itemNet = RoundDecimal(itemTotal - itemVat, 2);
+      decimal itemNet = (i == lastIndex - 1) ? remainingNet : RoundDecimal(newTotalBasis * ratio, 2);
       remainingVat -= itemVat;
+      remainingNet -= itemNet;
 
       item.ApplicableTradeTax.BasisAmount = itemTotal.ToString("F2");
       item.ApplicableTradeTax.CalculatedAmount = itemVat.ToString("F2");

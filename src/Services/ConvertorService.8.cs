@@ -297,14 +297,14 @@ namespace valdaRia.Core.Generator.Services
                     // The discounted price is preferred over the original price. The field named
                     // originalPrice therefore holds the price actually charged.
                     var originalPrice = item?.ModelDiscountedPrice ?? item?.ModelOriginalPrice ?? 0;
-                    // Each line is split from a VAT-inclusive unit price at 7%. The unit net is
-                    // rounded to 2 places before multiplying by quantity. Example: price 107,
-                    // quantity 3 gives 100.00 × 3 = 300.00 net, 21.00 tax and 321.00 total. Price
-                    // 100, quantity 3 gives 93.46 × 3 = 280.38 net, 19.63 tax and 300.01 total,
-                    // while the VAT-inclusive line total below is 300.00.
-                    var taxBasisSubtotal = RoundDecimal(RoundDecimal(originalPrice > 0 ? (originalPrice / 1.07m) : 0, 2) * quantity, 2); //[0]
-                    var taxSubtotal = RoundDecimal(taxBasisSubtotal * 0.07m, 2); //[1]
-                    var subtotal = RoundDecimal(taxBasisSubtotal + taxSubtotal, 2);
+                    // Each line is split from its VAT-inclusive total (price × quantity) at 7%:
+                    // the net is that total divided by 1.07, rounded to 2 places, and the tax is
+                    // the rest. Example: price 107, quantity 3 gives 300.00 net, 21.00 tax and
+                    // 321.00 total. Price 100, quantity 3 gives 280.37 net, 19.63 tax and 300.00
+                    // total, the VAT-inclusive line total below.
+                    var subtotal = RoundDecimal(originalPrice > 0 ? originalPrice * quantity : 0, 2);
+                    var taxBasisSubtotal = RoundDecimal(subtotal / 1.07m, 2); //[0]
+                    var taxSubtotal = subtotal - taxBasisSubtotal; //[1]
 
                     var name = item?.ItemName;
                     if (!string.IsNullOrWhiteSpace(item?.ModelName))
@@ -359,9 +359,8 @@ namespace valdaRia.Core.Generator.Services
                     headerGrandTotalAmount += subtotal;
                 }
 
-                // LineTotalAmount and GrandTotalAmount both take the sum of the rounded per-line
-                // totals, not price × quantity. They can therefore differ by cents from the sum of
-                // the VAT-inclusive line totals.
+                // LineTotalAmount and GrandTotalAmount both take the sum of the per-line totals,
+                // price × quantity, so they equal the sum of the VAT-inclusive line totals.
                 header.SpecifiedTradeSettlementHeaderMonetarySummation.LineTotalAmount = headerGrandTotalAmount.ToString("0.00");
                 header.SpecifiedTradeSettlementHeaderMonetarySummation.TaxBasisTotalAmount = headerTaxBasisTotalAmount.ToString("0.00");
                 header.SpecifiedTradeSettlementHeaderMonetarySummation.TaxTotalAmount = headerTaxTotalAmount.ToString("0.00");

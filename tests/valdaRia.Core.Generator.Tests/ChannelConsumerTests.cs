@@ -206,7 +206,7 @@ public class ChannelConsumerTests(HostFixture host)
         Assert.Equal(("123456789012100001", "-"), (document.Header.BuyerTradeParty.TaxId, document.Header.BuyerTradeParty.AddressLine1));
     }
 
-    /// <summary>Shopee prices include 7% VAT; the unit net is rounded before the quantity, the header sums the rounded lines.</summary>
+    /// <summary>Shopee prices include 7% VAT; the net is split from the line total, so the header adds up to the amount paid.</summary>
     [Fact]
     public async Task ShopeeConverter_SplitsTheVatFromThePrice()
     {
@@ -216,23 +216,26 @@ public class ChannelConsumerTests(HostFixture host)
         var header = (await ConvertAsync(c => c.ConvertStandardModel(new ShopeeIntegrationSetting { CompanyProfileId = profileId.ToString(), DocumentType = "388" }, orders, null, default)))!
             .DeliveryModels.Single().Documents.Single().Header.SpecifiedTradeSettlementHeaderMonetarySummation;
 
-        Assert.Equal(("280.38", "19.63", "300.01"), (header.TaxBasisTotalAmount, header.TaxTotalAmount, header.GrandTotalAmount));
+        Assert.Equal(("280.37", "19.63", "300.00"), (header.TaxBasisTotalAmount, header.TaxTotalAmount, header.GrandTotalAmount));
     }
 
-    /// <summary>Lazada merges equal items, adds the shipping fee as a line and spreads a voucher over the VAT-inclusive total.</summary>
-    [Fact]
-    public async Task LazadaConverter_AddsShippingAndSpreadsTheVoucher()
+    /// <summary>Lazada merges equal items, adds the shipping fee as a line and spreads a voucher over the VAT-inclusive total; the line nets add up to the header basis.</summary>
+    [Theory]
+    [InlineData("107.00", 2, "64", "200.00", "186.92", "13.08")]
+    [InlineData("100.00", 3, null, "350.00", "327.10", "22.90")]
+    public async Task LazadaConverter_AddsShippingAndSpreadsTheVoucher(string price, int count, string? voucher, string grand, string basis, string tax)
     {
         var (_, profileId) = await SeedAsync();
-        var order = new LazadaOrder { OrderNumber = "L1", ShippingFee = "50.00", Voucher = "64", AddressShipping = new LazadaAddress { FirstName = "A", PostCode = "10200" } };
-        var items = Enumerable.Repeat(new LazadaOrderItem { Sku = "S", Name = "Item", ItemPrice = "107.00" }, 2).ToList();
+        var order = new LazadaOrder { OrderNumber = "L1", ShippingFee = "50.00", Voucher = voucher, AddressShipping = new LazadaAddress { FirstName = "A", PostCode = "10200" } };
+        var items = Enumerable.Repeat(new LazadaOrderItem { Sku = "S", Name = "Item", ItemPrice = price }, count).ToList();
 
         var document = (await ConvertAsync(c => c.ConvertStandardModel(new LazadaIntegrationSetting { CompanyProfileId = profileId.ToString(), DocumentType = "388" }, order, items,
             [new LazadaTransactionDetail { OrderNo = "L1", FeeType = "7", Amount = "50.00" }])))!.DeliveryModels.Single().Documents.Single();
 
         var header = document.Header.SpecifiedTradeSettlementHeaderMonetarySummation;
-        Assert.Equal(["2", "1"], document.Details.Select(d => d.IncludedSupplyChainTradeLineItem.BilledQuantity));
-        Assert.Equal(("200.00", "186.92", "13.08"), (header.GrandTotalAmount, header.TaxBasisTotalAmount, header.TaxTotalAmount));
+        Assert.Equal([count.ToString(), "1"], document.Details.Select(d => d.IncludedSupplyChainTradeLineItem.BilledQuantity));
+        Assert.Equal((grand, basis, tax), (header.GrandTotalAmount, header.TaxBasisTotalAmount, header.TaxTotalAmount));
+        Assert.Equal(basis, document.Details.Sum(d => decimal.Parse(d.SpecifiedTradeSettlementMonetarySummation.NetLineTotalAmount)).ToString("F2"));
     }
 
     private sealed class Tee(TextWriter inner) : TextWriter
