@@ -98,15 +98,15 @@ namespace valdaRia.Core.Generator.Services
                 };
 
                 // The issue time is the pay time, then the create time, as Unix seconds converted
-                // to the server's local time. The current zoned time is used only when both are
-                // missing.
+                // to Thai time (UTC+7, the zone of ZonedDateTimeHelper.Now). The current zoned
+                // time is used only when both are missing.
                 var exchangedDocument = new HExchangedDocument()
                 {
                     Id = order?.OrderSn,
                     Name = "document_type_" + setting.DocumentType,
                     TypeCode = setting.DocumentType,
                     IssueDateTime = (order?.PayTime ?? order?.CreateTime) is long t ?
-                                    DateTimeOffset.FromUnixTimeSeconds(t).ToLocalTime().ToString("yyyy-MM-ddTHH:mm:ss") :
+                                    DateTimeOffset.FromUnixTimeSeconds(t).ToOffset(TimeSpan.FromHours(7)).ToString("yyyy-MM-ddTHH:mm:ss") :
                                     ZonedDateTime.ZonedDateTimeHelper.Now.ToString("yyyy-MM-ddTHH:mm:ss"),
                     CreationDateTime = ZonedDateTime.ZonedDateTimeHelper.Now.ToString("yyyy-MM-ddTHH:mm:ss") //[datetime]
                 };

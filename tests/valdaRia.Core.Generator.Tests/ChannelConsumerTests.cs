@@ -206,17 +206,20 @@ public class ChannelConsumerTests(HostFixture host)
         Assert.Equal(("123456789012100001", "-"), (document.Header.BuyerTradeParty.TaxId, document.Header.BuyerTradeParty.AddressLine1));
     }
 
-    /// <summary>Shopee prices include 7% VAT; the net is split from the line total, so the header adds up to the amount paid.</summary>
+    /// <summary>Shopee prices include 7% VAT; the net is split from the line total, so the header adds up to the amount paid; the pay time is issued in Thai time.</summary>
     [Fact]
     public async Task ShopeeConverter_SplitsTheVatFromThePrice()
     {
         var (_, profileId) = await SeedAsync();
-        var orders = new ShopeeGetOrderDetail { Response = new ShopeeOrderDetailResponse { OrderList = [new ShopeeOrder { OrderSn = "S1", ItemList = [new ShopeeOrderItem { ModelQuantityPurchased = 3, ModelDiscountedPrice = 100 }] }] } };
+        var paid = DateTimeOffset.Parse("2025-01-31T00:30:00+07:00").ToUnixTimeSeconds();
+        var orders = new ShopeeGetOrderDetail { Response = new ShopeeOrderDetailResponse { OrderList = [new ShopeeOrder { OrderSn = "S1", PayTime = paid, ItemList = [new ShopeeOrderItem { ModelQuantityPurchased = 3, ModelDiscountedPrice = 100 }] }] } };
 
         var header = (await ConvertAsync(c => c.ConvertStandardModel(new ShopeeIntegrationSetting { CompanyProfileId = profileId.ToString(), DocumentType = "388" }, orders, null, default)))!
-            .DeliveryModels.Single().Documents.Single().Header.SpecifiedTradeSettlementHeaderMonetarySummation;
+            .DeliveryModels.Single().Documents.Single().Header;
 
-        Assert.Equal(("280.37", "19.63", "300.00"), (header.TaxBasisTotalAmount, header.TaxTotalAmount, header.GrandTotalAmount));
+        var sums = header.SpecifiedTradeSettlementHeaderMonetarySummation;
+        Assert.Equal(("280.37", "19.63", "300.00"), (sums.TaxBasisTotalAmount, sums.TaxTotalAmount, sums.GrandTotalAmount));
+        Assert.Equal("2025-01-31T00:30:00", header.ExchangedDocument.IssueDateTime);
     }
 
     /// <summary>Lazada merges equal items, adds the shipping fee as a line and spreads a voucher over the VAT-inclusive total; the line nets add up to the header basis.</summary>
