@@ -309,8 +309,9 @@ namespace valdaRia.Core.Generator.Services
                         UserId = systemUser?.UserId ?? string.Empty
                     });
                     // The feedback file is already stored and credits already charged at this
-                    // point; a publish failure is logged and rethrown, then the outer catch turns
-                    // it into a failed result.
+                    // point; a publish failure is logged, the history row recording the charge is
+                    // written, and the failure is rethrown for the outer catch to turn into a
+                    // failed result.
                     try
                     {
                         await eventBus.PublishAsync(importEvent, true, cancellationToken);
@@ -325,6 +326,7 @@ namespace valdaRia.Core.Generator.Services
                             .AddTags(LogTagGroup.SendJsonFromModal)
                             .AddObject(importEvent, "importEvent")
                             .Submit();
+                        await fileImportHistoryRepository.CreateHistoryAsync(newHistory);
                         throw;
                     }
                 }

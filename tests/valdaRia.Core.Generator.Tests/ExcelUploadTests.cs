@@ -1,4 +1,6 @@
 using ClosedXML.Excel;
+using EventBus.Abstractions;
+using EventBus.Events;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
@@ -10,6 +12,7 @@ using valdaRia.Core.Domain.Models;
 using valdaRia.Core.Domain.Models.Enums;
 using valdaRia.Core.Domain.ViewModels;
 using valdaRia.Core.Generator.Interfaces;
+using valdaRia.Core.Generator.Services;
 using valdaRia.Domain.Core.Models;
 using valdaRia.Infrastructure.Core.Services;
 using Xunit;
@@ -88,7 +91,7 @@ public class ExcelUploadTests(HostFixture host)
         var db = scope.ServiceProvider.GetRequiredService<ValdaRiaDbContext>();
         var imported = (string id) => db.RequestLogs.CountAsync(l => l.Action == "ImportExcel" && l.RawData.Contains(id));
 
-        // Two rows of document A (two lines), document B without its buyer name.
+        // Two rows of document A (one order of two lines, reported on its first row), document B without its buyer name.
         var unpaid = await service.CreateTaskAsync(Workbook(code, ("1", no + "A", "1", "Buyer"), ("1", no + "A", "2", "Buyer"), ("2", no + "B", "1", "")), code, default);
         CoinService.PaidForTests = true;
         var paid = await service.CreateTaskAsync(Workbook(code, ("1", no + "C", "1", "Buyer"), ("2", no + "D", "1", "Buyer")), code, default);
@@ -98,14 +101,34 @@ public class ExcelUploadTests(HostFixture host)
         var cells = feedback.Worksheet("Data").RowsUsed().Select(r => r.Cell(map.ValidationStatus).GetString() + "|" + r.Cell(map.ValidationReason).GetString());
 
         Assert.True(!unpaid.IsPaid && (unpaid.SuccessQty, unpaid.FailedQty) == (1, 1), unpaid.ErrorMessage);
-        const string merged = "Success|Duplicate document number found in row 2, row 3. Only the first occurrence will be processed.";
-        Assert.Equal(["Status|Reason", merged, merged, "Failed|Buyer Trade Party Name is required."], cells);
+        Assert.Equal(["Status|Reason", "Success|", "|", "Failed|Buyer Trade Party Name is required."], cells);
         Assert.True(paid.IsPaid && paid.Validate, paid.ErrorMessage);
         var history = await db.FileImportHistories.SingleAsync(h => h.CompanyCode == code);
         Assert.Equal((paid.HistoryId.ToString(), 2, 2, 0, 2), (history.FileName, history.TotalRecord, history.SuccessQty, history.FailQty, history.CoinUsed));
         // One ImportExcelEvent carries both paid documents; events are consumed in order, so an unpaid one would show by now.
         Assert.True(await HostFixture.EventuallyAsync(async () => await imported(no + "C") == 1));
         Assert.Equal((1, 0), (await imported(no + "D"), await imported(no + "A")));
+    }
+
+    [Fact]
+    public async Task CreateTaskAsync_PublishFailingAfterTheCharge_StillRecordsTheHistory()
+    {
+        var (code, _) = await SeedAsync();
+        using var scope = host.Services.CreateScope();
+        var service = ActivatorUtilities.CreateInstance<ExcelService>(scope.ServiceProvider, (IEventBus)new FailingBus());
+
+        CoinService.PaidForTests = true;
+        var result = await service.CreateTaskAsync(Workbook(code, ("1", $"X{Guid.NewGuid():N}"[..16], "1", "Buyer")), code, default);
+        CoinService.PaidForTests = false;
+
+        Assert.False(result.Validate);
+        Assert.Equal(1, (await scope.ServiceProvider.GetRequiredService<ValdaRiaDbContext>().FileImportHistories.SingleAsync(h => h.CompanyCode == code)).CoinUsed);
+    }
+
+    private sealed class FailingBus : IEventBus
+    {
+        public Task PublishAsync(IntegrationEvent @event, bool waitForConfirm = false, CancellationToken cancellationToken = default) => throw new InvalidOperationException("broker refused");
+        public Task SubscribeAsync<TEvent, THandler>(string suffix) where TEvent : IntegrationEvent where THandler : IIntegrationEventHandler<TEvent> => Task.CompletedTask;
     }
 
     /// <summary>Sheets 12 and 13 are opened up front; without template rows on sheet 3 nothing is read.</summary>
