@@ -25,6 +25,9 @@ namespace valdaRia.Core.Generator.Services
         private readonly TimeSpan companyCacheTtl;
         private readonly ITemplateTokenRepository templateTokenRepository;
         private readonly IProductRepository productRepository;
+        // Raises the hash's endNumber to ARGV[1] only when that is greater; answers 1 when raised.
+        private const string RaiseEndNumberScript =
+            "if tonumber(ARGV[1]) > (tonumber(redis.call('HGET', KEYS[1], 'endNumber')) or 0) then redis.call('HSET', KEYS[1], 'endNumber', ARGV[1]) return 1 end return 0";
         public RunningNumberGenerationService(
             IRunningNumberSettingRepository runningNumberSettingRepository,
             IEventBus eventBus,
@@ -94,7 +97,7 @@ namespace valdaRia.Core.Generator.Services
                     if (!ShouldGenerateRunningNumber(exchanged))
                     {
                         // Settings are loaded on the first document that already has an id, then
-                        // reused for the rest of this call.
+                        // reused for the rest of this delivery.
                         if (allSettings == null)
                         {
                             var s = await runningNumberSettingRepository.GetByCompanyCode(companyProfileCode);
@@ -128,8 +131,11 @@ namespace valdaRia.Core.Generator.Services
                 // 3. Publish integration events for DB persistence of generated numbers
                 await SyncRedisGeneratedNumbersToDatabaseAsync(companyProfileCode, redisGeneratedSequences);
                 // Each delivery publishes only the sequences it generated, so the map is cleared
-                // before the next delivery begins.
+                // before the next delivery begins. Its settings are dropped too, since the next
+                // delivery may resolve to another company profile.
                 redisGeneratedSequences = new Dictionary<string, int>();
+                dbSettings = null;
+                allSettings = null;
             }
         }
 
@@ -139,8 +145,8 @@ namespace valdaRia.Core.Generator.Services
         /// and suffix size is collected.
         ///
         /// With Redis, the cached end number is raised to the observed sequence when the cached suffix
-        /// size matches, and a persistence event is published. Without Redis, a persistence event is
-        /// published for each observed sequence.
+        /// size matches, and a persistence event is published. Without Redis, or without a cached hash,
+        /// a persistence event is published for each observed sequence.
         /// </summary>
         private async Task SyncCountersFromManualIdsAsync(
             string companyProfileCode,
@@ -224,7 +230,7 @@ namespace valdaRia.Core.Generator.Services
                         var hashEntries = await redisDb.HashGetAllAsync(redisKey);
 
                         // Only an existing hash is raised. Nothing is seeded here when the key is
-                        // absent.
+                        // absent; the database counter is then advanced as without Redis.
                         if (hashEntries.Length > 0)
                         {
                             var hashDict = hashEntries.ToDictionary(x => x.Name.ToString(), x => x.Value.ToString());
@@ -234,24 +240,19 @@ namespace valdaRia.Core.Generator.Services
                             if (int.TryParse(hashDict.GetValueOrDefault("suffixSize", "0"), out int existingSuffixSize)
                                 && existingSuffixSize == expectedSuffixSize)
                             {
-                                if (!int.TryParse(hashDict.GetValueOrDefault("endNumber", "0"), out int currentDb))
-                                {
-                                    currentDb = 0;
-                                }
-
                                 // Counters only move forward. An observed id at or below the
-                                // cached end number changes nothing.
-                                if (observed > currentDb)
+                                // cached end number changes nothing. The compare and the raise run
+                                // as one script, so a concurrent increment is never overwritten.
+                                if ((int)await redisDb.ScriptEvaluateAsync(RaiseEndNumberScript, new RedisKey[] { redisKey }, new RedisValue[] { observed }) == 1)
                                 {
-                                    await redisDb.HashSetAsync(redisKey, new HashEntry[]
-                                    {
-                                        new HashEntry("endNumber", observed)
-                                    });
-
                                     // Publish integration event for DB persistence
                                     await eventBus.PublishAsync(new RunningNumberPersistEvent(companyProfileCode, docCode, observed - 1));
                                 }
                             }
+                        }
+                        else
+                        {
+                            await eventBus.PublishAsync(new RunningNumberPersistEvent(companyProfileCode, docCode, observed - 1));
                         }
                     }
                 }

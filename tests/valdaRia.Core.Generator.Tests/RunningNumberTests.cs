@@ -83,6 +83,36 @@ public class RunningNumberTests(HostFixture host)
     }
 
     [Fact]
+    public async Task EnsureDocumentNumbers_AManualIdWithoutACachedCounterAdvancesTheDatabase()
+    {
+        var (company, profile, token) = await SeedAsync();
+        using var scope = host.Services.CreateScope();
+        await scope.ServiceProvider.GetRequiredService<IRunningNumberGenerationService>().EnsureDocumentNumbersAsync(Model(token, "INV0010"), company);
+
+        Assert.True(await HostFixture.EventuallyAsync(async () => await EndNumberAsync(profile) == 10));
+    }
+
+    [Fact]
+    public async Task EnsureDocumentNumbers_EachDeliveryTakesTheSettingsOfItsOwnProfile()
+    {
+        var (company, _, token) = await SeedAsync();
+        var other = Guid.NewGuid().ToString();
+        using var scope = host.Services.CreateScope();
+        var db = scope.ServiceProvider.GetRequiredService<ValdaRiaDbContext>();
+        db.Products.Add(new Product { CompanyCode = company, ProductCode = "P2", TemplateNo = "1", CompanyProfileCode = company + "0002" });
+        db.TemplateTokens.Add(new TemplateToken { Token = other, CompanyCode = company, ProductCode = "P2", TemplateNo = "1" });
+        db.RunningNumberSettings.Add(new RunningNumberSetting { CompanyCode = company + "0002", DocumentCode = "388", RunningType = 1, Prefix = "RCP",
+            SuffixSize = 4, StartNumber = 1, IsActive = true, DateCreated = ZonedDateTime.ZonedDateTimeHelper.Now });
+        await db.SaveChangesAsync();
+        var model = Model(token, "", "INV0010");
+        model.DeliveryModels.Add(Model(other, "", "RCP0020", "").DeliveryModels[0]);
+
+        await scope.ServiceProvider.GetRequiredService<IRunningNumberGenerationService>().EnsureDocumentNumbersAsync(model, company);
+
+        Assert.Equal(["INV0001", "INV0010", "RCP0001", "RCP0020", "RCP0021"], model.DeliveryModels.SelectMany(d => d.Documents).Select(d => d.Header.ExchangedDocument.Id));
+    }
+
+    [Fact]
     public async Task PersistEvent_MovesTheStoredEndNumberToTheNumberIssued()
     {
         var (_, profile, _) = await SeedAsync();
