@@ -101,7 +101,7 @@ public class ValidationService : IValidationService
         for (int i = 0; i < dataImport.DeliveryModels.Count; i++)
         {
             var delivery = dataImport.DeliveryModels[i];
-            if (!templates!.TryGetValue(delivery.DeliveryInfo.TemplateToken, out var template))
+            if (delivery?.DeliveryInfo?.TemplateToken == null || !templates!.TryGetValue(delivery.DeliveryInfo.TemplateToken, out var template))
             {
 
                 // The second format argument tells the failure points apart: 0 means the token is
@@ -202,7 +202,7 @@ public class ValidationService : IValidationService
 
     private static bool ShouldCheckDocumentExist(EnabledFeatures enabledFeatures)
     {
-        return enabledFeatures.HasFlag(EnabledFeatures.DuplicateInvoiceAllowed);
+        return !enabledFeatures.HasFlag(EnabledFeatures.DuplicateInvoiceAllowed);
     }
 
     /// <summary>
@@ -242,7 +242,9 @@ public class ValidationService : IValidationService
             }
 
             //------ Check duplicate document
-            if (ShouldCheckDocumentExist(enabledFeatures) && !deliveryModel.IsPreview)
+            // A revise the company may make is of an existing number, so it is not checked here.
+            if (ShouldCheckDocumentExist(enabledFeatures) && !deliveryModel.IsPreview
+                && !(enabledFeatures.HasFlag(EnabledFeatures.ReviseInvoice) && "revise".Equals(deliveryModel.DeliveryInfo.CustomAction, StringComparison.InvariantCultureIgnoreCase)))
             {
                 var messages = await jobTaskDetailRepository.IsExistDocumentNoByTypeAsync(template.CompanyCode, deliveryModel);
                 if (messages.Count != 0)
@@ -678,7 +680,7 @@ public class ValidationService : IValidationService
 
     private void ValidateDocumentHeader(DeliveryModel deliveryModel, ValidationItemResult output, int index, StringBuilder errorMessage, string documentType, int i, bool shouldCheckForDocumentNo)
     {
-        ValidateDocumentHeaderExchangedDocument(deliveryModel, output, index, errorMessage, i, shouldCheckForDocumentNo);
+        ValidateDocumentHeaderExchangedDocument(deliveryModel, output, index, errorMessage, i, shouldCheckForDocumentNo).GetAwaiter().GetResult();
 
         ValidateDocumentHeaderSellerTradeParty(deliveryModel, output, index, errorMessage, i);
 
@@ -1655,7 +1657,13 @@ public class ValidationService : IValidationService
             var headerSellerTradeParty = document.Header.SellerTradeParty;
             // The seller TaxId holds the 13-character tax ID followed by the 5-character branch
             // number. For example, an 18-character value splits into characters 0–12 as the tax ID
-            // and the last 5 as the branch.
+            // and the last 5 as the branch. A shorter or missing value has no branch and matches no
+            // profile.
+            if (!(headerSellerTradeParty.TaxId?.Length >= 18))
+            {
+                continue;
+            }
+
             var taxId = headerSellerTradeParty.TaxId.Substring(0, 13);
             var branchNo = headerSellerTradeParty.TaxId;
             // The length argument works out to 5: Length − Length + 5. The substring is therefore
@@ -1809,9 +1817,9 @@ public class ValidationService : IValidationService
     /// <summary>
     /// Document number and type are copied onto the result only when the Id is within 35
     /// characters, or when the missing-Id branch runs. An Id that is too long leaves the DocumentNo
-    /// set earlier by the caller in place. Callers do not await this method, so its checks run only
-    /// until its first real await; the body shown has none, so they run to the end before the call
-    /// returns.
+    /// set earlier by the caller in place. The body has no await, so its checks run to the end
+    /// before the call returns; the caller takes the result with GetAwaiter().GetResult(), so an
+    /// exception thrown here reaches the caller's catch.
     /// </summary>
     private static async Task ValidateDocumentHeaderExchangedDocument(DeliveryModel deliveryModel, ValidationItemResult output, int index, StringBuilder errorMessage, int i, bool shouldCheckForDocumentNo)
     {

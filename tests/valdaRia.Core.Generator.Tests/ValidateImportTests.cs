@@ -59,14 +59,20 @@ public class ValidateImportTests(HostFixture host)
     private static JObject Import(string token, string taxId, bool emptySellerTaxId) =>
         new() { ["DeliveryModels"] = new JArray(Document(token, taxId + "00000", "INV-1"), Document(token, emptySellerTaxId ? "" : taxId + "00000", "INV-2")) };
 
+    /// <summary>A known token validates; an unknown or missing one is reported.</summary>
     [Theory]
     [InlineData(true, null)]
     [InlineData(false, "Deliverys[0].DeliveryInfo.TemplateToken : Invalid TemplateToken(0)")]
-    public async Task ValidateJson_GivesTheCodesResult(bool knownToken, string? message)
+    [InlineData(null, "Deliverys[0].DeliveryInfo.TemplateToken : Invalid TemplateToken(0)")]
+    public async Task ValidateJson_GivesTheCodesResult(bool? knownToken, string? message)
     {
         var (token, taxId, _) = await SeedAsync();
         using var scope = host.Services.CreateScope();
-        var json = Import(knownToken ? token : Guid.NewGuid().ToString(), taxId, false);
+        var json = Import(knownToken == true ? token : Guid.NewGuid().ToString(), taxId, false);
+        if (knownToken == null)
+        {
+            json["DeliveryModels"]![0]!["DeliveryInfo"]!["TemplateToken"] = null;
+        }
 
         var result = await scope.ServiceProvider.GetRequiredService<IETaxGoService>().ValidateJson(json);
 
@@ -121,6 +127,27 @@ public class ValidateImportTests(HostFixture host)
 
         Assert.False(result.Validate);
         Assert.Equal(["Company `OTHER` is not equal to `" + code + "`", "DocumentNo INV-1 already exists."], result.Items.Select(i => i.ErrorMessage));
+    }
+
+    /// <summary>A stored number is refused, unless the company allows duplicates or revises it.</summary>
+    [Theory]
+    [InlineData(EnabledFeatures.None, null, true)]
+    [InlineData(EnabledFeatures.DuplicateInvoiceAllowed, null, false)]
+    [InlineData(EnabledFeatures.ReviseInvoice, "revise", false)]
+    public async Task ValidationOfOneDelivery_RefusesAStoredNumber(EnabledFeatures features, string? action, bool refused)
+    {
+        var (token, taxId, code) = await SeedAsync();
+        using var scope = host.Services.CreateScope();
+        var db = scope.ServiceProvider.GetRequiredService<ValdaRiaDbContext>();
+        db.JobTaskDetails.Add(new JobTaskDetail { EtaxNo = Guid.NewGuid().ToString(), DocumentNo = "INV-1", DocumentType = "388", CompanyCode = code, ProductCode = "P1", DateCreated = DateTime.Now, DateDocument = DateTime.Now });
+        await db.SaveChangesAsync();
+        var json = Document(token, taxId + "00000", "INV-1");
+        json["DeliveryInfo"]!["CustomAction"] = action;
+
+        var result = await scope.ServiceProvider.GetRequiredService<IValidationService>()
+            .Validation(json.ToObject<DeliveryModel>()!, new TemplateToken { CompanyCode = code, ProductCode = "P1", TemplateNo = "1" }, 0, features);
+
+        Assert.Equal(refused, result.ErrorMessage.Contains("DocumentNo INV-1 already exists."));
     }
 
     /// <summary>The rules one document rests on: type and purpose codes, tax ids and totals.</summary>
