@@ -59,9 +59,9 @@ public partial class ConvertorService : IConvertorService
                                                     d.DeliveryInfo.Custom03,
                                                     d.DeliveryInfo.Custom04,
                                                     d.DeliveryInfo.Custom05];
-            // Each value is wrapped in quotes and a null becomes "". Unlike the H, D and SD lines,
-            // this line has no trailing comma after its last field.
-            csv.AppendLine(string.Join(",", values.Select(it => $@"""{it}""")));
+            // Each value is wrapped in quotes, its own quotes doubled, and a null becomes "".
+            // Unlike the H, D and SD lines, this line has no trailing comma after its last field.
+            csv.AppendLine(string.Join(",", values.Select(it => $@"""{it?.Replace("\"", "\"\"")}""")));
 
             // Each document adds 1 to countHeader, and only after its header, details and
             // sub-details are all written.

@@ -54,7 +54,8 @@ public partial class ConvertorService : IConvertorService
 
         var info = new FileInfo(xlsx.FileName);
 
-        var workbook = new XLWorkbook(xlsx.OpenReadStream());
+        using var stream = xlsx.OpenReadStream();
+        using var workbook = new XLWorkbook(stream);
         var worksheetAll = workbook.Worksheets;
         var worksheetDataImport = worksheetAll.First(worksheet => worksheet.Name == "ข้อมูลIMPORT");
         var worksheetDocumentType = workbook.Worksheets.FirstOrDefault(worksheet => worksheet.Name == "ประเภทเอกสาร");
@@ -133,7 +134,7 @@ public partial class ConvertorService : IConvertorService
             // not depend on the server culture. All other cells keep their displayed text.
             if (cell.DataType == XLDataType.DateTime && DateTime.TryParse(cell.GetValue<string>(), out var date))
             {
-                var str = date.ToString("yyyy-MM-ddTHH:mm:ss");
+                var str = date.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture);
                 deliveryValue.Add(i, str);
             }
             else
@@ -177,7 +178,7 @@ public partial class ConvertorService : IConvertorService
         {
             if (cell.DataType == XLDataType.DateTime && DateTime.TryParse(cell.GetValue<string>(), out var date))
             {
-                var str = date.ToString("yyyy-MM-ddTHH:mm:ss");
+                var str = date.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture);
                 headerValue.Add(i, str);
             }
             else
@@ -409,16 +410,15 @@ public partial class ConvertorService : IConvertorService
         returnResult.AddressLine2 = addressLine2;
         returnResult.StreetName = streetName;
 
-        // For the seller, each lookup uses the code from the one before it. An unknown province or
-        // district returns nothing to look up from, which is why the buyer path below checks for
-        // null at each step.
+        // For the seller, each lookup uses the code from the one before it. As on the buyer path
+        // below, an unmatched name leaves that code and every code below it null.
         var provinceModel = await this.provinceRepository.GetProvinceByName(province);
-        var districtModel = await this.districtRepository.GetDistrictByName(provinceModel.ProvinceCode, district);
-        var subDistrictModel = await this.subDistrictRepository.GetSubDistrictByName(districtModel.DistrictCode, subDistrict);
+        var districtModel = provinceModel != null ? await this.districtRepository.GetDistrictByName(provinceModel.ProvinceCode, district) : null;
+        var subDistrictModel = districtModel != null ? await this.subDistrictRepository.GetSubDistrictByName(districtModel.DistrictCode, subDistrict) : null;
 
-        returnResult.CountrySubDivisionName = provinceModel.ProvinceCode;
-        returnResult.CityName = districtModel.DistrictCode;
-        returnResult.CitySubDivisionName = subDistrictModel.SubDistrictCode;
+        returnResult.CountrySubDivisionName = provinceModel?.ProvinceCode;
+        returnResult.CityName = districtModel?.DistrictCode;
+        returnResult.CitySubDivisionName = subDistrictModel?.SubDistrictCode;
         returnResult.CountryId = string.IsNullOrEmpty(countryId) ? "TH" : countryId;
         returnResult.BuildingNumber = buildingNumber;
 

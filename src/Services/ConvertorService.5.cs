@@ -92,7 +92,8 @@ public partial class ConvertorService : IConvertorService
 
     public static DApplicableTradeTax CreateDApplicableTradeTax(DetailCalculateModel model)
     {
-        // set negative vat rate to 0
+        // A negative vat rate marks an exempt line: it is tagged FRE, then its rate is set to 0
+        var typeCode = model.VatRate < 0 ? "FRE" : "VAT";
         model.VatRate = model.VatRate < 0 ? 0 : model.VatRate;
 
         return new()
@@ -100,7 +101,7 @@ public partial class ConvertorService : IConvertorService
             BasisAmount = RoundDecimal(model.SubTotalAfterDiscount).ToString(System.Globalization.CultureInfo.InvariantCulture),
             CalculatedRate = RoundDecimal(model.VatRate).ToString(System.Globalization.CultureInfo.InvariantCulture),
             CalculatedAmount = RoundDecimal(model.Vat).ToString(System.Globalization.CultureInfo.InvariantCulture),
-            TypeCode = model.VatRate < 0 ? "FRE" : "VAT"
+            TypeCode = typeCode
         };
     }
 
@@ -182,10 +183,15 @@ public partial class ConvertorService : IConvertorService
         string prefixDalivery = "DaliveryModels";
 
         // Payloads wrapped in a RawData property are unwrapped first. All later key checks then
-        // run against the inner object.
+        // run against the inner object; a RawData that is no object gives no model, as null data
+        // does.
         if (data.TryGetValue("RawData", StringComparison.OrdinalIgnoreCase, out var valueData))
         {
             data = valueData as JObject;
+            if (data == null)
+            {
+                return null;
+            }
         }
 
         // Only the exact "Documents" spelling and the all-lowercase spelling are recognised. Other

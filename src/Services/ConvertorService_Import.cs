@@ -45,8 +45,10 @@ namespace valdaRia.Core.Generator.Services
 
 			if (data.TryGetValue("RawData", StringComparison.OrdinalIgnoreCase, out var rawData))
 			{
-				// Unwraps a RawData envelope; a non-object value turns data into null.
+				// Unwraps a RawData envelope; a non-object value gives no model, as null data does.
 				data = rawData as JObject;
+				if (data is null)
+					return null;
 			}
 
 			if (!data.ContainsKey(keyDocument))
@@ -133,9 +135,8 @@ namespace valdaRia.Core.Generator.Services
 					DeliveryModels = new List<DeliveryModel>()
 				};
 				newDataImport.DeliveryModels.Add(rawData.DeliveryModels[i].Clone());
-				// The template token always comes from the first delivery, so every delivery is
-				// written with that one template.
-				var token = rawData.DeliveryModels[0].DeliveryInfo.TemplateToken;
+				// Each delivery is written with the template of its own token.
+				var token = rawData.DeliveryModels[i].DeliveryInfo.TemplateToken;
 
 				var template = await templateTokenRepository.GetByToken(token);
 

@@ -1,3 +1,4 @@
+using System.Globalization;
 using ClosedXML.Excel;
 using EventBus.Abstractions;
 using EventBus.Events;
@@ -44,7 +45,7 @@ public class ExcelUploadTests(HostFixture host)
     /// <summary>
     /// A workbook as ConvertExcelFileAsync reads it: rows on sheet 3 ("Data"), document types on
     /// sheet 12, discount types on sheet 13; each row gives document order, number, item, buyer
-    /// name. Made with EPPlus, as Excel saves them: EPPlus 4.5 loses the rows of a sheet saved
+    /// name; the document date is a date cell. Made with EPPlus, as Excel saves them: EPPlus 4.5 loses the rows of a sheet saved
     /// with ClosedXML's "x:"-prefixed markup when it writes the feedback copy.
     /// </summary>
     private IFormFile Workbook(string code, params (string Order, string No, string Item, string Buyer)[] rows)
@@ -68,13 +69,16 @@ public class ExcelUploadTests(HostFixture host)
         {
             var (order, no, item, buyer) = rows[r - 2];
             foreach (var (column, value) in new[] { (1, $"Seller {code} - 00000"), (map.DocumentOrder, order), (map.DocumentType, "Tax Invoice"), (map.DocumentNo, no),
-                (map.DocumentDate, "2025-01-31T10:00:00"), (map.CustomerName, buyer), (map.CustomerTaxType, "TXID"), (map.CustomerTaxId, "1234567890121"),
+                (map.CustomerName, buyer), (map.CustomerTaxType, "TXID"), (map.CustomerTaxId, "1234567890121"),
                 (map.CustomerBranchNo, "00000"), (map.CustomerBuildingNo, "2"), (map.CustomerSubDistrict, "พระปฐมเจดีย์"), (map.CustomerDistrict, "เมืองนครปฐม"),
                 (map.CustomerProvince, "นครปฐม"), (map.CustomerPostcode, "73000"), (map.ItemNo, item), (map.ItemDescription, "Item " + item),
                 (map.ItemQty, "1"), (map.ItemPrice, "100"), (map.ItemVatPercentage, "7") })
             {
                 data[r, column].Value = value;
             }
+
+            data[r, map.DocumentDate].Value = new DateTime(2025, 1, 31, 10, 0, 0);
+            data[r, map.DocumentDate].Style.Numberformat.Format = "yyyy-mm-dd hh:mm:ss";
         }
 
         var stream = new MemoryStream(package.GetAsByteArray());
@@ -108,6 +112,38 @@ public class ExcelUploadTests(HostFixture host)
         // One ImportExcelEvent carries both paid documents; events are consumed in order, so an unpaid one would show by now.
         Assert.True(await HostFixture.EventuallyAsync(async () => await imported(no + "C") == 1));
         Assert.Equal((1, 0), (await imported(no + "D"), await imported(no + "A")));
+    }
+
+    [Fact]
+    public async Task ConvertExcelFile_WritesDateCellsInTheGregorianCalendar_InAThaiCulture()
+    {
+        var (code, _) = await SeedAsync();
+        var workbook = Workbook(code, ("1", "X1", "1", "Buyer"));
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+        try
+        {
+            using var scope = host.Services.CreateScope();
+            var model = await scope.ServiceProvider.GetRequiredService<IConvertorService>().ConvertExcelFileAsync(code, workbook);
+
+            Assert.Equal("2025-01-31T10:00:00", model.DeliveryModels.Single().Documents.Single().Header.ExchangedDocument.IssueDateTime);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+    }
+
+    [Fact]
+    public async Task CreateHSellerTradeParty_UnknownProvince_LeavesTheAddressCodesEmpty()
+    {
+        var map = host.Services.GetRequiredService<IOptions<ExcelMappingModel>>().Value;
+        using var scope = host.Services.CreateScope();
+        var convertor = (ConvertorService)scope.ServiceProvider.GetRequiredService<IConvertorService>();
+
+        var seller = await convertor.CreateHSellerTradeParty(new Dictionary<int, string> { [map.SellerTaxId] = "1234567890121", [map.SellerProvince] = "Nowhere" });
+
+        Assert.Equal(("1234567890121", null, null), (seller.Id, seller.CountrySubDivisionName, seller.CityName));
     }
 
     [Fact]

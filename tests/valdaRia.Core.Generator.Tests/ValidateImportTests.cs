@@ -95,12 +95,14 @@ public class ValidateImportTests(HostFixture host)
         Assert.Contains(SellerTaxIdRequired, result.Items[1].ErrorMessage);
     }
 
+    /// <summary>Each delivery is written with its own template token.</summary>
     [Fact]
     public async Task ValidateCsv_OnTheCsvConvertCsvWrites_GivesTheJsonResult()
     {
         var (token, taxId, _) = await SeedAsync();
+        var (other, otherTaxId, _) = await SeedAsync();
         using var scope = host.Services.CreateScope();
-        var model = Import(token, taxId, false).ToObject<DataImportModel>()!;
+        var model = new JObject { ["DeliveryModels"] = new JArray(Document(token, taxId + "00000", "INV-1"), Document(other, otherTaxId + "00000", "INV-2")) }.ToObject<DataImportModel>()!;
         var csv = Encoding.UTF8.GetString(await scope.ServiceProvider.GetRequiredService<IConvertorService>().ConvertCsv(model));
 
         var result = await scope.ServiceProvider.GetRequiredService<IETaxGoService>().ValidateCsv(csv);
