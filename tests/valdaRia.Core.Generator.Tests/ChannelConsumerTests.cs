@@ -229,7 +229,7 @@ public class ChannelConsumerTests(HostFixture host)
     public async Task LazadaConverter_AddsShippingAndSpreadsTheVoucher(string price, int count, string? voucher, string grand, string basis, string tax)
     {
         var (_, profileId) = await SeedAsync();
-        var order = new LazadaOrder { OrderNumber = "L1", ShippingFee = "50.00", Voucher = voucher, AddressShipping = new LazadaAddress { FirstName = "A", PostCode = "10200" } };
+        var order = new LazadaOrder { OrderNumber = "L1", ShippingFee = "50.00", Voucher = voucher!, AddressShipping = new LazadaAddress { FirstName = "A", PostCode = "10200" } };
         var items = Enumerable.Repeat(new LazadaOrderItem { Sku = "S", Name = "Item", ItemPrice = price }, count).ToList();
 
         var document = (await ConvertAsync(c => c.ConvertStandardModel(new LazadaIntegrationSetting { CompanyProfileId = profileId.ToString(), DocumentType = "388" }, order, items,
