@@ -206,33 +206,39 @@ public class ChannelConsumerTests(HostFixture host)
         Assert.Equal(("123456789012100001", "-"), (document.Header.BuyerTradeParty.TaxId, document.Header.BuyerTradeParty.AddressLine1));
     }
 
-    /// <summary>Shopee prices include 7% VAT; the unit net is rounded before the quantity, the header sums the rounded lines.</summary>
+    /// <summary>Shopee prices include 7% VAT; the net is split from the line total, so the header adds up to the amount paid; the pay time is issued in Thai time.</summary>
     [Fact]
     public async Task ShopeeConverter_SplitsTheVatFromThePrice()
     {
         var (_, profileId) = await SeedAsync();
-        var orders = new ShopeeGetOrderDetail { Response = new ShopeeOrderDetailResponse { OrderList = [new ShopeeOrder { OrderSn = "S1", ItemList = [new ShopeeOrderItem { ModelQuantityPurchased = 3, ModelDiscountedPrice = 100 }] }] } };
+        var paid = DateTimeOffset.Parse("2025-01-31T00:30:00+07:00").ToUnixTimeSeconds();
+        var orders = new ShopeeGetOrderDetail { Response = new ShopeeOrderDetailResponse { OrderList = [new ShopeeOrder { OrderSn = "S1", PayTime = paid, ItemList = [new ShopeeOrderItem { ModelQuantityPurchased = 3, ModelDiscountedPrice = 100 }] }] } };
 
         var header = (await ConvertAsync(c => c.ConvertStandardModel(new ShopeeIntegrationSetting { CompanyProfileId = profileId.ToString(), DocumentType = "388" }, orders, null, default)))!
-            .DeliveryModels.Single().Documents.Single().Header.SpecifiedTradeSettlementHeaderMonetarySummation;
+            .DeliveryModels.Single().Documents.Single().Header;
 
-        Assert.Equal(("280.38", "19.63", "300.01"), (header.TaxBasisTotalAmount, header.TaxTotalAmount, header.GrandTotalAmount));
+        var sums = header.SpecifiedTradeSettlementHeaderMonetarySummation;
+        Assert.Equal(("280.37", "19.63", "300.00"), (sums.TaxBasisTotalAmount, sums.TaxTotalAmount, sums.GrandTotalAmount));
+        Assert.Equal("2025-01-31T00:30:00", header.ExchangedDocument.IssueDateTime);
     }
 
-    /// <summary>Lazada merges equal items, adds the shipping fee as a line and spreads a voucher over the VAT-inclusive total.</summary>
-    [Fact]
-    public async Task LazadaConverter_AddsShippingAndSpreadsTheVoucher()
+    /// <summary>Lazada merges equal items, adds the shipping fee as a line and spreads a voucher over the VAT-inclusive total; the line nets add up to the header basis.</summary>
+    [Theory]
+    [InlineData("107.00", 2, "64", "200.00", "186.92", "13.08")]
+    [InlineData("100.00", 3, null, "350.00", "327.10", "22.90")]
+    public async Task LazadaConverter_AddsShippingAndSpreadsTheVoucher(string price, int count, string? voucher, string grand, string basis, string tax)
     {
         var (_, profileId) = await SeedAsync();
-        var order = new LazadaOrder { OrderNumber = "L1", ShippingFee = "50.00", Voucher = "64", AddressShipping = new LazadaAddress { FirstName = "A", PostCode = "10200" } };
-        var items = Enumerable.Repeat(new LazadaOrderItem { Sku = "S", Name = "Item", ItemPrice = "107.00" }, 2).ToList();
+        var order = new LazadaOrder { OrderNumber = "L1", ShippingFee = "50.00", Voucher = voucher!, AddressShipping = new LazadaAddress { FirstName = "A", PostCode = "10200" } };
+        var items = Enumerable.Repeat(new LazadaOrderItem { Sku = "S", Name = "Item", ItemPrice = price }, count).ToList();
 
         var document = (await ConvertAsync(c => c.ConvertStandardModel(new LazadaIntegrationSetting { CompanyProfileId = profileId.ToString(), DocumentType = "388" }, order, items,
             [new LazadaTransactionDetail { OrderNo = "L1", FeeType = "7", Amount = "50.00" }])))!.DeliveryModels.Single().Documents.Single();
 
         var header = document.Header.SpecifiedTradeSettlementHeaderMonetarySummation;
-        Assert.Equal(["2", "1"], document.Details.Select(d => d.IncludedSupplyChainTradeLineItem.BilledQuantity));
-        Assert.Equal(("200.00", "186.92", "13.08"), (header.GrandTotalAmount, header.TaxBasisTotalAmount, header.TaxTotalAmount));
+        Assert.Equal([count.ToString(), "1"], document.Details.Select(d => d.IncludedSupplyChainTradeLineItem.BilledQuantity));
+        Assert.Equal((grand, basis, tax), (header.GrandTotalAmount, header.TaxBasisTotalAmount, header.TaxTotalAmount));
+        Assert.Equal(basis, document.Details.Sum(d => decimal.Parse(d.SpecifiedTradeSettlementMonetarySummation.NetLineTotalAmount)).ToString("F2"));
     }
 
     private sealed class Tee(TextWriter inner) : TextWriter

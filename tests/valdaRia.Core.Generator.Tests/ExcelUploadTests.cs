@@ -1,4 +1,7 @@
+using System.Globalization;
 using ClosedXML.Excel;
+using EventBus.Abstractions;
+using EventBus.Events;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
@@ -10,6 +13,7 @@ using valdaRia.Core.Domain.Models;
 using valdaRia.Core.Domain.Models.Enums;
 using valdaRia.Core.Domain.ViewModels;
 using valdaRia.Core.Generator.Interfaces;
+using valdaRia.Core.Generator.Services;
 using valdaRia.Domain.Core.Models;
 using valdaRia.Infrastructure.Core.Services;
 using Xunit;
@@ -41,7 +45,7 @@ public class ExcelUploadTests(HostFixture host)
     /// <summary>
     /// A workbook as ConvertExcelFileAsync reads it: rows on sheet 3 ("Data"), document types on
     /// sheet 12, discount types on sheet 13; each row gives document order, number, item, buyer
-    /// name. Made with EPPlus, as Excel saves them: EPPlus 4.5 loses the rows of a sheet saved
+    /// name; the document date is a date cell. Made with EPPlus, as Excel saves them: EPPlus 4.5 loses the rows of a sheet saved
     /// with ClosedXML's "x:"-prefixed markup when it writes the feedback copy.
     /// </summary>
     private IFormFile Workbook(string code, params (string Order, string No, string Item, string Buyer)[] rows)
@@ -65,13 +69,16 @@ public class ExcelUploadTests(HostFixture host)
         {
             var (order, no, item, buyer) = rows[r - 2];
             foreach (var (column, value) in new[] { (1, $"Seller {code} - 00000"), (map.DocumentOrder, order), (map.DocumentType, "Tax Invoice"), (map.DocumentNo, no),
-                (map.DocumentDate, "2025-01-31T10:00:00"), (map.CustomerName, buyer), (map.CustomerTaxType, "TXID"), (map.CustomerTaxId, "1234567890121"),
+                (map.CustomerName, buyer), (map.CustomerTaxType, "TXID"), (map.CustomerTaxId, "1234567890121"),
                 (map.CustomerBranchNo, "00000"), (map.CustomerBuildingNo, "2"), (map.CustomerSubDistrict, "พระปฐมเจดีย์"), (map.CustomerDistrict, "เมืองนครปฐม"),
                 (map.CustomerProvince, "นครปฐม"), (map.CustomerPostcode, "73000"), (map.ItemNo, item), (map.ItemDescription, "Item " + item),
                 (map.ItemQty, "1"), (map.ItemPrice, "100"), (map.ItemVatPercentage, "7") })
             {
                 data[r, column].Value = value;
             }
+
+            data[r, map.DocumentDate].Value = new DateTime(2025, 1, 31, 10, 0, 0);
+            data[r, map.DocumentDate].Style.Numberformat.Format = "yyyy-mm-dd hh:mm:ss";
         }
 
         var stream = new MemoryStream(package.GetAsByteArray());
@@ -88,7 +95,7 @@ public class ExcelUploadTests(HostFixture host)
         var db = scope.ServiceProvider.GetRequiredService<ValdaRiaDbContext>();
         var imported = (string id) => db.RequestLogs.CountAsync(l => l.Action == "ImportExcel" && l.RawData.Contains(id));
 
-        // Two rows of document A (two lines), document B without its buyer name.
+        // Two rows of document A (one order of two lines, reported on its first row), document B without its buyer name.
         var unpaid = await service.CreateTaskAsync(Workbook(code, ("1", no + "A", "1", "Buyer"), ("1", no + "A", "2", "Buyer"), ("2", no + "B", "1", "")), code, default);
         CoinService.PaidForTests = true;
         var paid = await service.CreateTaskAsync(Workbook(code, ("1", no + "C", "1", "Buyer"), ("2", no + "D", "1", "Buyer")), code, default);
@@ -98,14 +105,66 @@ public class ExcelUploadTests(HostFixture host)
         var cells = feedback.Worksheet("Data").RowsUsed().Select(r => r.Cell(map.ValidationStatus).GetString() + "|" + r.Cell(map.ValidationReason).GetString());
 
         Assert.True(!unpaid.IsPaid && (unpaid.SuccessQty, unpaid.FailedQty) == (1, 1), unpaid.ErrorMessage);
-        const string merged = "Success|Duplicate document number found in row 2, row 3. Only the first occurrence will be processed.";
-        Assert.Equal(["Status|Reason", merged, merged, "Failed|Buyer Trade Party Name is required."], cells);
+        Assert.Equal(["Status|Reason", "Success|", "|", "Failed|Buyer Trade Party Name is required."], cells);
         Assert.True(paid.IsPaid && paid.Validate, paid.ErrorMessage);
         var history = await db.FileImportHistories.SingleAsync(h => h.CompanyCode == code);
         Assert.Equal((paid.HistoryId.ToString(), 2, 2, 0, 2), (history.FileName, history.TotalRecord, history.SuccessQty, history.FailQty, history.CoinUsed));
         // One ImportExcelEvent carries both paid documents; events are consumed in order, so an unpaid one would show by now.
         Assert.True(await HostFixture.EventuallyAsync(async () => await imported(no + "C") == 1));
         Assert.Equal((1, 0), (await imported(no + "D"), await imported(no + "A")));
+    }
+
+    [Fact]
+    public async Task ConvertExcelFile_WritesDateCellsInTheGregorianCalendar_InAThaiCulture()
+    {
+        var (code, _) = await SeedAsync();
+        var workbook = Workbook(code, ("1", "X1", "1", "Buyer"));
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+        try
+        {
+            using var scope = host.Services.CreateScope();
+            var model = await scope.ServiceProvider.GetRequiredService<IConvertorService>().ConvertExcelFileAsync(code, workbook);
+
+            Assert.Equal("2025-01-31T10:00:00", model.DeliveryModels.Single().Documents.Single().Header.ExchangedDocument.IssueDateTime);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+    }
+
+    [Fact]
+    public async Task CreateHSellerTradeParty_UnknownProvince_LeavesTheAddressCodesEmpty()
+    {
+        var map = host.Services.GetRequiredService<IOptions<ExcelMappingModel>>().Value;
+        using var scope = host.Services.CreateScope();
+        var convertor = (ConvertorService)scope.ServiceProvider.GetRequiredService<IConvertorService>();
+
+        var seller = await convertor.CreateHSellerTradeParty(new Dictionary<int, string> { [map.SellerTaxId] = "1234567890121", [map.SellerProvince] = "Nowhere" });
+
+        Assert.Equal(("1234567890121", null, null), (seller.Id, seller.CountrySubDivisionName, seller.CityName));
+    }
+
+    [Fact]
+    public async Task CreateTaskAsync_PublishFailingAfterTheCharge_StillRecordsTheHistory()
+    {
+        var (code, _) = await SeedAsync();
+        using var scope = host.Services.CreateScope();
+        var service = ActivatorUtilities.CreateInstance<ExcelService>(scope.ServiceProvider, (IEventBus)new FailingBus());
+
+        CoinService.PaidForTests = true;
+        var result = await service.CreateTaskAsync(Workbook(code, ("1", $"X{Guid.NewGuid():N}"[..16], "1", "Buyer")), code, default);
+        CoinService.PaidForTests = false;
+
+        Assert.False(result.Validate);
+        Assert.Equal(1, (await scope.ServiceProvider.GetRequiredService<ValdaRiaDbContext>().FileImportHistories.SingleAsync(h => h.CompanyCode == code)).CoinUsed);
+    }
+
+    private sealed class FailingBus : IEventBus
+    {
+        public Task PublishAsync(IntegrationEvent @event, bool waitForConfirm = false, CancellationToken cancellationToken = default) => throw new InvalidOperationException("broker refused");
+        public Task SubscribeAsync<TEvent, THandler>(string suffix) where TEvent : IntegrationEvent where THandler : IIntegrationEventHandler<TEvent> => Task.CompletedTask;
     }
 
     /// <summary>Sheets 12 and 13 are opened up front; without template rows on sheet 3 nothing is read.</summary>
