@@ -241,10 +241,14 @@ public class ValidationService : IValidationService
                 output.DocumentType = deliveryModel.Documents[0].Header.ExchangedDocument.TypeCode;
             }
 
+            // The match on "revise" ignores case and culture. Any other CustomAction value counts
+            // as not a revision.
+            bool isRevise = (!string.IsNullOrEmpty(deliveryModel.DeliveryInfo.CustomAction) && deliveryModel.DeliveryInfo.CustomAction.Equals("revise", StringComparison.InvariantCultureIgnoreCase));
+
             //------ Check duplicate document
             // A revise the company may make is of an existing number, so it is not checked here.
             if (ShouldCheckDocumentExist(enabledFeatures) && !deliveryModel.IsPreview
-                && !(enabledFeatures.HasFlag(EnabledFeatures.ReviseInvoice) && "revise".Equals(deliveryModel.DeliveryInfo.CustomAction, StringComparison.InvariantCultureIgnoreCase)))
+                && !(enabledFeatures.HasFlag(EnabledFeatures.ReviseInvoice) && isRevise))
             {
                 var messages = await jobTaskDetailRepository.IsExistDocumentNoByTypeAsync(template.CompanyCode, deliveryModel);
                 if (messages.Count != 0)
@@ -264,9 +268,6 @@ public class ValidationService : IValidationService
             ValidateSms(deliveryModel, output, index, warningMessage, errorMessage);
             ValidateTemplateToken(deliveryModel, output, index, errorMessage);
 
-            // The match on "revise" ignores case and culture. Any other CustomAction value counts
-            // as not a revision.
-            bool isRevise = (!string.IsNullOrEmpty(deliveryModel.DeliveryInfo.CustomAction) && deliveryModel.DeliveryInfo.CustomAction.Equals("revise", StringComparison.InvariantCultureIgnoreCase));
             // Asking to revise without the ReviseInvoice feature is an error. The documents are
             // still validated as new ones.
             if (!enabledFeatures.HasFlag(EnabledFeatures.ReviseInvoice) && isRevise)
