@@ -17,17 +17,16 @@ public partial class ValdaRiaService : IETaxGoService
 {
     public async Task<DataImportModelOneHeader> MapDataFromGenericModelToValdaRiaOneHeader(TaxInvoiceViewModel data)
     {
-        var string1 = data.SellerKey + data.BranchCode;
-        var string1Length = string1.Length;
+        var key = data.SellerKey + data.BranchCode;
         // SellerKey and BranchCode are joined and the last five characters are dropped. For
         // example, a 13-character SellerKey plus BranchCode "00001" gives 18 characters, and the
-        // first 13 become string2. The joined string must be at least 5 characters long, or
+        // first 13 become taxId. The joined string must be at least 5 characters long, or
         // Substring throws ArgumentOutOfRangeException.
-        var string2 = string1.Substring(0, string1Length - 5);
+        var taxId = key.Substring(0, key.Length - 5);
         var remark = data.Remark ?? "";
         // The profile is looked up by the seller id derived above, under the current user's
         // company. CompanyCode is read from it directly, so the lookup must find a profile.
-        var companyProfile = await companyProfileRepository.GetCompanyProfileByTaxId(string2, systemUser.CompanyCode);
+        var companyProfile = await companyProfileRepository.GetCompanyProfileByTaxId(taxId, systemUser.CompanyCode);
         var deliveryInfo = new DeliveryInfo
         {
             EmailAddress1 = data.Email,
@@ -95,9 +94,9 @@ public partial class ValdaRiaService : IETaxGoService
             },
             SellerTradeParty = new HSellerTradeParty
             {
-                Id = string2,
+                Id = taxId,
                 Name = companyProfile.CompanyName,
-                TaxId = string1,
+                TaxId = key,
                 Postcode = companyProfile.PostCode,
                 AddressLine1 = companyProfile.Address1,
                 AddressLine2 = companyProfile.Address2,
@@ -162,7 +161,7 @@ public partial class ValdaRiaService : IETaxGoService
             },
         };
         // The result always wraps exactly one document.
-        var dataImportModelOneHeader = new DataImportModelOneHeader
+        return new DataImportModelOneHeader
         {
             Documents = new List<DocumentOneHeader>
             {
@@ -175,8 +174,6 @@ public partial class ValdaRiaService : IETaxGoService
                 }
             }
         };
-
-        return dataImportModelOneHeader;
     }
 
     public async Task<object?> MapDataFromGenericModelToValdaRiaOneHeaderForHSM(TaxInvoiceViewModel data)
@@ -346,14 +343,12 @@ public partial class ValdaRiaService : IETaxGoService
         };
         // Unlike the method above, this returns the bare DocumentOneHeader without a
         // DataImportModelOneHeader wrapper or a remark.
-        var anObject = await Task.FromResult(new DocumentOneHeader
+        return new DocumentOneHeader
         {
             DeliveryInfo = deliveryInfo,
             Header = header,
             Details = details,
-        });
-
-        return anObject;
+        };
     }
 
     public async Task<SendDataResponse> ReGenerateService(valdaRia.Domain.Core.Dtos.ReGenerateDocumentDto reGenerateDocument)
@@ -382,11 +377,11 @@ public partial class ValdaRiaService : IETaxGoService
                     }
                     // Deliveries are grouped by template token so that each ReGenerate call covers
                     // a single template.
-                    List<IGrouping<string, DeliveryModel>> keyValues = inputViewModel.DeliveryModels.GroupBy(it => it.DeliveryInfo.TemplateToken).ToList();
+                    List<IGrouping<string, DeliveryModel>> tokenGroups = inputViewModel.DeliveryModels.GroupBy(it => it.DeliveryInfo.TemplateToken).ToList();
 
-                    foreach (var group in keyValues)
+                    foreach (var group in tokenGroups)
                     {
-                        DataImportModel typeSimple = new DataImportModel
+                        DataImportModel groupModel = new DataImportModel
                         {
                             DeliveryModels = group.ToList(),
                             DateCycle = inputViewModel.DateCycle,
@@ -394,8 +389,8 @@ public partial class ValdaRiaService : IETaxGoService
                         };
                         // The logged eTax number is stamped only on the first delivery of each
                         // group.
-                        typeSimple.DeliveryModels[0].eTaxNo = subJob.EtaxNo;
-                        var document = typeSimple.DeliveryModels?.FirstOrDefault()?.Documents?.FirstOrDefault();
+                        groupModel.DeliveryModels[0].eTaxNo = subJob.EtaxNo;
+                        var document = groupModel.DeliveryModels?.FirstOrDefault()?.Documents?.FirstOrDefault();
                         if (document != null)
                         {
                             // The creation time is reset to the job's own creation date in
@@ -403,7 +398,7 @@ public partial class ValdaRiaService : IETaxGoService
                             // no document keep the logged value.
                             document.Header.ExchangedDocument.CreationDateTime = subJob.DateCreated.ToString("yyyy-MM-ddTHH:mm:ss");
                         }
-                        var result = await generatorService.ReGenerate(typeSimple, false);
+                        var result = await generatorService.ReGenerate(groupModel, false);
                         listErrorMessages.Add(result.ErrorMessage ?? "");
                     }
 
@@ -418,7 +413,7 @@ public partial class ValdaRiaService : IETaxGoService
         catch (Exception ex)
         {
             response.IsSuccess = false;
-            response.ErrorMessage = ex.Message.ToString();
+            response.ErrorMessage = ex.Message;
             return response;
         }
 
