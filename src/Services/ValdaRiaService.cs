@@ -93,8 +93,7 @@ namespace valdaRia.Core.Generator.Services
         public async Task<ViewModels.ValidationResult> ValidateCsv(string data)
         {
             var standardModel = await convertorService.ConvertStandardModel(data);
-            var validationResult = await validateService.Validation(standardModel);
-            return validationResult;
+            return await validateService.Validation(standardModel);
         }
 
         /// <summary>
@@ -120,10 +119,7 @@ namespace valdaRia.Core.Generator.Services
 
         public async Task<ViewModels.ValidationResult> ValidateJson(DataImportModel data)
         {
-
-            var validationResult = await validateService.Validation(data);
-
-            return validationResult;
+            return await validateService.Validation(data);
         }
 
         /// <summary>
@@ -153,8 +149,7 @@ namespace valdaRia.Core.Generator.Services
         #region V2
         public async Task<object> MapCalculateTaxInvoiceAsync(TaxInvoiceViewModel data)
         {
-            var model = await MapDataFromGenericModelToValdaRiaOneHeaderForHSM(data);
-            return model;
+            return await MapDataFromGenericModelToValdaRiaOneHeaderForHSM(data);
         }
 
         /// <summary>
@@ -164,7 +159,7 @@ namespace valdaRia.Core.Generator.Services
         public async Task<DataImportModelOneHeader> GenerateTaxInvoiceAsync(TaxInvoiceViewModel data)
         {
             var model = await MapDataFromGenericModelToValdaRiaOneHeader(data);
-            var validationResult = await ValidateJson(model);
+            await ValidateJson(model);
             return model;
         }
         /// <summary>
