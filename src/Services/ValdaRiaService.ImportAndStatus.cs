@@ -34,8 +34,8 @@ namespace valdaRia.Core.Generator.Services
             {
                 #region Log JObject data
 
-                Exceptionless.ExceptionlessClientExtensions
-                    .CreateLog(ExceptionlessClient.Default, nameof(SendJsonPreview), Exceptionless.Logging.LogLevel.Info)
+                ExceptionlessClient.Default
+                    .CreateLog(nameof(SendJsonPreview), Exceptionless.Logging.LogLevel.Info)
                     .SetMessage("Starting to send data to preview.")
                     .AddObject(data, "Data")
                     .SetSource(nameof(SendJsonPreview))
@@ -66,17 +66,17 @@ namespace valdaRia.Core.Generator.Services
         public async Task<SendDataResponse> SendJson(DataImportModelOneHeader data, string module = nameof(SendJson), bool isBatch = false,
     byte[] pdfFile = null, byte[] xmlFile = null, EventUserImportModel userImportModel = null)
         {
-            var res = await convertorService.ConvertStandardModel(data);
-            return await SendJson(res, module, isBatch, pdfFile, xmlFile, userImportModel);
+            var standardModel = await convertorService.ConvertStandardModel(data);
+            return await SendJson(standardModel, module, isBatch, pdfFile, xmlFile, userImportModel);
         }
 
         public async Task<SendDataResponse> SendJsonPreview(DataImportModelOneHeader data)
         {
             try
             {
-                var res = await convertorService.ConvertStandardModel(data);
+                var standardModel = await convertorService.ConvertStandardModel(data);
 
-                return await SendJsonPreview(res);
+                return await SendJsonPreview(standardModel);
             }
             catch (Exception ex)
             {
@@ -98,7 +98,7 @@ namespace valdaRia.Core.Generator.Services
             // Each request is read only through its first delivery model and first document, so
             // every entry must have at least one of each. Entries with an empty document id are
             // left out here, so they also fail the count check below.
-            var documentIdGuids = datas.Where(w => !string.IsNullOrEmpty(w.RawData.DeliveryModels[0].Documents[0].Header.ExchangedDocument.Id)).Select(s => s.RawData.DeliveryModels[0].Documents[0].Header.ExchangedDocument.Id).ToList().Distinct().ToList();
+            var documentIds = datas.Where(w => !string.IsNullOrEmpty(w.RawData.DeliveryModels[0].Documents[0].Header.ExchangedDocument.Id)).Select(s => s.RawData.DeliveryModels[0].Documents[0].Header.ExchangedDocument.Id).ToList().Distinct().ToList();
 
             //check templatetoken must the same
             var templateTokenMustTheSame = datas
@@ -120,7 +120,7 @@ namespace valdaRia.Core.Generator.Services
             // Distinct ids must equal the number of entries. For example, ids A, A and B give 2
             // distinct against 3 entries, so the import is rejected. An entry with an empty id is
             // also rejected this way.
-            if (documentIdGuids.Count != datas.Count)
+            if (documentIds.Count != datas.Count)
             {
                 importDataResponse.IsValidate = false;
                 importDataResponse.ErrorMessage = "Document id is duplicate";
