@@ -29,13 +29,13 @@ namespace valdaRia.Core.Generator.Services
             // branch code this is the bare seller key. For example, "1234567890123" + "00000"
             // gives "1234567890123". If the combined string is shorter than five characters,
             // Substring throws ArgumentOutOfRangeException.
-            var tempCompanyTaxNumber = companyTaxNumber.Substring(0, companyTaxNumber.Length - 5);
+            var taxId = companyTaxNumber.Substring(0, companyTaxNumber.Length - 5);
 
             // The profile has to exist. CompanyCode is read from it directly when the delivery
             // info is built, so a null result throws there, even though the Password line uses a
             // null-conditional check.
             var companyProfile = await companyProfileRepository
-                .GetCompanyProfileByTaxId(tempCompanyTaxNumber, systemUser.CompanyCode);
+                .GetCompanyProfileByTaxId(taxId, systemUser.CompanyCode);
 
             // delivery
             var deliveryInfo = new DeliveryInfo
@@ -53,41 +53,41 @@ namespace valdaRia.Core.Generator.Services
             };
 
             // detail
-            var detail = new List<Detail>();
+            var details = new List<Detail>();
 
             // Each item produces one detail line. An empty ItemProducts list gives a header with
             // no details. Numeric values are turned into strings with ToString, so their format
             // follows the current culture.
-            foreach (var v in data.ItemProducts)
+            foreach (var item in data.ItemProducts)
             {
                 // Basis and VAT amounts are reused in the line's monetary summation, so the tax
                 // block and the summation always agree.
-                var chargeAmount = v.PricePerItem.ToString();
-                var basisAmount = v.TotalAmount.ToString();
-                var calculatedAmount = v.TotalVATAmount.ToString();
-                detail.Add(new Detail
+                var chargeAmount = item.PricePerItem.ToString();
+                var basisAmount = item.TotalAmount.ToString();
+                var calculatedAmount = item.TotalVATAmount.ToString();
+                details.Add(new Detail
                 {
                     IncludedSupplyChainTradeLineItem = new DIncludedSupplyChainTradeLineItem
                     {
-                        LineId = v.Number,
-                        Id = v.ProductCode,
-                        Name = v.ProductName,
-                        Description = v.Description ?? "",
+                        LineId = item.Number,
+                        Id = item.ProductCode,
+                        Name = item.ProductName,
+                        Description = item.Description ?? "",
                         ChargeAmount = chargeAmount,
-                        BilledQuantity = v.Quantity.ToString(),
-                        BilledQuantityUnit = v.UnitName
+                        BilledQuantity = item.Quantity.ToString(),
+                        BilledQuantityUnit = item.UnitName
                     },
                     ApplicableTradeTax = new DApplicableTradeTax
                     {
                         TypeCode = "VAT",
-                        CalculatedRate = v.PercentVAT.ToString(),
+                        CalculatedRate = item.PercentVAT.ToString(),
                         BasisAmount = basisAmount,
                         CalculatedAmount = calculatedAmount,
                     },
                     SpecifiedTradeAllowance = new DSpecifiedTradeAllowance
                     {
                         ChargeIndicator = "false",
-                        ActualAmount = v.Discount.ToString(),
+                        ActualAmount = item.Discount.ToString(),
                         ReasonCode = "95",
                         Reason = "ส่วนลดจากราคา",
                     },
@@ -95,7 +95,7 @@ namespace valdaRia.Core.Generator.Services
                     {
                         TaxTotalAmount = calculatedAmount,
                         NetLineTotalAmount = basisAmount,
-                        NetIncludingTaxesLineTotalAmount = v.TotalNetAmount.ToString()
+                        NetIncludingTaxesLineTotalAmount = item.TotalNetAmount.ToString()
                     }
                 });
             }
@@ -103,9 +103,9 @@ namespace valdaRia.Core.Generator.Services
             // header
             var actualAmount = data.DisCount?.Amount.ToString() ?? "0";
             // An empty or whitespace-only discount description falls back to the same standard
-            // price-discount text used on item lines. Despite the variable name, this value fills
+            // price-discount text used on item lines. This value fills
             // Reason; ReasonCode stays "95".
-            var reasonCode = string.IsNullOrWhiteSpace(data.DisCount?.Description) ? "ส่วนลดจากราคา" : data.DisCount.Description;
+            var reason = string.IsNullOrWhiteSpace(data.DisCount?.Description) ? "ส่วนลดจากราคา" : data.DisCount.Description;
 
             // The header VAT rate is fixed at "7" no matter what PercentVAT each item carries. The
             // header totals come from the request's own totals and are not summed from the detail
@@ -122,7 +122,7 @@ namespace valdaRia.Core.Generator.Services
                 },
                 SellerTradeParty = new HSellerTradeParty
                 {
-                    Id = tempCompanyTaxNumber,
+                    Id = taxId,
                     Name = companyProfile.CompanyName,
                     TaxId = companyTaxNumber,
                     Postcode = companyProfile.PostCode,
@@ -169,7 +169,7 @@ namespace valdaRia.Core.Generator.Services
                     ChargeIndicator = "false",
                     ActualAmount = actualAmount,
                     ReasonCode = "95",
-                    Reason = reasonCode
+                    Reason = reason
                 },
                 SpecifiedTradeCharge = new HSpecifiedTradeCharge
                 {
@@ -198,7 +198,7 @@ namespace valdaRia.Core.Generator.Services
                     {
                         DeliveryInfo = deliveryInfo,
                         Header = header,
-                        Details = detail,
+                        Details = details,
                         Remark = data.Remark ?? ""
                     }
                 ]
@@ -231,9 +231,9 @@ namespace valdaRia.Core.Generator.Services
             var companyTaxNumber = data.SellerKey + data.BranchCode;
             // Same trimming rule as for receipts: the last five characters are removed, and input
             // shorter than five characters throws.
-            var tempCompanyTaxNumber = companyTaxNumber.Substring(0, companyTaxNumber.Length - 5);
+            var taxId = companyTaxNumber.Substring(0, companyTaxNumber.Length - 5);
             var companyProfile = await companyProfileRepository
-                .GetCompanyProfileByTaxId(tempCompanyTaxNumber, systemUser.CompanyCode);
+                .GetCompanyProfileByTaxId(taxId, systemUser.CompanyCode);
 
             // delivery
             var deliveryInfo = new DeliveryInfo
@@ -251,7 +251,7 @@ namespace valdaRia.Core.Generator.Services
             };
 
             // detail
-            var detail = new List<Detail>();
+            var details = new List<Detail>();
 
             // A missing original, or one without items, leaves the detail list empty instead of
             // failing. The replacement invoice then carries only header data.
@@ -260,43 +260,43 @@ namespace valdaRia.Core.Generator.Services
                 // Line items are copied unchanged from the original document rather than
                 // recalculated from the request, so any edits to items in the replacement request
                 // are not reflected here.
-                detail = jobTaskDetail.JobTaskDetailItems.Select(v => new Detail
+                details = jobTaskDetail.JobTaskDetailItems.Select(item => new Detail
                 {
                     IncludedSupplyChainTradeLineItem = new DIncludedSupplyChainTradeLineItem
                     {
-                        LineId = v.LineId,
-                        Id = v.Id,
-                        Name = v.Name,
-                        Description = v.Description ?? "",
-                        ChargeAmount = v.ChargeAmount,
-                        BilledQuantity = v.BilledQuantity,
-                        BilledQuantityUnit = v.BilledQuantityUnit
+                        LineId = item.LineId,
+                        Id = item.Id,
+                        Name = item.Name,
+                        Description = item.Description ?? "",
+                        ChargeAmount = item.ChargeAmount,
+                        BilledQuantity = item.BilledQuantity,
+                        BilledQuantityUnit = item.BilledQuantityUnit
                     },
                     ApplicableTradeTax = new DApplicableTradeTax
                     {
-                        TypeCode = v.TypeCode,
-                        CalculatedRate = v.CalculatedRate,
-                        BasisAmount = v.BasisAmount,
-                        CalculatedAmount = v.CalculatedAmount,
+                        TypeCode = item.TypeCode,
+                        CalculatedRate = item.CalculatedRate,
+                        BasisAmount = item.BasisAmount,
+                        CalculatedAmount = item.CalculatedAmount,
                     },
                     SpecifiedTradeAllowance = new DSpecifiedTradeAllowance
                     {
-                        ChargeIndicator = v.ChargeIndicator,
-                        ActualAmount = v.ActualAmount,
-                        ReasonCode = v.ReasonCode,
-                        Reason = v.Reason,
+                        ChargeIndicator = item.ChargeIndicator,
+                        ActualAmount = item.ActualAmount,
+                        ReasonCode = item.ReasonCode,
+                        Reason = item.Reason,
                     },
                     SpecifiedTradeSettlementMonetarySummation = new DSpecifiedTradeSettlementMonetarySummation
                     {
-                        TaxTotalAmount = v.TaxTotalAmount,
-                        NetLineTotalAmount = v.NetLineTotalAmount,
-                        NetIncludingTaxesLineTotalAmount = v.NetIncludingTaxesLineTotalAmount
+                        TaxTotalAmount = item.TaxTotalAmount,
+                        NetLineTotalAmount = item.NetLineTotalAmount,
+                        NetIncludingTaxesLineTotalAmount = item.NetIncludingTaxesLineTotalAmount
                     }
                 }).ToList();
             }
 
             // header
-            var actualAmount = jobTaskDetail?.Price.ToString();
+            var priceAmount = jobTaskDetail?.Price.ToString();
             // These amounts stay null when no original document was found, and they flow into both
             // the tax block and the monetary summation of the header.
             var calculatedAmount = jobTaskDetail?.Vat.ToString();
@@ -317,7 +317,7 @@ namespace valdaRia.Core.Generator.Services
                 },
                 SellerTradeParty = new HSellerTradeParty
                 {
-                    Id = tempCompanyTaxNumber,
+                    Id = taxId,
                     Name = companyProfile.CompanyName,
                     TaxId = companyTaxNumber,
                     Postcode = companyProfile.PostCode,
@@ -355,7 +355,7 @@ namespace valdaRia.Core.Generator.Services
                     CurrencyCode = "THB",
                     TypeCode = "VAT",
                     CalculatedRate = "7",
-                    BasisAmount = actualAmount,
+                    BasisAmount = priceAmount,
                     CalculatedAmount = calculatedAmount,
                     IsIncludeVat = jobTaskDetail?.IsVatIncluded == true
                 },
@@ -369,10 +369,10 @@ namespace valdaRia.Core.Generator.Services
                 SpecifiedTradeCharge = new HSpecifiedTradeCharge(),
                 SpecifiedTradeSettlementHeaderMonetarySummation = new HSpecifiedTradeSettlementHeaderMonetarySummation
                 {
-                    OriginalInformationAmount = actualAmount,
+                    OriginalInformationAmount = priceAmount,
                     DifferenceSalesInformationAmount = "0",
-                    LineTotalAmount = actualAmount,
-                    TaxBasisTotalAmount = actualAmount,
+                    LineTotalAmount = priceAmount,
+                    TaxBasisTotalAmount = priceAmount,
                     TaxTotalAmount = calculatedAmount,
                     GrandTotalAmount = grandTotalAmount
                 }
@@ -391,7 +391,7 @@ namespace valdaRia.Core.Generator.Services
                         // otherwise Password is an empty string.
                         DeliveryInfo = deliveryInfo,
                         Header = header,
-                        Details = detail,
+                        Details = details,
                         Remark = data.Remark ?? ""
                     }
                 ]
