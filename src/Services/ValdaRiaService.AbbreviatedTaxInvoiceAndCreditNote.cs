@@ -174,7 +174,7 @@ public partial class ValdaRiaService : IETaxGoService
 
         // The payload always holds exactly one document. A null ItemProducts list fails in the
         // loop above, while an empty one yields a document with no details.
-        var model = new DataImportModelOneHeader
+        return new DataImportModelOneHeader
         {
             Documents = new List<DocumentOneHeader>
             {
@@ -187,8 +187,6 @@ public partial class ValdaRiaService : IETaxGoService
                 }
             }
         };
-
-        return model;
     }
 
     /// <summary>
@@ -361,7 +359,7 @@ public partial class ValdaRiaService : IETaxGoService
         };
 
         // Wraps the single credit note document. The Remark is sent as an empty string when null.
-        var model = new DataImportModelOneHeader
+        return new DataImportModelOneHeader
         {
             Documents = new List<DocumentOneHeader>
             {
@@ -374,7 +372,5 @@ public partial class ValdaRiaService : IETaxGoService
                 }
             }
         };
-
-        return model;
     }
 }

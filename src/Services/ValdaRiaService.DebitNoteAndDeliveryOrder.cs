@@ -182,7 +182,7 @@ public partial class ValdaRiaService : IETaxGoService
 
         // The import payload always holds exactly one document, made of the delivery info, header
         // and details built above.
-        var result = new DataImportModelOneHeader
+        return new DataImportModelOneHeader
         {
             Documents =
             [
@@ -195,8 +195,6 @@ public partial class ValdaRiaService : IETaxGoService
                 }
             ]
         };
-
-        return result;
     }
 
     /// <summary>
@@ -364,7 +362,7 @@ public partial class ValdaRiaService : IETaxGoService
             }
         };
 
-        var result = new DataImportModelOneHeader
+        return new DataImportModelOneHeader
         {
             Documents =
             [
@@ -377,7 +375,5 @@ public partial class ValdaRiaService : IETaxGoService
                 }
             ]
         };
-
-        return result;
     }
 }
