@@ -175,8 +175,8 @@ namespace valdaRia.Core.Generator.Services
             // credits are charged.
             foreach (var t in templateTokens.Select(it => it.Key))
             {
-                var temp = await templateTokenRepository.GetByToken(t);
-                if (temp == null)
+                var templateToken = await templateTokenRepository.GetByToken(t);
+                if (templateToken == null)
                 {
                     validationResult.Items.Add(new ValidationItemResult
                     {

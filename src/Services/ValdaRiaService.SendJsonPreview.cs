@@ -131,11 +131,11 @@ namespace valdaRia.Core.Generator.Services
                         var languageCode = data.DeliveryModels[0]?.Documents?[0]?.Header?.ExchangedDocument?.LanguageCode;
                         // The content is looked up under the template setting's company code, not
                         // the profile's. The debug event above records whether the two differ.
-                        var rawLanguageCode = ConvertLanguageCode(languageCode);
+                        var shortLanguageCode = ConvertLanguageCode(languageCode);
 
                         var templateContent = await pdfTemplateRepository.GetActiveTemplateContentByTemplateIdAndLanguageAsync(
                             templateSetting.TemplateId,
-                            rawLanguageCode,
+                            shortLanguageCode,
                             templateSetting.CompanyCode);
 
                         // Debug logging for template content retrieval
@@ -148,7 +148,7 @@ namespace valdaRia.Core.Generator.Services
                             .SetProperty("CompanyProfileId", companyProfile.CompanyProfileId.ToString())
                             .SetProperty("CompanyProfileCompanyCode", companyProfile.CompanyCode)
                             .SetProperty("RequestedTemplateId", templateSetting.TemplateId)
-                            .SetProperty("RequestedLanguageCode", rawLanguageCode)
+                            .SetProperty("RequestedLanguageCode", shortLanguageCode)
                             .SetProperty("RequestedCompanyCode", templateSetting.CompanyCode)
                             .SetProperty("TemplateContentId", templateContent?.PdfTemplateContentId)
                             .SetProperty("TemplateContentPdfTemplateId", templateContent?.PdfTemplateId)
