@@ -135,14 +135,14 @@ namespace valdaRia.Core.Generator.Services
                     // The key is built as "DeliveryCode|Process", so index 0 is the delivery code
                     // and index 1 the process; a null code gives an empty segment and
                     // Convert.ToInt32 throws FormatException, caught by the outer handler.
-                    var _deliveryCode = Convert.ToInt32(batch.Key.Split('|')[0]);
-                    var _process = Convert.ToInt32(batch.Key.Split('|')[1]);
+                    var deliveryCode = Convert.ToInt32(batch.Key.Split('|')[0]);
+                    var process = Convert.ToInt32(batch.Key.Split('|')[1]);
                     // Each group works on its own copy so setting DeliveryCode, Process and
                     // TemplateId here does not leak into data or other groups.
-                    var _cloneData = CloneDataImportModel(data);
+                    var cloneData = CloneDataImportModel(data);
 
-                    _cloneData.DeliveryCode = _deliveryCode;
-                    _cloneData.Process = _process;
+                    cloneData.DeliveryCode = deliveryCode;
+                    cloneData.Process = process;
 
                     // The token is fetched again for every group, so each group sees the current
                     // template settings.
@@ -154,19 +154,19 @@ namespace valdaRia.Core.Generator.Services
                     // Simple SMS means a single send, an incomplete template set and SMS delivery;
                     // it forces both PDF and XML generation and is passed on to the bulk send.
                     bool isSimpleSms = !isBatch && !isMultiTemplate
-                        && _deliveryCode == (int)SendingMethodProperty.SMS;
+                        && deliveryCode == (int)SendingMethodProperty.SMS;
 
                     int? templateId;
                     if (isSimpleSms)
                     {
                         // SMS on a single send without a full template set skips the token lookup
                         // and takes the Email template id, falling back to Normal; it is not
-                        // written to _cloneData.TemplateId, only to the job model later.
+                        // written to cloneData.TemplateId, only to the job model later.
                         templateId = templateToken?.Email?.Id ?? templateToken?.Normal?.Id;
                     }
                     else
                     {
-                        templateId = await GetTemplateIdFromToken(templateToken, _deliveryCode);
+                        templateId = await GetTemplateIdFromToken(templateToken, deliveryCode);
 
                         // A missing template aborts at this group; groups already processed keep
                         // their saved jobs and no success event is published.
@@ -193,12 +193,12 @@ namespace valdaRia.Core.Generator.Services
                             };
                         }
 
-                        _cloneData.TemplateId = templateId;
+                        cloneData.TemplateId = templateId;
                     }
                     
                     // Settings are matched by delivery id; a null delivery code matches a setting
                     // with id 0.
-                    var setting = integrationSettings.FirstOrDefault(a => a.DeliveryId == (_cloneData.DeliveryCode ?? 0));
+                    var setting = integrationSettings.FirstOrDefault(a => a.DeliveryId == (cloneData.DeliveryCode ?? 0));
 
                     // Generation runs when either file is missing, and a matching setting is
                     // required only on this path; when both files are supplied, setting may be
@@ -228,20 +228,20 @@ namespace valdaRia.Core.Generator.Services
                         // 5.1 GENERATE PDF/XML
                         var generating = await _generateService.HandlerAsync(new GenerateRequest
                         {
-                            Data = _cloneData,
+                            Data = cloneData,
                             SendNow = false,
                             GenerateBy = module,
-                            GetPdf = isSimpleSms || (_deliveryCode == (int)SendingMethodProperty.Mail &&
+                            GetPdf = isSimpleSms || (deliveryCode == (int)SendingMethodProperty.Mail &&
                                                      new List<int> {
                                                          (int)SendingMethodProperty.EDXC,
                                                          (int)SendingMethodProperty.Email,
-                                                         (int)SendingMethodProperty.HybridMail }.Contains(_cloneData.Process ?? 0)),
-                            GetXml = isSimpleSms || _deliveryCode != (int)SendingMethodProperty.Mail &&
+                                                         (int)SendingMethodProperty.HybridMail }.Contains(cloneData.Process ?? 0)),
+                            GetXml = isSimpleSms || deliveryCode != (int)SendingMethodProperty.Mail &&
                                      new List<int> {
                                           (int)SendingMethodProperty.EDXC,
                                           (int)SendingMethodProperty.Email,
                                           (int)SendingMethodProperty.SMS,
-                                          (int)SendingMethodProperty.LINE }.Contains(_cloneData.Process ?? 0),
+                                          (int)SendingMethodProperty.LINE }.Contains(cloneData.Process ?? 0),
                             PdfFile = pdfFile,
                             XmlFile = xmlFile,
                         });
@@ -271,7 +271,7 @@ namespace valdaRia.Core.Generator.Services
                         pdfFile = generating.PdfFile;
                         xmlFile = generating.XmlFile;
                     
-                        _cloneData.DocumentData = generating.DocumentData;
+                        cloneData.DocumentData = generating.DocumentData;
                     }
 
                     var isFileTransfer = true;
@@ -279,7 +279,7 @@ namespace valdaRia.Core.Generator.Services
                     {
                         // 5.2 SEND BATCH
                         var sendResponse = await SendBatchAsync(
-                            _cloneData, pdfFile, xmlFile, setting, module, false, false);
+                            cloneData, pdfFile, xmlFile, setting, module, false, false);
 
                         // Anything other than an explicit Success of true, including a result of
                         // another type, is treated as a send failure.
@@ -308,14 +308,14 @@ namespace valdaRia.Core.Generator.Services
                     {
                         // 5.2' SEND SIMPLE via Bulk API (+ ส่ง SMS แยก ถ้ามี)
                         var bulkResponse = await SendBulkAsync(
-                            _cloneData, pdfFile, xmlFile, setting, isSimpleSms);
+                            cloneData, pdfFile, xmlFile, setting, isSimpleSms);
                         // Only the bulk path reports whether delivery went through file transfer;
                         // otherwise the true default remains.
                         isFileTransfer = bulkResponse.SendingByFileTransfer;
                     }
 
                     // 5.3 SAVE JOB
-                    var model = _mapper.Map<JobViewModel>(_cloneData);
+                    var model = _mapper.Map<JobViewModel>(cloneData);
                     // Each group gets a fresh job id, so a batch with several groups records
                     // several jobs for one document.
                     model.JobId = Guid.NewGuid();
@@ -326,7 +326,7 @@ namespace valdaRia.Core.Generator.Services
                     await _jobService.InsertAsync(model);
 
                     // 5.4 SAVE JOB TASK
-                    var jobTask = MapJobTaskForBatch(model, _cloneData, pdfFile, xmlFile);
+                    var jobTask = MapJobTaskForBatch(model, cloneData, pdfFile, xmlFile);
                     // A file-transfer send is not yet delivered, so sent and receipt times are
                     // cleared and IsSent stays false; batch sends always count as file transfer.
                     if (isFileTransfer)
