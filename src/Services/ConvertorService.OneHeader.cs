@@ -19,7 +19,7 @@ namespace valdaRia.Core.Generator.Services
             // control back after logging.
             await Task.Yield();
 
-            var tmp = new DataImportModel();
+            var model = new DataImportModel();
             foreach (var doc in data.Documents)
             {
                 // A null remark is allowed, since the null-conditional comparison is false. Only a
@@ -32,15 +32,15 @@ namespace valdaRia.Core.Generator.Services
 
                 // Each source document gets its own delivery holding exactly one document.
                 var documents = new List<Document>();
-                var items1 = new Document
+                var document = new Document
                 {
                     Header = doc.Header,
                     Details = doc.Details,
                     Remark = doc.Remark
                 };
-                documents.Add(items1);
+                documents.Add(document);
 
-                var dataRecheck = new DeliveryModel
+                var delivery = new DeliveryModel
                 {
                     DeliveryInfo = doc.DeliveryInfo,
                     Documents = documents
@@ -49,11 +49,11 @@ namespace valdaRia.Core.Generator.Services
                 // keeps its default.
                 if(!string.IsNullOrEmpty(doc.Header.AdditionalReferencedDocument.IssueAssignedId))
                 {
-                    dataRecheck.RefDocumentNo = doc.Header.AdditionalReferencedDocument.IssueAssignedId;
+                    delivery.RefDocumentNo = doc.Header.AdditionalReferencedDocument.IssueAssignedId;
                 }
-                tmp.DeliveryModels.Add(dataRecheck);
+                model.DeliveryModels.Add(delivery);
             }
-            return tmp;
+            return model;
         }
     }
 }
