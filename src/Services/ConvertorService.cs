@@ -95,8 +95,7 @@ namespace valdaRia.Core.Generator.Services
 
         public async Task<byte[]> ConvertCsv(DataImportModel rawData)
         {
-            var binary = await ConvertToCsvAsync(rawData);
-            return binary;
+            return await ConvertToCsvAsync(rawData);
         }
 
         /// <summary>
