@@ -114,13 +114,11 @@ public partial class ConvertorService : IConvertorService
 
         // Only the first header is returned, even when several rows were converted. If no header
         // row had details, indexing into the empty list throws.
-        var resultModel = new DataImportModel
+        return new DataImportModel
         {
             Header = standardModels[0],
             DeliveryInfo = deliveryInfo,
         };
-
-        return resultModel;
     }
 
     public static DeliveryInfo CreateDeliveryInfo(IXLRangeRow row, string token, ExcelMappingModel excelMapping)
