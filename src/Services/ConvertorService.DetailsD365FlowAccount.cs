@@ -16,7 +16,7 @@ public partial class ConvertorService : IConvertorService
     /// <summary>
     /// Converts a collection of detail rows from a worksheet into a list of <see cref="Detail"/> objects for document generation.
     /// </summary>
-    /// <param name="detail">A list of Excel rows representing the invoice item data.</param>
+    /// <param name="detailRows">A list of Excel rows representing the invoice item data.</param>
     /// <param name="headerRow">The header row of an Excel worksheet that defines the column names.</param>
     /// <param name="worksheetDiscountType">The worksheet used to map discount type names to reason codes.</param>
     /// <param name="excelMapping">Maps Excel column names to corresponding properties in the <see cref="Detail"/> model.</param>
@@ -24,7 +24,7 @@ public partial class ConvertorService : IConvertorService
     /// A list of <see cref="Detail"/> objects, where each entry corresponds to a row from the Excel file and contains
     /// item-level information and calculated tax, discount, and total values.
     /// </returns>
-    public static List<Domain.ViewModels.Detail> CreateDetails(List<IXLRangeRow> detail, IXLRangeRow headerRow, IXLWorksheet worksheetDiscountType, ExcelMappingModel excelMapping)
+    public static List<Domain.ViewModels.Detail> CreateDetails(List<IXLRangeRow> detailRows, IXLRangeRow headerRow, IXLWorksheet worksheetDiscountType, ExcelMappingModel excelMapping)
     {
         List<Domain.ViewModels.Detail> items = [];
 
@@ -36,37 +36,37 @@ public partial class ConvertorService : IConvertorService
             && bool.TryParse(documentIsVatStr, out bool documentIsVat)
             && documentIsVat;
 
-        foreach (IXLRangeRow itemRow in detail)
+        foreach (IXLRangeRow itemRow in detailRows)
         {
             // Cell values are keyed by their 1-based position in the row, so mapping indexes count
             // from 1 and refer to columns relative to the range's first cell.
-            Dictionary<int, string> dtRow = [];
+            Dictionary<int, string> detailValue = [];
             int i = 1;
             foreach (IXLCell cell in itemRow.Cells())
             {
-                dtRow.Add(i, cell.GetValue<string>());
+                detailValue.Add(i, cell.GetValue<string>());
                 i++;
             }
 
             DetailCalculateModel model = new()
             {
                 IsIncludeVat = isIncludeVat,
-                ItemsNumber = GetValueOrDefault(dtRow, excelMapping.ItemNo, string.Empty),
-                Sku = GetValueOrDefault(dtRow, excelMapping.ItemCode, string.Empty),
-                ItemsDescription = GetValueOrDefault(dtRow, excelMapping.ItemDescription, string.Empty),
-                ItemsDescriptionNote = GetValueOrDefault(dtRow, excelMapping.ItemDescriptionNote, string.Empty),
-                ItemsUnitName = GetValueOrDefault(dtRow, excelMapping.ItemUnitName, string.Empty),
-                ItemsPrice = ParseDecimal(GetValueOrDefault(dtRow, excelMapping.ItemPrice, string.Empty), 0),
-                ItemsQuantity = ParseDecimal(GetValueOrDefault(dtRow, excelMapping.ItemQty, string.Empty), 0),
-                VatRate = ParseDecimal(GetValueOrDefault(dtRow, excelMapping.ItemVatPercentage, string.Empty), 0),
-                Discount = ParseDecimal(GetValueOrDefault(dtRow, excelMapping.ItemDiscount, string.Empty), 0)
+                ItemsNumber = GetValueOrDefault(detailValue, excelMapping.ItemNo, string.Empty),
+                Sku = GetValueOrDefault(detailValue, excelMapping.ItemCode, string.Empty),
+                ItemsDescription = GetValueOrDefault(detailValue, excelMapping.ItemDescription, string.Empty),
+                ItemsDescriptionNote = GetValueOrDefault(detailValue, excelMapping.ItemDescriptionNote, string.Empty),
+                ItemsUnitName = GetValueOrDefault(detailValue, excelMapping.ItemUnitName, string.Empty),
+                ItemsPrice = ParseDecimal(GetValueOrDefault(detailValue, excelMapping.ItemPrice, string.Empty), 0),
+                ItemsQuantity = ParseDecimal(GetValueOrDefault(detailValue, excelMapping.ItemQty, string.Empty), 0),
+                VatRate = ParseDecimal(GetValueOrDefault(detailValue, excelMapping.ItemVatPercentage, string.Empty), 0),
+                Discount = ParseDecimal(GetValueOrDefault(detailValue, excelMapping.ItemDiscount, string.Empty), 0)
             };
 
             var item = new Domain.ViewModels.Detail()
             {
                 IncludedSupplyChainTradeLineItem = CreateDIncludedSupplyChainTradeLineItem(model),
                 ApplicableTradeTax = CreateDApplicableTradeTax(model),
-                SpecifiedTradeAllowance = CreateDSpecifiedTradeAllowance(dtRow, discountType, isIncludeVat, excelMapping),
+                SpecifiedTradeAllowance = CreateDSpecifiedTradeAllowance(detailValue, discountType, isIncludeVat, excelMapping),
                 SpecifiedTradeSettlementMonetarySummation = CreateDSpecifiedTradeSettlementMonetarySummation(model),
             };
 
@@ -109,8 +109,8 @@ public partial class ConvertorService : IConvertorService
     {
         DSpecifiedTradeAllowance allowance = new();
 
-        string keyDiscount = GetValueOrDefault(itemRow, excelMapping.ItemDiscount, string.Empty);
-        decimal discount = ParseDecimal(keyDiscount, 0);
+        string discountText = GetValueOrDefault(itemRow, excelMapping.ItemDiscount, string.Empty);
+        decimal discount = ParseDecimal(discountText, 0);
 
         // An allowance is filled only for a positive discount. Otherwise an empty allowance is
         // returned, not null.
@@ -118,7 +118,7 @@ public partial class ConvertorService : IConvertorService
         {
             allowance.ChargeIndicator = "false";
             // The amount is the raw cell text, not the parsed and rounded value.
-            allowance.ActualAmount = keyDiscount;
+            allowance.ActualAmount = discountText;
             allowance.ReasonCode = excelMapping.ReasonCode.ToString();
             // Reason is the discount-type name whose code matches. When no entry matches, it stays
             // null.
