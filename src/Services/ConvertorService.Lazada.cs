@@ -129,10 +129,10 @@ public partial class ConvertorService : IConvertorService
 
     // Items with the same SKU, name and price string are merged into one line whose quantity is
     // the number of items in the group. A null item list yields no lines.
-    foreach (var by in (orderItems ?? new List<Core.Domain.Models.LazadaOrderItem>()).GroupBy(it => new { it.Sku, it.Name, it.ItemPrice }))
+    foreach (var itemGroup in (orderItems ?? new List<Core.Domain.Models.LazadaOrderItem>()).GroupBy(it => new { it.Sku, it.Name, it.ItemPrice }))
     {
-      var first = by.First();
-      int qty = by.Count();
+      var first = itemGroup.First();
+      int qty = itemGroup.Count();
 
       // An unparseable price leaves the sale price at 0, so the line is kept with zero amounts
       // instead of failing the order.
@@ -144,7 +144,7 @@ public partial class ConvertorService : IConvertorService
       decimal lineNet = salePrice > 0 ? RoundDecimal(decimal.Divide(lineGross, 1.07m), 2) : 0m;
       decimal lineVat = salePrice > 0 ? lineGross - lineNet : 0m;
 
-      var d = new Detail
+      var line = new Detail
       {
         IncludedSupplyChainTradeLineItem = new DIncludedSupplyChainTradeLineItem
         {
@@ -176,7 +176,7 @@ public partial class ConvertorService : IConvertorService
         }
       };
 
-      details.Add(d);
+      details.Add(line);
       totalBasis += lineNet;
       totalTax += lineVat;
       totalGross += lineGross;
@@ -227,7 +227,7 @@ public partial class ConvertorService : IConvertorService
     decimal shippingBase = RoundDecimal(shippingGross - shippingTax, 2);
     decimal shippingFeeGross = RoundDecimal(shippingGross, 2);
 
-    var lineObj = new Detail
+    var shippingLine = new Detail
     {
       IncludedSupplyChainTradeLineItem = new DIncludedSupplyChainTradeLineItem
       {
@@ -259,7 +259,7 @@ public partial class ConvertorService : IConvertorService
       }
     };
 
-    details.Add(lineObj);
+    details.Add(shippingLine);
 
     totalBasis += shippingBase;
     totalTax += shippingTax;
@@ -284,19 +284,19 @@ public partial class ConvertorService : IConvertorService
     // Discount spreading works on VAT-inclusive totals: the voucher is taken off the grand total,
     // then basis and VAT are re-derived at 7%. Example: gross 214.00, voucher 14.00 gives 200.00,
     // basis 200/1.07 = 186.92, VAT 13.08.
-    decimal netBeforeDiscount = totalGross;
-    decimal netAfterDiscount = RoundDecimal(totalGross - discount, 2);
+    decimal grossBeforeDiscount = totalGross;
+    decimal grossAfterDiscount = RoundDecimal(totalGross - discount, 2);
     // A voucher larger than the order clamps the payable amount to zero instead of going negative.
-    if (netAfterDiscount < 0) netAfterDiscount = 0m;
+    if (grossAfterDiscount < 0) grossAfterDiscount = 0m;
 
-    decimal newTotalBasis = RoundDecimal(netAfterDiscount / 1.07m, 2);
+    decimal newTotalBasis = RoundDecimal(grossAfterDiscount / 1.07m, 2);
     decimal newTotalTax = RoundDecimal(newTotalBasis * 0.07m, 2);
 
     if (details == null || details.Count == 0)
     {
       totalBasis = newTotalBasis;
       totalTax = newTotalTax;
-      totalGross = netAfterDiscount;
+      totalGross = grossAfterDiscount;
       return;
     }
 
@@ -305,8 +305,8 @@ public partial class ConvertorService : IConvertorService
     // exactly to the header VAT and basis despite rounding.
     decimal remainingVat = newTotalTax;
     decimal remainingNet = newTotalBasis;
-    int lastIndex = details.Count;
-    for (int i = 0; i < lastIndex; i++)
+    int lineCount = details.Count;
+    for (int i = 0; i < lineCount; i++)
     {
       var item = details[i];
 
@@ -314,10 +314,10 @@ public partial class ConvertorService : IConvertorService
       decimal.TryParse(item.SpecifiedTradeSettlementMonetarySummation.NetIncludingTaxesLineTotalAmount, NumberStyles.Any, CultureInfo.InvariantCulture, out itemTotal);
       // A line's share is its VAT-inclusive total divided by the pre-discount grand total. Line
       // gross amounts are not reduced, so only each line's VAT and net amounts carry the discount.
-      decimal ratio = netBeforeDiscount > 0 ? itemTotal / netBeforeDiscount : 0m;
+      decimal ratio = grossBeforeDiscount > 0 ? itemTotal / grossBeforeDiscount : 0m;
       
-      decimal itemVat = (i == lastIndex - 1) ? remainingVat : RoundDecimal(newTotalTax * ratio, 2);
-      decimal itemNet = (i == lastIndex - 1) ? remainingNet : RoundDecimal(newTotalBasis * ratio, 2);
+      decimal itemVat = (i == lineCount - 1) ? remainingVat : RoundDecimal(newTotalTax * ratio, 2);
+      decimal itemNet = (i == lineCount - 1) ? remainingNet : RoundDecimal(newTotalBasis * ratio, 2);
       remainingVat -= itemVat;
       remainingNet -= itemNet;
 
@@ -330,7 +330,7 @@ public partial class ConvertorService : IConvertorService
 
     totalBasis = newTotalBasis;
     totalTax = newTotalTax;
-    totalGross = netAfterDiscount;
+    totalGross = grossAfterDiscount;
   }
 
   private async Task UpdateLazadaBuyerAddressWithPostCode(Document document, string? postCode, CancellationToken cancellationToken)
@@ -490,8 +490,7 @@ public partial class ConvertorService : IConvertorService
     // branch suffix is appended in the finalize step.
     if (profile?.IsSendPdfPassword == true && string.IsNullOrWhiteSpace(deliveryModel.DeliveryInfo.Password))
     {
-      var generatedPassword = valdaRia.Core.Domain.Helpers.PasswordHelper.GeneratePassword(document.Header.BuyerTradeParty.TaxId, document.Header.BuyerTradeParty.TaxIdSchemeId);
-      deliveryModel.DeliveryInfo.Password = generatedPassword;
+      deliveryModel.DeliveryInfo.Password = valdaRia.Core.Domain.Helpers.PasswordHelper.GeneratePassword(document.Header.BuyerTradeParty.TaxId, document.Header.BuyerTradeParty.TaxIdSchemeId);
     }
 
     // The postcode lookup overwrites address line 2 and the city and subdivision fields with codes
