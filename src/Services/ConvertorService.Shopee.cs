@@ -136,9 +136,7 @@ namespace valdaRia.Core.Generator.Services
                         {
                             if (string.Equals(invoiceInfo.InvoiceType, "company", StringComparison.OrdinalIgnoreCase))
                             {
-                                // The condition compares two different literals, so company buyers
-                                // always get the TXID scheme.
-                                buyerTradeParty.TaxIdSchemeId = (("corp" == "citizen") ? "NIDN" : "TXID");
+                                buyerTradeParty.TaxIdSchemeId = "TXID";
                                 buyerTradeParty.TaxId = invoiceInfoValue.CompanyTaxId;
                                 var branchForCompany = invoiceInfoValue.CompanyBranchId;
                                 if (string.IsNullOrWhiteSpace(branchForCompany) && string.Equals(invoiceInfoValue.CompanyBranchName, "สำนักงานใหญ่", StringComparison.OrdinalIgnoreCase))
@@ -176,23 +174,21 @@ namespace valdaRia.Core.Generator.Services
                             string? addressLine2 = null;
                             if (string.Equals(invoiceInfo.InvoiceType, "company", StringComparison.OrdinalIgnoreCase))
                             {
-                                var companyAddressLine2 = string.Join(" ", new[]
+                                addressLine2 = string.Join(" ", new[]
                                 {
                                     invoiceInfoValue?.CompanyAddressBreakDown?.CompanyTown,
                                     invoiceInfoValue?.CompanyAddressBreakDown?.CompanyDistrict,
                                     invoiceInfoValue?.CompanyAddressBreakDown?.CompanyState,
                                 }.Where(x => !string.IsNullOrWhiteSpace(x)));
-                                addressLine2 = companyAddressLine2;
                             }
                             else // Personal
                             {
-                                var personalAddressLine2 = string.Join(" ", new[]
+                                addressLine2 = string.Join(" ", new[]
                                 {
                                     invoiceInfoValue?.AddressBreakDown?.Town,
                                     invoiceInfoValue?.AddressBreakDown?.City,
                                     invoiceInfoValue?.AddressBreakDown?.State,
                                 }.Where(x => !string.IsNullOrWhiteSpace(x)));
-                                addressLine2 = personalAddressLine2;
                             }
 
                             if (!string.IsNullOrWhiteSpace(addressLine2))
@@ -224,8 +220,7 @@ namespace valdaRia.Core.Generator.Services
                     // This must run after the invoice details are applied, because the password is
                     // built from the buyer's final TaxId and scheme. Buyers without invoice
                     // details pass an empty TaxId with scheme NIDN.
-                    var password = PasswordHelper.GeneratePassword(buyerTradeParty.TaxId, buyerTradeParty.TaxIdSchemeId);
-                    delivery.DeliveryInfo.Password = password;
+                    delivery.DeliveryInfo.Password = PasswordHelper.GeneratePassword(buyerTradeParty.TaxId, buyerTradeParty.TaxIdSchemeId);
                 }
 
                 // generate other address from order shopee (object) //[Twn] [City] [State]
