@@ -18,9 +18,9 @@ namespace valdaRia.Core.Generator.Services
     public partial class ConvertorService : IConvertorService
     {
         /// <summary>
-        /// Builds one delivery per usable data row of worksheet 3. The buyer, header and detail
-        /// data come from worksheets 12 and 13, so a workbook with fewer sheets fails when they are
-        /// opened.
+        /// Builds one delivery per order of the usable data rows of worksheet 3. The document and
+        /// discount types come from worksheets 12 and 13, so a workbook with fewer sheets fails when
+        /// they are opened.
         /// </summary>
         public async Task<DataImportModel> ConvertExcelFileAsync(string companyCode, IFormFile xlsx)
         {
@@ -45,7 +45,7 @@ namespace valdaRia.Core.Generator.Services
 
             // When several profiles share a name, only the first one's tax id and company code are
             // used. Name matching is exact and case-sensitive.
-            var codeLookup = companyProfiles
+            var taxIdByName = companyProfiles
                 .GroupBy(c => c.CompanyName)
                 .ToDictionary(
                     g => g.Key,
@@ -68,8 +68,8 @@ namespace valdaRia.Core.Generator.Services
                 using (XLWorkbook workbook = new XLWorkbook(fileStream))
                 {
                     var documentDetailWs = workbook.Worksheet(3);
-                    IXLWorksheet headerSheet = workbook.Worksheet(12);
-                    IXLWorksheet detailSheet = workbook.Worksheet(13);
+                    IXLWorksheet documentTypeSheet = workbook.Worksheet(12);
+                    IXLWorksheet discountTypeSheet = workbook.Worksheet(13);
 
                     // Skip(1) drops the header row. The query is lazy and is enumerated again for
                     // every row in the order-grouping step.
@@ -97,17 +97,17 @@ namespace valdaRia.Core.Generator.Services
 
                         // For a cell like "Acme - Main - 00001", the name is "Acme" and the branch
                         // is the last part, "00001". With no dash, branch "00000" is assumed.
-                        var sellerCompanyNameObjectKey = currentText.Split('-');
-                        var sellerName = sellerCompanyNameObjectKey[0].Trim();
-                        var sellerBranch = sellerCompanyNameObjectKey.Length >= 2 ? sellerCompanyNameObjectKey[^1].Trim() : "00000";
+                        var sellerNameParts = currentText.Split('-');
+                        var sellerName = sellerNameParts[0].Trim();
+                        var sellerBranch = sellerNameParts.Length >= 2 ? sellerNameParts[^1].Trim() : "00000";
 
-                        if (!codeLookup.TryGetValue(sellerName, out var sellerTaxId)) { continue; }
+                        if (!taxIdByName.TryGetValue(sellerName, out var sellerTaxId)) { continue; }
 
                         var tradePartyKey = sellerTaxId + sellerBranch;
 
-                        var exIsSendSellerCompanyProfile = sellerPartiesByKey.TryGetValue(tradePartyKey, out var sellerCompanyProfile);
+                        var hasSellerParty = sellerPartiesByKey.TryGetValue(tradePartyKey, out var sellerParty);
 
-                        if (!exIsSendSellerCompanyProfile
+                        if (!hasSellerParty
                             || !currentRow.Cell(optionsExcelMappingModel.DocumentType).TryGetValue<string>(out var documentType)
                             || String.IsNullOrEmpty(documentType)
                             || !currentRow.Cell(optionsExcelMappingModel.DocumentOrder).TryGetValue<string>(out var docOrder)
@@ -150,11 +150,11 @@ namespace valdaRia.Core.Generator.Services
 
                         var document = new Document
                         {
-                            Details = CreateDetails(docOrderLine, currentRow, detailSheet, optionsExcelMappingModel),
+                            Details = CreateDetails(docOrderLine, currentRow, discountTypeSheet, optionsExcelMappingModel),
                             Remark = remark,
                         };
 
-                        document.Header = await CreateHeaderInfo(document.Details, currentRow, sellerCompanyProfile!, headerSheet, detailSheet, xlsx.FileName);
+                        document.Header = await CreateHeaderInfo(document.Details, currentRow, sellerParty!, documentTypeSheet, discountTypeSheet, xlsx.FileName);
 
                         document.ExcelMetadata.Add(new ExcelMetadata
                         {
