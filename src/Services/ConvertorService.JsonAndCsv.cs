@@ -84,7 +84,7 @@ namespace valdaRia.Core.Generator.Services
 			if (data[keyDelivery] is JArray deliveryModels)
 			{
 				var deliveryModelList = new JArray();
-				var removeDeliveryModelDocument = false;
+				var isSplit = false;
 
 				// Splits each delivery holding several documents into one clone per document; e.g.
 				// a delivery with 3 documents becomes 3 deliveries of 1 document each, the rest
@@ -95,14 +95,14 @@ namespace valdaRia.Core.Generator.Services
 
 					if (documentList is not null && documentList.Count > 1)
 					{
-						removeDeliveryModelDocument = true;
+						isSplit = true;
 						foreach (var doc in documentList)
 						{
-							var newRow = (JObject)deliveryModel.DeepClone();
+							var deliveryCopy = (JObject)deliveryModel.DeepClone();
 							// The clone is rebuilt under "Documents" only; a "documents" key
 							// copied from the original stays on the clone.
-							newRow["Documents"] = new JArray(doc);
-							deliveryModelList.Add(newRow);
+							deliveryCopy["Documents"] = new JArray(doc);
+							deliveryModelList.Add(deliveryCopy);
 						}
 
 						continue;
@@ -113,7 +113,7 @@ namespace valdaRia.Core.Generator.Services
 
 				// The array is replaced only when a split happened, so data without multi-document
 				// deliveries keeps its original JArray.
-				if (removeDeliveryModelDocument)
+				if (isSplit)
 					data[keyDelivery] = deliveryModelList;
 			}
 
