@@ -85,7 +85,7 @@ namespace valdaRia.Core.Generator.Services
                 // Counts distinct Id/TypeCode pairs across all documents before merging, so
                 // TotalRecord in the history reflects unique documents rather than raw spreadsheet
                 // rows.
-                var numTotalRows = model.DeliveryModels
+                var totalDocuments = model.DeliveryModels
                     .SelectMany(it => it.Documents) // Flatten nested list
                     .GroupBy(it => new { it.Header.ExchangedDocument.Id, it.Header.ExchangedDocument.TypeCode })
                     .Count();
@@ -220,8 +220,8 @@ namespace valdaRia.Core.Generator.Services
                 // feedbackObject is a deferred LINQ query, so each Count and each later Any
                 // re-runs the join against result.Items. Both counts are per merged document, not
                 // per spreadsheet row.
-                var successItem = feedbackObject.Count(it => it.Validate);
-                var failedItem = feedbackObject.Count(it => !it.Validate);
+                var successCount = feedbackObject.Count(it => it.Validate);
+                var failedCount = feedbackObject.Count(it => !it.Validate);
 
                 // Create DataImportModel for pending documents
                 model = new DataImportModel
@@ -243,13 +243,13 @@ namespace valdaRia.Core.Generator.Services
                     InputFileName = Path.GetFileNameWithoutExtension(file.FileName),
                     FileExtension = Path.GetExtension(file.FileName),
                     CompanyCode = companyCode,
-                    TotalRecord = numTotalRows,
-                    SuccessQty = successItem,
-                    FailQty = failedItem,
+                    TotalRecord = totalDocuments,
+                    SuccessQty = successCount,
+                    FailQty = failedCount,
                 };
 
-                result.SuccessQty = successItem;
-                result.FailedQty = failedItem;
+                result.SuccessQty = successCount;
+                result.FailedQty = failedCount;
 
                 // Drops any document where one of its rows is flagged SkipDocument, after the
                 // success and fail counts were taken. Such documents therefore count as successes
