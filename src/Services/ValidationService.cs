@@ -292,7 +292,7 @@ public class ValidationService : IValidationService
                 // document costs up to two repository calls.
                 if (enabledFeatures.HasFlag(EnabledFeatures.ReviseInvoice) && isRevise)
                 {
-                    if (!await IsExitDocoumentByCodeAsync(deliveryModel.Documents[i].Header.ExchangedDocument.Id, template.CompanyCode, template.ProductCode, template.TemplateNo))
+                    if (!await IsDocumentExistByCodeAsync(deliveryModel.Documents[i].Header.ExchangedDocument.Id, template.CompanyCode, template.ProductCode, template.TemplateNo))
                     {
                         output.Validate = false;
                         errorMessage.AppendLine($"{deliveryModel.Documents[i].Header.ExchangedDocument.Id} can not revise.");
@@ -1667,13 +1667,11 @@ public class ValidationService : IValidationService
 
             var taxId = headerSellerTradeParty.TaxId.Substring(0, 13);
             var branchNo = headerSellerTradeParty.TaxId;
-            // The length argument works out to 5: Length − Length + 5. The substring is therefore
-            // the last five characters.
-            branchNo = branchNo.Substring(branchNo.Length - 5, branchNo.Length - branchNo.Length + 5);
+            branchNo = branchNo.Substring(branchNo.Length - 5, 5);
             // companyProfiles holds the profiles loaded for the company of the delivery being
             // validated. If no profile matches both tax ID and branch, nothing is filled in.
-            var sellerTradeParty = companyProfiles.FirstOrDefault(it => it.TaxId == taxId && it.BranchNo == branchNo);
-            if (sellerTradeParty != null)
+            var sellerProfile = companyProfiles.FirstOrDefault(it => it.TaxId == taxId && it.BranchNo == branchNo);
+            if (sellerProfile != null)
             {
                 if (string.IsNullOrEmpty(headerSellerTradeParty.CountryId))
                 {
@@ -1682,42 +1680,42 @@ public class ValidationService : IValidationService
 
                 if (string.IsNullOrEmpty(headerSellerTradeParty.CountrySubDivisionName))
                 {
-                    headerSellerTradeParty.CountrySubDivisionName = sellerTradeParty.ProvinceCode;
+                    headerSellerTradeParty.CountrySubDivisionName = sellerProfile.ProvinceCode;
                 }
 
                 if (string.IsNullOrEmpty(headerSellerTradeParty.CityName))
                 {
-                    headerSellerTradeParty.CityName = sellerTradeParty.DistrictCode;
+                    headerSellerTradeParty.CityName = sellerProfile.DistrictCode;
                 }
 
                 if (string.IsNullOrEmpty(headerSellerTradeParty.CitySubDivisionName))
                 {
-                    headerSellerTradeParty.CitySubDivisionName = sellerTradeParty.SubDistrictCode;
+                    headerSellerTradeParty.CitySubDivisionName = sellerProfile.SubDistrictCode;
                 }
 
                 if (string.IsNullOrEmpty(headerSellerTradeParty.Postcode))
                 {
-                    headerSellerTradeParty.Postcode = sellerTradeParty.PostCode;
+                    headerSellerTradeParty.Postcode = sellerProfile.PostCode;
                 }
 
                 if (string.IsNullOrEmpty(headerSellerTradeParty.AddressLine1))
                 {
-                    headerSellerTradeParty.AddressLine1 = sellerTradeParty.Address1;
+                    headerSellerTradeParty.AddressLine1 = sellerProfile.Address1;
                 }
 
                 if (string.IsNullOrEmpty(headerSellerTradeParty.BuildingNumber))
                 {
-                    headerSellerTradeParty.BuildingNumber = sellerTradeParty.BuildingNumber;
+                    headerSellerTradeParty.BuildingNumber = sellerProfile.BuildingNumber;
                 }
 
                 if (string.IsNullOrEmpty(headerSellerTradeParty.Name))
                 {
-                    headerSellerTradeParty.Name = sellerTradeParty.CompanyName;
+                    headerSellerTradeParty.Name = sellerProfile.CompanyName;
                 }
 
                 if (string.IsNullOrEmpty(headerSellerTradeParty.BuildingName))
                 {
-                    headerSellerTradeParty.BuildingName = sellerTradeParty.BuildingName;
+                    headerSellerTradeParty.BuildingName = sellerProfile.BuildingName;
                 }
             }
         }
@@ -2144,7 +2142,7 @@ public class ValidationService : IValidationService
         }
     }
 
-    public Task<bool> IsExitDocoumentByCodeAsync(string documentCode, string companyCode, string productCode, string templateNo)
+    public Task<bool> IsDocumentExistByCodeAsync(string documentCode, string companyCode, string productCode, string templateNo)
     {
         return jobTaskDetailRepository.IsDocumentExistByCodeAsync(documentCode, companyCode, productCode, templateNo);
     }
