@@ -167,9 +167,9 @@ public static partial class ValidationHelper
     /// </summary>
     public static bool Length(string data, int limit) => data.Length <= limit;
 
-    public static bool TaxId(string data) => IsValidTaxId(data) != TaxIdType.Invalid;
+    public static bool TaxId(string data) => GetTaxIdType(data) != TaxIdType.Invalid;
 
-    public static TaxIdType IsValidTaxId(string data)
+    public static TaxIdType GetTaxIdType(string data)
     {
         if (string.IsNullOrWhiteSpace(data)) return TaxIdType.Invalid;
         // All-zero ids are rejected before the regex would accept them as NIDN or TXID.
@@ -260,13 +260,13 @@ public static partial class ValidationHelper
             splitErrorMessage[0] = DocumentErrorMessageRegex.Value.Replace(splitErrorMessage[0], "");
             // The detail match is taken before the prefix is stripped, since the replace removes
             // the index it reads.
-            var detailRegex = DetailErrorMessageRegex.Value.Match(splitErrorMessage[0]);
+            var detailMatch = DetailErrorMessageRegex.Value.Match(splitErrorMessage[0]);
             splitErrorMessage[0] = DetailErrorMessageRegex.Value.Replace(splitErrorMessage[0], "");
 
             var detailNo = "";
-            if (detailRegex.Success)
+            if (detailMatch.Success)
             {
-                int.TryParse(NumberOnlyRegex.Value.Match(detailRegex.Value).Value, out int index);
+                int.TryParse(NumberOnlyRegex.Value.Match(detailMatch.Value).Value, out int index);
                 // Indexes in the key are zero-based; "Details[0]." is shown as "Detail No. 1:".
                 detailNo = $"Detail No. {index + 1}:";
             }

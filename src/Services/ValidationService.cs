@@ -1170,7 +1170,7 @@ public class ValidationService : IValidationService
                 var isExpectedType = Enum.TryParse(deliveryModel.Documents[i].Header.BuyerTradeParty.TaxIdSchemeId, out TaxIdType expectedTaxIdType);
                 // Detects the type from the value itself. A mismatch with the declared scheme is
                 // reported with the format hint for that scheme.
-                var verifiedTaxIdType = ValidationHelper.IsValidTaxId(taxId);
+                var verifiedTaxIdType = ValidationHelper.GetTaxIdType(taxId);
                 if (isExpectedType && expectedTaxIdType != verifiedTaxIdType)
                 {
                     output.Validate = false;

@@ -15,9 +15,9 @@ public class ValidationHelperTests
     [InlineData("123", TaxIdType.Invalid)]
     [InlineData("-.-", TaxIdType.Invalid)]
     [InlineData("", TaxIdType.Invalid)]
-    public void IsValidTaxId_ClassifiesTheValue(string taxId, TaxIdType expected)
+    public void GetTaxIdType_ClassifiesTheValue(string taxId, TaxIdType expected)
     {
-        Assert.Equal(expected, ValidationHelper.IsValidTaxId(taxId));
+        Assert.Equal(expected, ValidationHelper.GetTaxIdType(taxId));
     }
 
     [Theory]
