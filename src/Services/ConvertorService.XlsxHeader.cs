@@ -195,7 +195,7 @@ public partial class ConvertorService : IConvertorService
         // leave the header and lines out of step.
         if (discount > 0 && rowDetails.Any())
         {
-            RecalDetailsByHearderDiscount(rowDetails, discount, isIncludeVat);
+            RecalculateDetailsByHeaderDiscount(rowDetails, discount, isIncludeVat);
         }
 
         var calculateModel = new HeaderCalculateModel()
@@ -238,7 +238,7 @@ public partial class ConvertorService : IConvertorService
         return header;
     }
 
-    private static void RecalDetailsByHearderDiscount(List<Detail> details, decimal discount, bool isIncludeVat)
+    private static void RecalculateDetailsByHeaderDiscount(List<Detail> details, decimal discount, bool isIncludeVat)
     {
         // The header discount is split evenly across lines, whatever their amounts: 90 over 3
         // lines takes 30 from each. An empty list would divide by zero, so the caller only calls
