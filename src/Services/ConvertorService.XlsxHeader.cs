@@ -114,13 +114,11 @@ public partial class ConvertorService : IConvertorService
 
         // Only the first header is returned, even when several rows were converted. If no header
         // row had details, indexing into the empty list throws.
-        var resultModel = new DataImportModel
+        return new DataImportModel
         {
             Header = standardModels[0],
             DeliveryInfo = deliveryInfo,
         };
-
-        return resultModel;
     }
 
     public static DeliveryInfo CreateDeliveryInfo(IXLRangeRow row, string token, ExcelMappingModel excelMapping)
@@ -197,7 +195,7 @@ public partial class ConvertorService : IConvertorService
         // leave the header and lines out of step.
         if (discount > 0 && rowDetails.Any())
         {
-            RecalDetailsByHearderDiscount(rowDetails, discount, isIncludeVat);
+            RecalculateDetailsByHeaderDiscount(rowDetails, discount, isIncludeVat);
         }
 
         var calculateModel = new HeaderCalculateModel()
@@ -240,7 +238,7 @@ public partial class ConvertorService : IConvertorService
         return header;
     }
 
-    private static void RecalDetailsByHearderDiscount(List<Detail> details, decimal discount, bool isIncludeVat)
+    private static void RecalculateDetailsByHeaderDiscount(List<Detail> details, decimal discount, bool isIncludeVat)
     {
         // The header discount is split evenly across lines, whatever their amounts: 90 over 3
         // lines takes 30 from each. An empty list would divide by zero, so the caller only calls
