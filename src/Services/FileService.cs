@@ -322,10 +322,10 @@ public class FileService : IFileService
         }
         else
         {
-            // The lambda parameter shadows the type name and is unused; the outer
-            // cancellationToken is the one passed to the read.
+            // The lambda parameter is unused; the outer cancellationToken is the one passed to
+            // the read.
             return await retryIfInUsedPolicyAsync.Value.ExecuteAsync(
-                async CancellationToken => await File.ReadAllBytesAsync(path, cancellationToken), cancellationToken);
+                async _ => await File.ReadAllBytesAsync(path, cancellationToken), cancellationToken);
         }
     }
 
