@@ -346,7 +346,7 @@ public class GeneratorContext : IGeneratorContext, IDisposable
         // throws.
         if(keyPairId is not null && PgpPublicKey is null)
         {
-            var keyPair = await dbContext.KeyPairs.AsNoTracking()
+            KeyPair = await dbContext.KeyPairs.AsNoTracking()
                 .Where(it => it.Id == keyPairId.Value && it.IsActive == true)
                 .Select(it => new KeyPair()
                 {
@@ -355,7 +355,6 @@ public class GeneratorContext : IGeneratorContext, IDisposable
                     Id = it.Id,
                 })
                 .FirstOrDefaultAsync();
-            KeyPair = keyPair;
 
             await using var memoryStream = new MemoryStream(KeyPair.EncryptionKey);
             PgpPublicKey = PgpEncryptionKeys.ReadPublicKey(memoryStream);
@@ -373,7 +372,7 @@ public class GeneratorContext : IGeneratorContext, IDisposable
         var keyPairId = Product.KeyPairId ?? Company.KeyPairId;
         if(keyPairId is not null && PgpPublicKey is null)
         {
-            var keyPair = await dbContext.KeyPairs.AsNoTracking()
+            KeyPair = await dbContext.KeyPairs.AsNoTracking()
                 .Where(it => it.Id == keyPairId.Value && it.IsActive == true)
                 .Select(it => new KeyPair()
                 {
@@ -382,7 +381,6 @@ public class GeneratorContext : IGeneratorContext, IDisposable
                     Id = it.Id,
                 })
                 .FirstOrDefaultAsync();
-            KeyPair = keyPair;
         }
     }
 
@@ -554,7 +552,7 @@ public class GeneratorContext : IGeneratorContext, IDisposable
                     // 25, about 55 seconds in all. If every attempt fails, the last null result
                     // comes back instead of an exception, and the null check after the call
                     // reports it.
-                    var pooling = Policy.HandleResult<DocOneRequestDocOneIdResult>(it => it == null || it.TaskId == 0)
+                    var pollingPolicy = Policy.HandleResult<DocOneRequestDocOneIdResult>(it => it == null || it.TaskId == 0)
                     .WaitAndRetryAsync(5, time => TimeSpan.FromSeconds(Math.Pow(time, 2)));
 
                     DocOneRequestDocOneIdRequest docOneRequest = new()
@@ -565,7 +563,7 @@ public class GeneratorContext : IGeneratorContext, IDisposable
                         RequestQty = documentQty
                     };
 
-                    DocOneRequestDocOneIdResult = await pooling.ExecuteAsync(async () =>
+                    DocOneRequestDocOneIdResult = await pollingPolicy.ExecuteAsync(async () =>
                     {
                         try
                         {
