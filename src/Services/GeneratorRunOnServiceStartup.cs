@@ -60,7 +60,7 @@ public class GeneratorRunOnServiceStartup : IRunOnServiceStartup
         await eventBus.SubscribeAsync<UpdateReportDateDocumentEvent, IIntegrationEventHandler<UpdateReportDateDocumentEvent>>(groupNameCopyFile);
 
         // re-sign xml from upload side
-        string groupNameResign = $"-NoWait";
+        string groupNameResign = "-NoWait";
         // Re-signing and encryption get their own group, so they are kept apart from file copies
         // and imports.
         await eventBus.SubscribeAsync<ResignXmlAndUploadEvent, IIntegrationEventHandler<ResignXmlAndUploadEvent>>(groupNameResign);
@@ -80,7 +80,7 @@ public class GeneratorRunOnServiceStartup : IRunOnServiceStartup
         await eventBus.SubscribeAsync<DocumentGenerateQueueEvent, IIntegrationEventHandler<DocumentGenerateQueueEvent>>(groupNameImportData);
 
         // event consumer
-        string groupNameEventConsumer = $"-EventConsumer";
+        string groupNameEventConsumer = "-EventConsumer";
         // Consumers for incoming external and shop-order events are kept apart from the import
         // requests above.
         await eventBus.SubscribeAsync<D365ConsumerEvent, IIntegrationEventHandler<D365ConsumerEvent>>(groupNameEventConsumer);

@@ -63,10 +63,9 @@ public class GeneratorService : IGeneratorService
 
             if (response.IsSuccessStatusCode)
             {
-                var r = await response.Content.ReadFromJsonAsync<GenerateResult>();
                 // A null body on a success status becomes a default result rather than a null
                 // return.
-                result = r ?? new GenerateResult();
+                result = await response.Content.ReadFromJsonAsync<GenerateResult>() ?? new GenerateResult();
 
                 _logger.LogInformation("[Generate] Deserialized result - eTaxNo: {ETaxNo}, isSuccess: {IsSuccess}", eTaxNo, result.IsSuccess);
             }
@@ -107,7 +106,6 @@ public class GeneratorService : IGeneratorService
             await generatorContext.InitAsync(dataImport);
 
             HttpClient httpClient = clientFactory.CreateClient("GeneratorServiceClient");
-            GenerateResult result = new();
             string requestUri = "api/Generator/generate-preview";
             HttpResponseMessage response = await httpClient
                 .PostAsJsonAsync(requestUri, new
@@ -143,7 +141,6 @@ public class GeneratorService : IGeneratorService
             await generatorContext.InitAsync(dataImport);
 
             HttpClient httpClient = clientFactory.CreateClient("GeneratorServiceClient");
-            GenerateResult result = new();
             string requestUri = "api/Generator/generate-pdfme-preview";
             HttpResponseMessage response = await httpClient
                 .PostAsJsonAsync(requestUri, new
