@@ -100,8 +100,7 @@ namespace valdaRia.Core.Generator.Services
                         // reused for the rest of this delivery.
                         if (allSettings == null)
                         {
-                            var s = await runningNumberSettingRepository.GetByCompanyCode(companyProfileCode);
-                            allSettings = s?.ToList();
+                            allSettings = await runningNumberSettingRepository.GetByCompanyCode(companyProfileCode);
                         }
                         if (allSettings?.Count > 0)
                         {
@@ -307,15 +306,15 @@ namespace valdaRia.Core.Generator.Services
                     {
                         // When suffixSize is missing or unparsable, the width defaults to 4, and
                         // it is never below 1.
-                        var (Prefix, _, Width) = ParseRedisHash(hashDict);
+                        var (prefix, _, width) = ParseRedisHash(hashDict);
 
                         // Atomic hash increment. No DB call, no lock.
-                        int newDb = (int)await redisDb.HashIncrementAsync(redisKey, "endNumber", 1);
+                        int nextNumber = (int)await redisDb.HashIncrementAsync(redisKey, "endNumber", 1);
                         // PadLeft never truncates. For example, 12345 with width 4 stays "12345".
-                        string sequence = newDb.ToString().PadLeft(Width, '0');
-                        exchanged.Id = ((RunningType)runningType).FormatNumber(Prefix, sequence, DateTime.UtcNow);
+                        string sequence = nextNumber.ToString().PadLeft(width, '0');
+                        exchanged.Id = runningType.FormatNumber(prefix, sequence, DateTime.UtcNow);
 
-                        return (true, newDb);
+                        return (true, nextNumber);
                     }
                 }
             }
@@ -475,7 +474,7 @@ namespace valdaRia.Core.Generator.Services
         {
             // The mapped code is used as the counter key everywhere, so documents whose type codes
             // map to the same code draw from one sequence.
-            var value = docCode switch
+            return docCode switch
             {
                 "T02" => "388",
                 "T03" => "388",
@@ -483,7 +482,6 @@ namespace valdaRia.Core.Generator.Services
                 "T06" => "T05",
                 _ => docCode
             };
-            return value;
         }
 
         #endregion
