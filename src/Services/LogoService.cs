@@ -82,13 +82,12 @@ public class LogoService : ILogoService
 
     public async Task<string?> GetLogoBase64ByCompanyProfile(CompanyProfileViewModel profile)
     {
-        (byte[]? Item1, string? Item2) = await this.GetLogoByCompanyProfile(profile);
+        (byte[]? logo, string? fileName) = await this.GetLogoByCompanyProfile(profile);
         // The MIME subtype is taken from the extension, for example "logo.png" gives
         // "data:image/png;base64,...".
-        var base64 = Item1 != null
-            ? $"data:image/{Path.GetExtension(Item2).TrimStart('.')};base64,{Convert.ToBase64String(Item1)}"
+        return logo != null
+            ? $"data:image/{Path.GetExtension(fileName).TrimStart('.')};base64,{Convert.ToBase64String(logo)}"
             : null;
-        return base64;
     }
 
     /// <summary>
