@@ -75,13 +75,13 @@ namespace valdaRia.Core.Generator.Services
 
                 // Only the first delivery in the batch is used, so a batch yields one record per
                 // setting, not one per document.
-                var firstDocument = data.DeliveryModels?.FirstOrDefault();
-                if (!IsValidDocument(firstDocument))
+                var firstDelivery = data.DeliveryModels?.FirstOrDefault();
+                if (!IsValidDelivery(firstDelivery))
                 {
                     return;
                 }
 
-                await CreateWebhookActivityAsync(detailSetting, platformSetting, firstDocument);
+                await CreateWebhookActivityAsync(detailSetting, platformSetting, firstDelivery);
             }
             catch (Exception ex)
             {
@@ -100,18 +100,18 @@ namespace valdaRia.Core.Generator.Services
                    platformSetting.Events.Any();
         }
 
-        private static bool IsValidDocument(DeliveryModel document)
+        private static bool IsValidDelivery(DeliveryModel delivery)
         {
-            return document != null && !string.IsNullOrEmpty(document.eTaxNo);
+            return delivery != null && !string.IsNullOrEmpty(delivery.eTaxNo);
         }
 
         private async Task CreateWebhookActivityAsync(
             IntegrationDetailSettingDto detailSetting,
             PlatformSettingViewModel platformSetting,
-            DeliveryModel firstDocument)
+            DeliveryModel firstDelivery)
         {
             var isWebhookActive = GetWebhookActiveStatus(detailSetting);
-            var companyCode = await GetCompanyCodeAsync(firstDocument);
+            var companyCode = await GetCompanyCodeAsync(firstDelivery);
             // The event list is stored as a JSON string on the record, not as separate rows.
             var eventsJson = JsonConvert.SerializeObject(platformSetting.Events);
 
@@ -119,7 +119,7 @@ namespace valdaRia.Core.Generator.Services
             // rather than a delivered document.
             await _webhookActivityRepository.AddAsync(new WebHookActivity
             {
-                EtaxNo = firstDocument.eTaxNo,
+                EtaxNo = firstDelivery.eTaxNo,
                 DocumentNo = "",
                 WebhookUrl = platformSetting.WebHookUrl,
                 CompanyCode = companyCode,
@@ -131,7 +131,7 @@ namespace valdaRia.Core.Generator.Services
                 DateCreated = ZonedDateTimeHelper.Now
             });
 
-            LogWebhookInitialization(firstDocument, platformSetting, companyCode);
+            LogWebhookInitialization(firstDelivery, platformSetting, companyCode);
         }
 
         private static bool GetWebhookActiveStatus(IntegrationDetailSettingDto detailSetting)
@@ -146,9 +146,9 @@ namespace valdaRia.Core.Generator.Services
             return webhookDetail?.IsActive ?? false;
         }
 
-        private async Task<string> GetCompanyCodeAsync(DeliveryModel document)
+        private async Task<string> GetCompanyCodeAsync(DeliveryModel delivery)
         {
-            var token = document.DeliveryInfo?.TemplateToken;
+            var token = delivery.DeliveryInfo?.TemplateToken;
             // Without a template token the company code is left null rather than looked up.
             if (string.IsNullOrWhiteSpace(token))
             {
@@ -160,7 +160,7 @@ namespace valdaRia.Core.Generator.Services
         }
 
         private static void LogWebhookInitialization(
-            DeliveryModel document,
+            DeliveryModel delivery,
             PlatformSettingViewModel platformSetting,
             string companyCode)
         {
@@ -168,7 +168,7 @@ namespace valdaRia.Core.Generator.Services
             // required a non-empty list.
             ExceptionlessClient.Default.CreateFeatureUsage("[SendJson] Init WebHookActivity setting")
                 .SetMessage("Initialized webhook activity setting record for batch")
-                .AddObject(document.eTaxNo, "etaxNo")
+                .AddObject(delivery.eTaxNo, "etaxNo")
                 .AddObject(platformSetting.WebHookUrl, "webhookUrl")
                 .AddObject(platformSetting.Events.Count, "eventCount")
                 .AddObject(companyCode, "companyCode")
