@@ -133,10 +133,10 @@ public class ReportPdfService:IReportPdfService
                 var tokenizeBatch = resultTokenizeBatch == null ? batch : resultTokenizeBatch.FirstOrDefault(string.Empty);
                 if (resultTokenizeBatch != null)
                 {
-                    for (int cp = 0; cp < resultTokenizeBatch.Count - 1; cp++)
+                    for (int i = 0; i < resultTokenizeBatch.Count - 1; i++)
                     {
-                        var current = resultTokenizeBatch[cp];
-                        var next = resultTokenizeBatch[cp + 1];
+                        var current = resultTokenizeBatch[i];
+                        var next = resultTokenizeBatch[i + 1];
                         // Whitespace tokens other than newline are not separated by a zero-width
                         // space. A whitespace token followed by another is reduced to a single
                         // space.

@@ -132,11 +132,11 @@ public class XmlSchemaValidationService : IXmlSchemaValidationService
             using var schemaReader = XmlReader.Create(schemaUri.AbsoluteUri, readerSettings);
             schemaSet.Add(XmlSchema.Read(schemaReader, null));
         }
-        var lstUnSetSchemas = schemaSet.Schemas().Cast<XmlSchema>().ToList();
-        foreach (var schema in lstUnSetSchemas)
+        var schemas = schemaSet.Schemas().Cast<XmlSchema>().ToList();
+        foreach (var schema in schemas)
         {
             schemaSet.Remove(schema);
         }
-        lstUnSetSchemas.Clear();
+        schemas.Clear();
     }
 }

@@ -104,7 +104,7 @@ namespace valdaRia.Core.Generator.Services
 
                 // Preserve reference handling adds $id and $ref metadata, so the receiving service
                 // must read it that way.
-                var json = new JsonSerializerOptions
+                var jsonOptions = new JsonSerializerOptions
                 {
                     ReferenceHandler = ReferenceHandler.Preserve,
                     WriteIndented = false,
@@ -118,7 +118,7 @@ namespace valdaRia.Core.Generator.Services
                 {
                     DataImport = cleanedDataImport,
                     XmlFile = xmlFile != null ? Convert.ToBase64String(xmlFile) : null,
-                }, json);
+                }, jsonOptions);
 
                 if (!response.IsSuccessStatusCode)
                 {
@@ -157,7 +157,7 @@ namespace valdaRia.Core.Generator.Services
                 // Timeout 8 hours
                 httpClient.Timeout = TimeSpan.FromHours(8);
 
-                var json = new JsonSerializerOptions
+                var jsonOptions = new JsonSerializerOptions
                 {
                     ReferenceHandler = ReferenceHandler.Preserve,
                     WriteIndented = false,
@@ -169,7 +169,7 @@ namespace valdaRia.Core.Generator.Services
                 var response = await httpClient.PostAsJsonAsync("api/Generator/re-generate-xml", new
                 {
                     DataImport = cleanedDataImport,
-                }, json);
+                }, jsonOptions);
 
                 if (!response.IsSuccessStatusCode)
                 {
@@ -212,7 +212,7 @@ namespace valdaRia.Core.Generator.Services
                 // goes to.
                 _logger.LogInformation($"[ReGenerateXml] Full URL: {fullUrl}");
 
-                var json = new JsonSerializerOptions
+                var jsonOptions = new JsonSerializerOptions
                 {
                     ReferenceHandler = ReferenceHandler.Preserve,
                     WriteIndented = false,
@@ -221,7 +221,7 @@ namespace valdaRia.Core.Generator.Services
                 {
                     EtaxNo = etaxNo,
                     DocumentNo = documentNo,
-                }, json);
+                }, jsonOptions);
 
                 if (!response.IsSuccessStatusCode)
                 {
