@@ -34,9 +34,9 @@ namespace valdaRia.Core.Generator.EventHandlers
         {
             // IssueDateTime must match yyyy-MM-ddTHH:mm:ss exactly, or FormatException is thrown
             // before anything is copied.
-            var @case = System.DateTime.ParseExact(@event.IssueDateTime, "yyyy-MM-ddTHH:mm:ss", CultureInfoHelper.CultureInfoEN);
+            var issueDateTime = System.DateTime.ParseExact(@event.IssueDateTime, "yyyy-MM-ddTHH:mm:ss", CultureInfoHelper.CultureInfoEN);
             // For example 2024-03-05T10:20:00 gives the folder name 20240305.
-            var dateCycle = @case.ToString("yyyyMMdd", CultureInfoHelper.CultureInfoEN);
+            var dateCycle = issueDateTime.ToString("yyyyMMdd", CultureInfoHelper.CultureInfoEN);
             var pathDocOnePDF = Path.Combine(@event.PathDocOne, @event.CompanyCode, dateCycle, "PDF");
             // Local paths are made absolute; UNC share paths are used unchanged.
             if(!valdaRia.Domain.Core.StringUtils.StringExtensions.IsUncPath(pathDocOnePDF))

@@ -34,10 +34,10 @@ namespace valdaRia.Core.Generator.EventHandlers
         {
             // IssueDateTime must match yyyy-MM-ddTHH:mm:ss exactly, or FormatException is thrown
             // before any copy.
-            var @case = System.DateTime.ParseExact(@event.IssueDateTime, "yyyy-MM-ddTHH:mm:ss", CultureInfoHelper.CultureInfoEN);
+            var issueDateTime = System.DateTime.ParseExact(@event.IssueDateTime, "yyyy-MM-ddTHH:mm:ss", CultureInfoHelper.CultureInfoEN);
             // The folder comes from the issue date, not DateCycle; 2024-03-05T10:20:00 gives
             // 20240305.
-            var dateCycle = @case.ToString("yyyyMMdd", CultureInfoHelper.CultureInfoEN);
+            var dateCycle = issueDateTime.ToString("yyyyMMdd", CultureInfoHelper.CultureInfoEN);
             var pathDocOneXML = Path.Combine(@event.PathDocOne, @event.CompanyCode, dateCycle, "XML");
             // Local paths are made absolute; UNC share paths are used unchanged.
             if(!valdaRia.Domain.Core.StringUtils.StringExtensions.IsUncPath(pathDocOneXML))

@@ -30,7 +30,7 @@ public class DeleteFileEventHandler : IIntegrationEventHandler<DeleteFileEvent>
             // Only IOException is retried, three times after waits of 2, 4 and 8 seconds. Other
             // exceptions, or a fourth IOException, reach the caller.
             await Policy.Handle<IOException>()
-                    .WaitAndRetryAsync(3, attemp => TimeSpan.FromSeconds(Math.Pow(2, attemp)), (ex, time) =>
+                    .WaitAndRetryAsync(3, attempt => TimeSpan.FromSeconds(Math.Pow(2, attempt)), (ex, time) =>
                     {
                         ExceptionlessClient.Default.CreateLog($"Fail to delete file due to '{ex.Message}' retry in {time.TotalSeconds:n1}s").Submit();
                     }).ExecuteAsync(async () => await fileService.DeleteAsync(@event.Path));
