@@ -189,9 +189,9 @@ public class D365ConsumerEventHandler : IntegrationEventHandler, IIntegrationEve
         // is why an empty result is logged as "no Open/Paid invoice".
         var filter = "status eq 'Open' or status eq 'Paid'";
 
-        foreach (var _event in request)
+        foreach (var notification in request)
         {
-            var response = await d365Client.GetAsync($"{_event.Resource}?Data-Access-Intent=ReadOnly&$select={select}&$expand={expand}&$filter={filter}".Trim());
+            var response = await d365Client.GetAsync($"{notification.Resource}?Data-Access-Intent=ReadOnly&$select={select}&$expand={expand}&$filter={filter}".Trim());
             if (response.IsSuccessStatusCode)
             {
                 var content = await response.Content.ReadAsStringAsync();
@@ -202,7 +202,7 @@ public class D365ConsumerEventHandler : IntegrationEventHandler, IIntegrationEve
                 {
                     ExceptionlessClient.Default
                         .CreateLog(nameof(QueryD365Invoices), "Parse failed: invalid invoice content", Exceptionless.Logging.LogLevel.Error)
-                        .AddObject(_event, "event")
+                        .AddObject(notification, "event")
                         .AddObject(content, "content")
                         .AddTags(LogTagGroup.D365BCEventConsumer)
                         .Submit();

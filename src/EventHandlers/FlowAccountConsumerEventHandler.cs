@@ -261,7 +261,7 @@ namespace valdaRia.Core.Generator.EventHandlers
                     var response = await flowAccountClient.GetAsync("tax-invoices?" + queryString);
 
                     var content = await response.Content.ReadAsStringAsync();
-                    var flowAccountResponse = (JObject.Parse(content) as JToken).ToObject<FlowAccountResponseModel>();
+                    var flowAccountResponse = JObject.Parse(content).ToObject<FlowAccountResponseModel>();
 
                     // If TotalDocument does not parse, the loop stops and keeps the pages already
                     // collected, including none on the first page.

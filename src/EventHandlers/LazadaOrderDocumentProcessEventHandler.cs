@@ -235,11 +235,11 @@ public class LazadaOrderDocumentProcessEventHandler(
 									DateCycle = convertedModel.DateCycle
 								};
 
-								var company = await _companyProfileRepository.GetByCompanyProfileId(etaxSetting.CompanyProfileId);
+								var companyProfile = await _companyProfileRepository.GetByCompanyProfileId(etaxSetting.CompanyProfileId);
 								// The tenant lookup depends on the company profile having a
 								// TenantId; its CompanyCode is passed to the import step only for
 								// logging.
-								var tenant = await _companyRepository.GetByGuid(company.TenantId.Value);
+								var tenant = await _companyRepository.GetByGuid(companyProfile.TenantId.Value);
 
 								Console.WriteLine($"[Lazada] Starting document import payment. Seller Id: {webhookModel.SellerId}, orderId {realOrderData.TradeOrderId}, companyId {etaxSetting.CompanyProfileId}");
 								var importResult = await DocumentImportPayment(tenant.CompanyCode, newConvertedModel);

@@ -58,7 +58,7 @@ namespace valdaRia.Core.Generator.EventHandlers
 
             // Stays null when the local read succeeds, which later decides whether the signed file
             // is also written to cloud storage.
-            CloudFlareFileInfo _cloudFlareFileInfo = null;
+            CloudFlareFileInfo cloudFlareFileInfo = null;
             string original;
             try
             {
@@ -68,7 +68,7 @@ namespace valdaRia.Core.Generator.EventHandlers
             catch (Exception ex)
             {
                 var cloudFlareFile = await _cloudFlareService.GetCloudFlareFile(@event.ETaxNo, @event.DocumentNo, @event.CompanyCode);
-                _cloudFlareFileInfo = cloudFlareFile;
+                cloudFlareFileInfo = cloudFlareFile;
                 if ( cloudFlareFile == null || cloudFlareFile?.XmlPath == null || cloudFlareFile?.XmlFilename == null || cloudFlareFile?.XmlPath.Length ==0) {
                     _logger.LogInformation($"[ResignXmlAndUpload] cloud xml file not found EtaxNo: {@event.ETaxNo},DocumentNo:{@event.DocumentNo}");
                     return;
@@ -159,25 +159,25 @@ namespace valdaRia.Core.Generator.EventHandlers
                 catch (Exception ex)
                 {                        
                     _logger.LogInformation($"[ResignXml] Warning: Could not save file to {@event.XmlPath}. Error: {ex.Message}");
-                    if (_cloudFlareFileInfo == null)
+                    if (cloudFlareFileInfo == null)
                     {
                         throw;
                     }
                 }
 
 
-                if (_cloudFlareFileInfo != null)
+                if (cloudFlareFileInfo != null)
                 {
-                    var _storageProvider = await _storageProviderFactory.CreateStorageProviderAsync(
+                    var storageProvider = await _storageProviderFactory.CreateStorageProviderAsync(
                         company,
-                        _cloudFlareFileInfo.XmlPath);
+                        cloudFlareFileInfo.XmlPath);
 
                     // Cloud key is company code, stored folder and file name, with backslashes
                     // turned into forward slashes, e.g. "C01/xml/a.xml".
-                    var filePath = Path.Combine(@event.CompanyCode, _cloudFlareFileInfo.XmlPath, _cloudFlareFileInfo.XmlFilename);
+                    var filePath = Path.Combine(@event.CompanyCode, cloudFlareFileInfo.XmlPath, cloudFlareFileInfo.XmlFilename);
                     filePath = filePath?.Replace("\\", "/");
 
-                    await _storageProvider.WriteFullPathAsync(filePath, signed);
+                    await storageProvider.WriteFullPathAsync(filePath, signed);
                 }
 
                 await eventBus.PublishAsync(new UploadEbXmlIntegrationEvent(@event.ETaxNo, @event.DocumentNo, HasNotifyCloudFlare: false, HasRedirectUploadEvent: false));                    

@@ -26,13 +26,13 @@ namespace valdaRia.Core.Generator.EventHandlers
         {
             if (redisDb == null)
                 return;
-            var company = @event.CompanyCode;
+            var companyCode = @event.CompanyCode;
             RedisKey[] allKeys = Array.Empty<RedisKey>();
 
             // Keys are scanned on the first endpoint only, so keys held on other servers are not
             // found or deleted.
             var server = redisDb.Multiplexer.GetServer(redisDb.Multiplexer.GetEndPoints().First());
-            var pattern = RedisKeys.GetCompanyPattern(company);
+            var pattern = RedisKeys.GetCompanyPattern(companyCode);
             // const page size avoids huge memory spikes
             allKeys = server.Keys(pattern: pattern, pageSize: 250).ToArray();
 
@@ -44,7 +44,7 @@ namespace valdaRia.Core.Generator.EventHandlers
             // Add/Update running number counters
             foreach (var item in @event.Items)
             {
-                var redisKey = RedisKeys.GetRunningNumberKey(company, item.DocumentCode, item.RunningType);
+                var redisKey = RedisKeys.GetRunningNumberKey(companyCode, item.DocumentCode, item.RunningType);
 
                 // A suffix size of 0 or less pads to 4, as the numbers issued from the database do.
                 var entries = new[]

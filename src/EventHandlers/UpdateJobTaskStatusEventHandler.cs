@@ -39,8 +39,7 @@ public class UpdateJobTaskStatusEventHandler(IJobTaskRepository jobTaskRepositor
             {
                 // The repository result is returned from the lambda but discarded here, so it has
                 // no effect on whether the update is retried.
-                var result = await jobTaskRepository.UpdateJobTaskStatusAsync(@event.ETaxNo, @event.StatusId, @event.ErrorMessage);
-                return result;
+                return await jobTaskRepository.UpdateJobTaskStatusAsync(@event.ETaxNo, @event.StatusId, @event.ErrorMessage);
             });
 
             ExceptionlessClient.Default.CreateFeatureUsage("UpdateJobTaskStatusEvent - Processing completed")
