@@ -90,17 +90,17 @@ public class AddressGeneratorService : IAddressGeneratorService
         // The results are dereferenced without checks, so an unknown code makes the lookup fail.
         SubDistrict subdistrict = await _addressV2Repository.GetSubDistrictByCodeAsync(subdistrictCode, cancellationToken);
         District district = await _addressV2Repository.GetDistrictByCodeAsync(districtCode, cancellationToken);
-        Province Province = await _addressV2Repository.GetProvinceByCodeAsync(provinceCode, cancellationToken);
+        Province province = await _addressV2Repository.GetProvinceByCodeAsync(provinceCode, cancellationToken);
 
         // Province code "10" switches to the Thai terms used in that province for subdistrict and
         // district.
-        string soBot = provinceCode == "10" ? "แขวง" : "ตำบล";
-        string Amper = provinceCode == "10" ? "เขต" : "อำเภอ";
+        string subdistrictTerm = provinceCode == "10" ? "แขวง" : "ตำบล";
+        string districtTerm = provinceCode == "10" ? "เขต" : "อำเภอ";
 
         // In English each name ends with a comma, e.g. "Name1, Name2, Name3, 10200".
-        string subdistrictName = languageType == "en-GB" ? $"{subdistrict.SubDistrictNameEn}," : $"{soBot}{subdistrict.SubDistrictName}";
-        string districtName = languageType == "en-GB" ? $"{district.DistrictNameEn}," : $"{Amper}{district.DistrictName}";
-        string provinceName = languageType == "en-GB" ? $"{Province.ProvinceNameEn}," : $"จังหวัด{Province.ProvinceName}";
+        string subdistrictName = languageType == "en-GB" ? $"{subdistrict.SubDistrictNameEn}," : $"{subdistrictTerm}{subdistrict.SubDistrictName}";
+        string districtName = languageType == "en-GB" ? $"{district.DistrictNameEn}," : $"{districtTerm}{district.DistrictName}";
+        string provinceName = languageType == "en-GB" ? $"{province.ProvinceNameEn}," : $"จังหวัด{province.ProvinceName}";
 
         return $"{subdistrictName} {districtName} {provinceName} {postCode}";
     }

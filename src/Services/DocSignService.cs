@@ -68,7 +68,6 @@ public class ETaxXmlSigner : IXmlSigner
         // Looks up the certificate before signing because the partition number and label come from
         // the HSM record for this customer code.
         var certificateInfo = await hsmService.FindCertificateInfoByCustomerCode(customerCode);
-        var result = await xmlDocumentSigner.SignAsync(inputBinary, certificateInfo.PartitionNo, certificateInfo.CertificateLabel);
-        return result;
+        return await xmlDocumentSigner.SignAsync(inputBinary, certificateInfo.PartitionNo, certificateInfo.CertificateLabel);
     }
 }
