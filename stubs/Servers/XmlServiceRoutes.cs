@@ -26,7 +26,7 @@ public static class XmlServiceRoutes
             return Result("DataImport has no documents.");
         }
 
-        var missing = documents.Select((d, i) => (Id: d?["Header"]?["ExchangedDocument"]?["Id"]?.GetValue<string>(), No: i + 1))
+        var errors = documents.Select((d, i) => (Id: d?["Header"]?["ExchangedDocument"]?["Id"]?.GetValue<string>(), No: i + 1))
             .Where(d => string.IsNullOrEmpty(d.Id)).Select(d => $"Document {d.No} has no ExchangedDocument.Id.").ToList();
         if (xmlFile != null)
         {
@@ -36,11 +36,11 @@ public static class XmlServiceRoutes
             }
             catch (Exception e) when (e is XmlException or FormatException)
             {
-                missing.Add($"XmlFile is not XML: {e.Message}");
+                errors.Add($"XmlFile is not XML: {e.Message}");
             }
         }
 
-        return Result(missing.Count == 0 ? null : string.Join(" ", missing));
+        return Result(errors.Count == 0 ? null : string.Join(" ", errors));
     }
 
 
