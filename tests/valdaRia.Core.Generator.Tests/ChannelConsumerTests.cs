@@ -38,8 +38,8 @@ public class ChannelConsumerTests(HostFixture host)
         var (_, _, code) = await new ValidateImportTests(host).SeedAsync();
         using var scope = host.Services.CreateScope();
         var db = scope.ServiceProvider.GetRequiredService<ValdaRiaDbContext>();
-        var guid = await db.Companies.Where(c => c.CompanyCode == code).Select(c => c.GuId).SingleAsync();
-        await db.CompanyProfiles.Where(p => p.CompanyCode == code + "0001").ExecuteUpdateAsync(s => s.SetProperty(p => p.TenantId, guid).SetProperty(p => p.Address1, "1 Road").SetProperty(p => p.CountryCode, "TH"));
+        var tenantId = await db.Companies.Where(c => c.CompanyCode == code).Select(c => c.GuId).SingleAsync();
+        await db.CompanyProfiles.Where(p => p.CompanyCode == code + "0001").ExecuteUpdateAsync(s => s.SetProperty(p => p.TenantId, tenantId).SetProperty(p => p.Address1, "1 Road").SetProperty(p => p.CountryCode, "TH"));
         if (await db.Provinces.FindAsync("10") == null)
         {
             db.Provinces.Add(new Province { ProvinceCode = "10", ProvinceName = "กรุงเทพมหานคร", ProvinceNameEn = "Bangkok" });

@@ -124,10 +124,10 @@ public class SendImportTests(HostFixture host)
     public async Task ImportData_AddsTheJobTask_AndQueuesOneImportDataEventPerDocument()
     {
         var (token, taxId, _, _) = await SeedAsync();
-        var datas = new[] { "INV-1", "INV-2" }.Select(id => new SendDataRequestModel { RawData = Model(ValidateImportTests.Document(token, taxId + "00000", id)) }).ToList();
+        var requests = new[] { "INV-1", "INV-2" }.Select(id => new SendDataRequestModel { RawData = Model(ValidateImportTests.Document(token, taxId + "00000", id)) }).ToList();
         using var scope = host.Services.CreateScope();
 
-        var result = await scope.ServiceProvider.GetRequiredService<IETaxGoService>().ImportData(datas);
+        var result = await scope.ServiceProvider.GetRequiredService<IETaxGoService>().ImportData(requests);
 
         Assert.True(result.IsValidate, result.ErrorMessage);
         Assert.Equal(2, (await scope.ServiceProvider.GetRequiredService<ValdaRiaDbContext>().JobTasks.SingleAsync(j => j.EtaxNo == result.ETaxNo)).CountFile);
