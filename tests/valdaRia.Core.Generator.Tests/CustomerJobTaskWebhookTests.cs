@@ -56,7 +56,7 @@ public class CustomerJobTaskWebhookTests(HostFixture host)
         await Db(db =>
         {
             db.JobTasks.Add(new JobTask { EtaxNo = eTaxNo, CompanyCode = "C001", CountFile = 2, JobStatus = JobStatus.WaitingJsonSchemaValidation });
-            db.JobTaskDetails.Add(new JobTaskDetail { EtaxNo = eTaxNo, DocumentNo = "INV1", CompanyCode = "C001", ProductCode = "P1", DocumentType = "388", StatusId = 1,
+            db.JobTaskDetails.Add(new JobTaskDetail { EtaxNo = eTaxNo, DocumentNo = "INV1", CompanyCode = "C001", ProductCode = "P1", DocumentType = "388", StatusId = (int)JobStatus.WaitingJsonSchemaValidation,
                 BuyerName = "", TaxIdSchemeId = "", Xmlpath = "", DiscountName = "", DateDocument = ZonedDateTimeHelper.Now, DateCreated = ZonedDateTimeHelper.Now });
             return db.SaveChangesAsync();
         });

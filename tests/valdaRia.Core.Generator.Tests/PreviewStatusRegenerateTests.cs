@@ -2,6 +2,7 @@ using System.Text;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
+using valdaRia.Core.Domain.Models.Enums;
 using valdaRia.Core.Domain.ViewModels;
 using valdaRia.Core.Generator.Interfaces;
 using valdaRia.Domain.Core.Dtos;
@@ -116,7 +117,7 @@ public class PreviewStatusRegenerateTests(HostFixture host)
         var eTaxNo = Guid.NewGuid().ToString();
         using var scope = host.Services.CreateScope();
         var db = scope.ServiceProvider.GetRequiredService<ValdaRiaDbContext>();
-        db.JobTaskDetails.Add(new JobTaskDetail { EtaxNo = eTaxNo, DocumentNo = "INV-1", CompanyCode = "C001", ProductCode = "P1", DocumentType = "388", StatusId = 13,
+        db.JobTaskDetails.Add(new JobTaskDetail { EtaxNo = eTaxNo, DocumentNo = "INV-1", CompanyCode = "C001", ProductCode = "P1", DocumentType = "388", StatusId = (int)JobStatus.Completed,
             BuyerName = "", TaxIdSchemeId = "", Xmlpath = "", DiscountName = "", DateDocument = DateTime.Now, DateCreated = DateTime.Now });
         await db.SaveChangesAsync();
 

@@ -2,6 +2,7 @@ using EventBus.Abstractions;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using StackExchange.Redis;
+using valdaRia.Core.Domain.Models.Enums;
 using valdaRia.Core.Domain.ViewModels;
 using valdaRia.Core.Generator.Events;
 using valdaRia.Core.Generator.Interfaces;
@@ -23,7 +24,7 @@ public class RunningNumberTests(HostFixture host)
         var db = scope.ServiceProvider.GetRequiredService<ValdaRiaDbContext>();
         db.Products.Add(new Product { CompanyCode = company, ProductCode = "P1", TemplateNo = "1", CompanyProfileCode = company + "0001" });
         db.TemplateTokens.Add(new TemplateToken { Token = token, CompanyCode = company, ProductCode = "P1", TemplateNo = "1" });
-        db.RunningNumberSettings.Add(new RunningNumberSetting { CompanyCode = company + "0001", DocumentCode = "388", RunningType = 1, Prefix = "INV",
+        db.RunningNumberSettings.Add(new RunningNumberSetting { CompanyCode = company + "0001", DocumentCode = "388", RunningType = (int)RunningType.Continuous, Prefix = "INV",
             SuffixSize = 4, StartNumber = 1, IsActive = true, DateCreated = ZonedDateTime.ZonedDateTimeHelper.Now });
         await db.SaveChangesAsync();
         return (company, company + "0001", token);
@@ -101,7 +102,7 @@ public class RunningNumberTests(HostFixture host)
         var db = scope.ServiceProvider.GetRequiredService<ValdaRiaDbContext>();
         db.Products.Add(new Product { CompanyCode = company, ProductCode = "P2", TemplateNo = "1", CompanyProfileCode = company + "0002" });
         db.TemplateTokens.Add(new TemplateToken { Token = other, CompanyCode = company, ProductCode = "P2", TemplateNo = "1" });
-        db.RunningNumberSettings.Add(new RunningNumberSetting { CompanyCode = company + "0002", DocumentCode = "388", RunningType = 1, Prefix = "RCP",
+        db.RunningNumberSettings.Add(new RunningNumberSetting { CompanyCode = company + "0002", DocumentCode = "388", RunningType = (int)RunningType.Continuous, Prefix = "RCP",
             SuffixSize = 4, StartNumber = 1, IsActive = true, DateCreated = ZonedDateTime.ZonedDateTimeHelper.Now });
         await db.SaveChangesAsync();
         var model = Model(token, "", "INV0010");

@@ -1,6 +1,7 @@
 using EventBus.Abstractions;
 using Microsoft.Extensions.DependencyInjection;
 using StackExchange.Redis;
+using valdaRia.Core.Domain.Models.Enums;
 using valdaRia.Core.Generator.Events;
 using valdaRia.Core.Generator.Interfaces;
 using Xunit;
@@ -16,7 +17,7 @@ public class StartTests(HostFixture host)
         Assert.NotNull(host.Services.GetRequiredService<ILocalizationService>().GetLocalization());
 
         var company = $"T{Guid.NewGuid():N}";
-        var item = new RunningNumberSettingsChangedEvent.Item { DocumentCode = "388", Prefix = "INV", RunningType = 1, StartNumber = 1, EndNumber = 7, SuffixSize = 0 };
+        var item = new RunningNumberSettingsChangedEvent.Item { DocumentCode = "388", Prefix = "INV", RunningType = (int)RunningType.Continuous, StartNumber = 1, EndNumber = 7, SuffixSize = 0 };
         await host.Services.GetRequiredService<IEventBus>().PublishAsync(new RunningNumberSettingsChangedEvent(company, [item]), waitForConfirm: true);
 
         var redis = host.Services.GetRequiredService<IConnectionMultiplexer>().GetDatabase();
