@@ -151,7 +151,7 @@ public class ExcelUploadTests(HostFixture host)
     {
         var (code, _) = await SeedAsync();
         using var scope = host.Services.CreateScope();
-        var service = ActivatorUtilities.CreateInstance<ExcelService>(scope.ServiceProvider, (IEventBus)new FailingBus());
+        var service = ActivatorUtilities.CreateInstance<ExcelService>(scope.ServiceProvider, new FailingBus());
 
         CoinService.PaidForTests = true;
         var result = await service.CreateTaskAsync(Workbook(code, ("1", $"X{Guid.NewGuid():N}"[..16], "1", "Buyer")), code, default);

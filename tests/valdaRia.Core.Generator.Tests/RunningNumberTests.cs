@@ -65,7 +65,7 @@ public class RunningNumberTests(HostFixture host)
         using var dead = await ConnectionMultiplexer.ConnectAsync("127.0.0.1:1,abortConnect=false,connectTimeout=100");
         using (var scope = host.Services.CreateScope())
         {
-            var fallback = ActivatorUtilities.CreateInstance<RunningNumberGenerationService>(scope.ServiceProvider, (IConnectionMultiplexer)dead);
+            var fallback = ActivatorUtilities.CreateInstance<RunningNumberGenerationService>(scope.ServiceProvider, dead);
             var third = Model(token, "", "");
             await fallback.EnsureDocumentNumbersAsync(third, company);
             Assert.Equal(["INV0005", "INV0006"], Ids(third));
