@@ -18,9 +18,9 @@ namespace valdaRia.Core.Generator.Services
     public partial class ConvertorService : IConvertorService
     {
         /// <summary>
-        /// Builds one delivery per order of the usable data rows of worksheet 3. The document and
-        /// discount types come from worksheets 12 and 13, so a workbook with fewer sheets fails when
-        /// they are opened.
+        /// Builds one delivery per usable data row of worksheet 3. The document and discount types
+        /// come from worksheets 12 and 13, so a workbook with fewer sheets fails when they are
+        /// opened.
         /// </summary>
         public async Task<DataImportModel> ConvertExcelFileAsync(string companyCode, IFormFile xlsx)
         {
@@ -81,8 +81,6 @@ namespace valdaRia.Core.Generator.Services
                     // advance the index, so ExcelRowIndex matches the sheet row, assuming no blank
                     // rows sit inside the used range.
                     var rowIndex = 1;
-                    // Order numbers already made into a delivery; their other rows are lines of it.
-                    var handledOrders = new HashSet<string>();
                     foreach (var currentRow in dataRows)
                     {
                         rowIndex++;
@@ -112,15 +110,14 @@ namespace valdaRia.Core.Generator.Services
                             || String.IsNullOrEmpty(documentType)
                             || !currentRow.Cell(optionsExcelMappingModel.DocumentOrder).TryGetValue<string>(out var docOrder)
                             || String.IsNullOrEmpty(docOrder)
-                            || !handledOrders.Add(docOrder)
                             )
                         {
                             continue;
                         }
 
-                        // Collects every row with the same order number. Only the order's first
-                        // usable row gets here, so each order produces one delivery that carries
-                        // all of its lines.
+                        // Collects every row with the same order number, including rows before and
+                        // after this one. Each row of a repeated order therefore produces its own
+                        // delivery that carries all of the order's lines.
                         var docOrderLine = dataRows
                             .Where(d => d.Cell(optionsExcelMappingModel.DocumentOrder).TryGetValue<string>(out var value) && value == docOrder)
                             .ToList();

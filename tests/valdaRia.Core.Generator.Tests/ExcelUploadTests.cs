@@ -95,7 +95,7 @@ public class ExcelUploadTests(HostFixture host)
         var db = scope.ServiceProvider.GetRequiredService<ValdaRiaDbContext>();
         var imported = (string id) => db.RequestLogs.CountAsync(l => l.Action == "ImportExcel" && l.RawData.Contains(id));
 
-        // Two rows of document A (one order of two lines, reported on its first row), document B without its buyer name.
+        // Two rows of document A (two lines), document B without its buyer name.
         var unpaid = await service.CreateTaskAsync(Workbook(code, ("1", no + "A", "1", "Buyer"), ("1", no + "A", "2", "Buyer"), ("2", no + "B", "1", "")), code, default);
         CoinService.PaidForTests = true;
         var paid = await service.CreateTaskAsync(Workbook(code, ("1", no + "C", "1", "Buyer"), ("2", no + "D", "1", "Buyer")), code, default);
@@ -105,7 +105,8 @@ public class ExcelUploadTests(HostFixture host)
         var cells = feedback.Worksheet("Data").RowsUsed().Select(r => r.Cell(map.ValidationStatus).GetString() + "|" + r.Cell(map.ValidationReason).GetString());
 
         Assert.True(!unpaid.IsPaid && (unpaid.SuccessQty, unpaid.FailedQty) == (1, 1), unpaid.ErrorMessage);
-        Assert.Equal(["Status|Reason", "Success|", "|", "Failed|Buyer Trade Party Name is required."], cells);
+        const string merged = "Success|Duplicate document number found in row 2, row 3. Only the first occurrence will be processed.";
+        Assert.Equal(["Status|Reason", merged, merged, "Failed|Buyer Trade Party Name is required."], cells);
         Assert.True(paid.IsPaid && paid.Validate, paid.ErrorMessage);
         var history = await db.FileImportHistories.SingleAsync(h => h.CompanyCode == code);
         Assert.Equal((paid.HistoryId.ToString(), 2, 2, 0, 2), (history.FileName, history.TotalRecord, history.SuccessQty, history.FailQty, history.CoinUsed));
