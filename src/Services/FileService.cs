@@ -41,7 +41,7 @@ public class FileService : IFileService
         if (this.useIoOverHttp)
         {
             var payload = new { Path = path, Contents = contents, Encoding = encoding?.CodePage };
-            return TryExecuteAndRetryAsync(async ct => (await this.TOneApiHttpClient.PostAsJsonAsync("io/file/append-all-lines", payload, ct)).EnsureSuccessStatusCode(), cancellationToken);
+            return PostAndRetryAsync("io/file/append-all-lines", payload, cancellationToken);
         }
         else
         {
@@ -54,7 +54,7 @@ public class FileService : IFileService
         if (this.useIoOverHttp)
         {
             var payload = new { Path = path, Contents = contents, Encoding = encoding?.CodePage };
-            return TryExecuteAndRetryAsync(async ct => (await this.TOneApiHttpClient.PostAsJsonAsync("io/file/append-all-text", payload, ct)).EnsureSuccessStatusCode(), cancellationToken);
+            return PostAndRetryAsync("io/file/append-all-text", payload, cancellationToken);
         }
         else
         {
@@ -113,7 +113,7 @@ public class FileService : IFileService
             {
                 // The outer three retries re-issue the copy request each time, and so do the inner
                 // retries of TryExecuteAndRetryAsync.
-                await TryExecuteAndRetryAsync(async ct => (await TOneApiHttpClient.PostAsJsonAsync("io/file/copy", new { source, destination, overwrite }, ct)).EnsureSuccessStatusCode());
+                await PostAndRetryAsync("io/file/copy", new { source, destination, overwrite });
 
                 // Checksums are read back through the same remote read path, so a missing file on
                 // either side surfaces as FileNotFoundException and triggers another outer retry.
@@ -155,13 +155,13 @@ public class FileService : IFileService
                         .AddObject(new { source, destination })
                         .Submit();
 
-                    await TryExecuteAndRetryAsync(async ct => (await TOneApiHttpClient.PostAsJsonAsync("io/file/copy", new
+                    await PostAndRetryAsync("io/file/copy", new
                     {
                         source,
                         destination,
                         keyPair?.FileExtension,
                         publicKey = pgpPublicKey?.GetEncoded()
-                    }, ct)).EnsureSuccessStatusCode());
+                    });
                 }
                 else
                 {
@@ -363,7 +363,7 @@ public class FileService : IFileService
 
         if (this.useIoOverHttp)
         {
-            using var res = await TryExecuteAndRetryAsync(async ct => (await this.TOneApiHttpClient.PostAsJsonAsync("io/file/read-all-text", new { Path = path, encoding = encoding?.CodePage }, ct)).EnsureSuccessStatusCode(), cancellationToken);
+            using var res = await PostAndRetryAsync("io/file/read-all-text", new { Path = path, encoding = encoding?.CodePage }, cancellationToken);
 
             return await res.Content.ReadAsStringAsync(cancellationToken);
         }
@@ -378,7 +378,7 @@ public class FileService : IFileService
         if (this.useIoOverHttp)
         {
             var payload = new { Path = path, Bytes = bytes };
-            return TryExecuteAndRetryAsync(async ct => (await this.TOneApiHttpClient.PostAsJsonAsync("io/file/write-all-bytes", payload, ct)).EnsureSuccessStatusCode(), cancellationToken);
+            return PostAndRetryAsync("io/file/write-all-bytes", payload, cancellationToken);
         }
         else
         {
@@ -391,7 +391,7 @@ public class FileService : IFileService
         if (this.useIoOverHttp)
         {
             var payload = new { Path = path, Contents = contents, Encoding = encoding?.CodePage };
-            return TryExecuteAndRetryAsync(async ct => (await this.TOneApiHttpClient.PostAsJsonAsync("io/file/write-all-lines", payload, ct)).EnsureSuccessStatusCode(), cancellationToken);
+            return PostAndRetryAsync("io/file/write-all-lines", payload, cancellationToken);
         }
         else
         {
@@ -404,7 +404,7 @@ public class FileService : IFileService
         if (this.useIoOverHttp)
         {
             var payload = new { Path = path, Contents = contents, Encoding = encoding?.CodePage };
-            return TryExecuteAndRetryAsync(async ct => (await this.TOneApiHttpClient.PostAsJsonAsync("io/file/write-all-text", payload, ct)).EnsureSuccessStatusCode(), cancellationToken);
+            return PostAndRetryAsync("io/file/write-all-text", payload, cancellationToken);
         }
         else
         {
@@ -416,7 +416,7 @@ public class FileService : IFileService
     {
         if (this.useIoOverHttp)
         {
-            return TryExecuteAndRetryAsync(async ct => (await this.TOneApiHttpClient.PostAsJsonAsync("io/directory/create-directory", new { Path = path }, ct)).EnsureSuccessStatusCode());
+            return PostAndRetryAsync("io/directory/create-directory", new { Path = path });
         }
         else
         {
@@ -651,6 +651,15 @@ public class FileService : IFileService
         // The request is made anew for each attempt with the attempt's token, so a retry re-sends
         // it and the timeout can cancel it.
         return retryIfServiceUnavailableAsync.Value.ExecuteAsync(request, cancellationToken);
+    }
+
+    /// <summary>
+    /// Posts the payload as JSON to the file API, anew on each retry; an error status fails the
+    /// attempt.
+    /// </summary>
+    private Task<HttpResponseMessage> PostAndRetryAsync(string requestUri, object payload, CancellationToken cancellationToken = default)
+    {
+        return TryExecuteAndRetryAsync(async ct => (await this.TOneApiHttpClient.PostAsJsonAsync(requestUri, payload, ct)).EnsureSuccessStatusCode(), cancellationToken);
     }
 
     public async Task<string> CalculateChecksumAsync(string filePath)
